@@ -4,11 +4,8 @@ namespace BibliotekaKlasa
     using System.Drawing;
     using System.Xml.Serialization;
     using System.Diagnostics.CodeAnalysis;
-    using Albeno.Base;
-    using Albeno.DomenskiModel;
     using System.Data;
     using System.Data.SqlClient;
-    using Albeno.PoslovneKlase;
     /// <summary>
     /// Only the int ARGB properties go to XML; BackColor, ForeColor and OverflowItemsList are
     /// marked XmlIgnore.

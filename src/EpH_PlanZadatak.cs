@@ -1,8 +1,6 @@
 namespace BibliotekaKlasa
 {
     using System;
-    using Albeno.Base;
-    using Albeno.DomenskiModel;
 
     /// <summary>
     /// Klasa koja predstavlja pojedinacnu aktivnost u Planu

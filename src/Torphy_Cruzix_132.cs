@@ -1,14 +1,7 @@
-using BibliotekaKlasa.DRN;
 using Albeno;
-using Albeno.EpService;
-using Albeno.Kontroleri;
-using Albeno.Shared;
-using Albeno.Sql;
-using Albeno.System;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Albeno.SmartDevice;
 using HtmlAgilityPack;
 using EpH_RacunQRScraper;
 

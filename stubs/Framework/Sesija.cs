@@ -1,0 +1,31 @@
+// Stand-in of the host framework's session (Albeno.Init): the host sets the active user,
+// company, language and year after login; the library only reads them.
+namespace Albeno.Init
+{
+    public class AktivanKorisnik
+    {
+        public static int ID { get; set; }
+        public static string Ime { get; set; } = "";
+        public static AktivanKorisnik GetAktivniKorisnik { get; set; } = new AktivanKorisnik();
+
+        public int Id { get { return ID; } }
+    }
+
+    public class AktivnoPreduzece
+    {
+        public static int ID { get; set; }
+        public static int Sifra { get; set; }
+        public static string Naziv { get; set; } = "";
+    }
+
+    public class AktivanJezik
+    {
+        public static int ID { get; set; }
+    }
+
+    public class AktivnaGodina
+    {
+        public static int ID { get; set; }
+        public static int BrojGodine { get; set; }
+    }
+}
