@@ -67,3 +67,18 @@ namespace BibliotekaKlasa.Tests
         }
     }
 }
+
+namespace BibliotekaKlasa.Tests
+{
+    public class ApplicationStartTests
+    {
+        [Fact]
+        public void LibraryStartObjectsAreCreatedFromTheHostSettings()
+        {
+            Assert.NotNull(EpAplUtilities.ASP_COLORTABLE);
+            Assert.Equal(System.Threading.Thread.CurrentThread.CurrentCulture.LCID, EpAplUtilities.CULTURE.AspCurrentCulture.LCID);
+            Assert.NotNull(EpAplUtilities.ACTIVEFORM_DATA);
+            Assert.Null(EpAplUtilities.SYS_EVENTS_HELPER);
+        }
+    }
+}
