@@ -1,5 +1,4 @@
 using Albeno.Init;
-using Albeno.PoslovneKlase;
 using Albeno.Systems.Configurations;
 using System.Collections.Generic;
 using System.Data;

@@ -11,7 +11,7 @@ namespace BibliotekaKlasa
 		/// with TypeInitializationException, including EpH_FormatTimeSpan.
 		/// </summary>
 		private static string KONFIGURISANO_RADNO_VREME =
-			EpH_StaticneStavkeKonfiguracija.EpH_GetKonfiguracijaStaticneStavke(9378)[0].Naziv;
+			EpH_StaticneStavkeKonfiguracija.EpH_GetStaticnaStavkaKonfiguracijaString(9378);
 
 		/// <summary>
 		/// Pokušava da iz stringa "0700~^2000" izvuče from/to TimeSpan-ove.

@@ -1,0 +1,32 @@
+// Stand-in of the host's message dialogs (PorukaDlg) and message constants: each message is
+// recorded and printed, never shown in a blocking window.
+using System;
+using System.Collections.Generic;
+
+namespace Albeno.Windows.Controls.HubieDialogs
+{
+    public static class PorukaDlg
+    {
+        /// <summary>Every message shown, in order ("GRESKA: ..." or "INFO: ...").</summary>
+        public static List<string> Poruke { get; } = new List<string>();
+
+        private static void Zapisi(string vrsta, string tekst)
+        {
+            lock (Poruke) Poruke.Add(vrsta + ": " + tekst);
+            Console.WriteLine("[PorukaDlg] " + vrsta + ": " + tekst);
+        }
+
+        public static void PrikaziGresku(string tekst) { Zapisi("GRESKA", tekst); }
+
+        public static void PrikaziInfoPoruku(string tekst) { Zapisi("INFO", tekst); }
+    }
+}
+
+namespace Albeno.SystemConsts
+{
+    /// <summary>Ids of the host's standard messages.</summary>
+    public static class Tp
+    {
+        public const int akcija_prekinuta = 3866;
+    }
+}
