@@ -1,5 +1,6 @@
 // The short example: a WinForms window that plays the host program. It sets the session through
-// the framework stand-in and shows a grid and a combo filled by the library.
+// the framework stand-in and shows a grid and a combo filled by the library; example/run.sh starts
+// the servers stand-in and points the host settings at it.
 using System;
 using System.Data;
 using System.Windows.Forms;
@@ -39,7 +40,12 @@ namespace Example
             var vrsta = new ComboBox { Dock = DockStyle.Top, DropDownStyle = ComboBoxStyle.DropDownList };
             forma.Controls.Add(grid);
             forma.Controls.Add(vrsta);
-            forma.Load += (s, e) => EpH_EnumComboHelper.EpH_FillComboFromEnum<EpH_EventVrstaZadatka>(vrsta);
+            forma.Load += (s, e) =>
+            {
+                EpH_EnumComboHelper.EpH_FillComboFromEnum<EpH_EventVrstaZadatka>(vrsta);
+                // Working hours from the static item configuration in the database stand-in.
+                forma.Text += " - radno vreme " + EpH_TimeRangeParser.EpH_ParseAndFormat();
+            };
 
             // "--zatvori N" closes the window after N seconds (for runs without a person).
             if (args.Length == 2 && args[0] == "--zatvori")
@@ -49,6 +55,7 @@ namespace Example
                 t.Start();
             }
             Application.Run(forma);
+            Console.WriteLine("Zatvoren: " + forma.Text);
         }
     }
 }

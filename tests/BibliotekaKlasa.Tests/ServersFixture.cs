@@ -41,8 +41,7 @@ namespace BibliotekaKlasa.Tests
                 }
             }
             if (TdsPort == 0) throw new InvalidOperationException("stubs/Servers did not start");
-            proces.OutputDataReceived += (s, e) => { };
-            proces.BeginOutputReadLine();
+            new System.Threading.Thread(() => { while (proces.StandardOutput.ReadLine() != null) { } }) { IsBackground = true }.Start();
 
             Environment.SetEnvironmentVariable("BIBLIOTEKA_SQL_SERVER", "127.0.0.1," + TdsPort);
             Albeno.Init.AktivanKorisnik.ID = 1;
