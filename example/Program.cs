@@ -23,9 +23,10 @@ namespace Example
             AktivanJezik.ID = 1;
             AktivnaGodina.ID = 1;
             AktivnaGodina.BrojGodine = DateTime.Today.Year;
+            AktivanKorisnik.Prava.Add(509); // calendar notifications
 
             Application.EnableVisualStyles();
-            var forma = new Form { Text = "BibliotekaKlasa - primer", Width = 800, Height = 500 };
+            var forma = new Albeno.Forme.BaznaFormaApstract { Text = "BibliotekaKlasa - primer", Width = 800, Height = 500 };
 
             var artikli = new DataTable("Artikli");
             artikli.Columns.Add("Sifra", typeof(int));
@@ -40,6 +41,28 @@ namespace Example
             var vrsta = new ComboBox { Dock = DockStyle.Top, DropDownStyle = ComboBoxStyle.DropDownList };
             forma.Controls.Add(grid);
             forma.Controls.Add(vrsta);
+
+            // Please-wait overlay: the button runs a procedure behind it with progress from the server.
+            var cekaj = new EpH_MolimSacekajte_BGW { XTip = EpH_MessageBoxTip.ProgressSpinner };
+            var obradi = new Button { Text = "Obradi stavke", Dock = DockStyle.Bottom };
+            forma.Controls.Add(cekaj);
+            forma.Controls.Add(obradi);
+            ((System.ComponentModel.ISupportInitialize)cekaj).EndInit();
+            cekaj.EpDoWorkEvent += (s, e) =>
+            {
+                e.XNazivProcedure = "sp_ObradiStavkeSaNapretkom";
+                e.XParametriProcedure = new object[,] { { "@broj", 40 }, { "@kasnjenje_ms", 100 } };
+            };
+            cekaj.EpRunWorkerCompletedEvent += (s, e) =>
+            {
+                cekaj.Visible = false;
+                obradi.Text = "Obradi stavke (obradjeno: " + (e.XDATA_SET != null && e.XDATA_SET.Tables.Count > 0 ? e.XDATA_SET.Tables[0].Rows.Count : 0) + ")";
+            };
+            obradi.Click += (s, e) => { cekaj.Left = (forma.ClientSize.Width - cekaj.Width) / 2; cekaj.Top = (forma.ClientSize.Height - cekaj.Height) / 2; cekaj.Visible = true; };
+
+            // Calendar notifier on the main form (daily check, then polling with toasts).
+            var notifikator = new EpH_KalendarNotifikator { MainForm = forma };
+            ((System.ComponentModel.ISupportInitialize)notifikator).EndInit();
             forma.Load += (s, e) =>
             {
                 EpH_EnumComboHelper.EpH_FillComboFromEnum<EpH_EventVrstaZadatka>(vrsta);

@@ -1,2 +1,5 @@
 -- Sample data of the example: static item configuration ({http} is the HTTP stand-ins' address).
 INSERT INTO StaticneStavkeKonfiguracija (id, fk_StaticneStavke, parametar1, sifra_preduzeca) VALUES (1, 9378, N'0700~^2000', NULL);
+-- Calendar notifications every minute; one task event of the example user later today.
+INSERT INTO StaticneStavkeKonfiguracija (id, fk_StaticneStavke, parametar1, sifra_preduzeca) VALUES (2, 9370, N'1', NULL);
+INSERT INTO ZadatakEvent (id, kor_id, NazivEventa, Start, [End]) VALUES (1, 1, N'Prijem robe', datetime('now', 'localtime', '+1 hour'), datetime('now', 'localtime', '+2 hours'));

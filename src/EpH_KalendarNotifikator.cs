@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Data;
 using System.Diagnostics;
 using Albeno;
-using StampeDokumenata;
 using Albeno.Systems;
 using Albeno.Factory;
 using Albeno.PoslovneKlase;

@@ -9,7 +9,6 @@ using System.Diagnostics;
 using Albeno.Forme;
 using Albeno.Windows.Controls;
 using Albeno.Windows.Controls.HubieDialogs;
-using Albeno.Windows.Controls.EpExtendedControls;
 
 namespace BibliotekaKlasa
 {

@@ -30,7 +30,7 @@ namespace BibliotekaKlasa
         /// <summary>
         /// Uključuje ili isključuje dvostruko baferovanje kontrole (zaštićeno svojstvo DoubleBuffered).
         /// </summary>
-        public static void EpH_SetDoubleBuffered(this Control kontrola, bool ukljuci)
+        public static void EpH_SetDoubleBuffered(this Control kontrola, bool ukljuci = true)
         {
             PropertyInfo pi = typeof(Control).GetProperty("DoubleBuffered", BindingFlags.Instance | BindingFlags.NonPublic);
             pi.SetValue(kontrola, ukljuci, null);

@@ -2,6 +2,7 @@
 // (EpAplUtilities): version info, event log, machine data, colour theme, B2B helper.
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 
 namespace Albeno.CrossSectionLink
 {
@@ -44,9 +45,17 @@ namespace Albeno.Systems.Configurations
         {
             public Albeno.Systems.Enums.EpColorStyle Stil { get; private set; }
 
+            public Color Text { get; private set; }
+            public Color Border { get; private set; }
+            public Color BorderInner { get; private set; }
+
             public EpColorTablePicker(Albeno.Systems.Enums.EpColorStyle stil)
             {
                 Stil = stil;
+                bool tamna = stil == Albeno.Systems.Enums.EpColorStyle.Dark;
+                Text = tamna ? Color.FromArgb(230, 230, 230) : Color.FromArgb(59, 59, 59);
+                Border = tamna ? Color.FromArgb(90, 90, 90) : Color.FromArgb(128, 137, 145);
+                BorderInner = tamna ? Color.FromArgb(60, 60, 60) : Color.FromArgb(220, 223, 226);
             }
         }
     }

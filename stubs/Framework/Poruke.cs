@@ -19,6 +19,16 @@ namespace Albeno.Windows.Controls.HubieDialogs
         public static void PrikaziGresku(string tekst) { Zapisi("GRESKA", tekst); }
 
         public static void PrikaziInfoPoruku(string tekst) { Zapisi("INFO", tekst); }
+
+        /// <summary>
+        /// Yes/no question: the answer comes from the setting PITANJE_ODGOVOR ("Yes" or "No", default "No").
+        /// </summary>
+        public static System.Windows.Forms.DialogResult PrikaziDialogPitanjeDaNe(string tekst)
+        {
+            Zapisi("PITANJE", tekst);
+            return string.Equals(Albeno.Systems.Configurations.AppSettingsHelper.Podesavanje("PITANJE_ODGOVOR", "No"), "Yes", StringComparison.OrdinalIgnoreCase)
+                ? System.Windows.Forms.DialogResult.Yes : System.Windows.Forms.DialogResult.No;
+        }
     }
 }
 

@@ -9,6 +9,11 @@ namespace Albeno.Init
         public static AktivanKorisnik GetAktivniKorisnik { get; set; } = new AktivanKorisnik();
 
         public int Id { get { return ID; } }
+
+        /// <summary>Rights of the active user (the host loads them at login).</summary>
+        public static System.Collections.Generic.HashSet<int> Prava { get; } = new System.Collections.Generic.HashSet<int>();
+
+        public bool ImaPravo(int pravo) { return Prava.Contains(pravo); }
     }
 
     public class AktivnoPreduzece

@@ -16,3 +16,31 @@ CREATE TABLE IF NOT EXISTS ObradjeneStavke (
     id         INTEGER,
     obradjeno  DATETIME
 );
+
+-- Planner: task specifications, their events in users' calendars, and the extra data of a task
+-- (sp_ProveraDaLiImaNestoZakazano_ZadatakEvent, sp_GetDodatniPodaciZadatak_Tabela).
+-- tip / deo are EpH_EventVrstaZadatka values (1 = requisition by proposal; 101 supplier, 102 warehouse).
+CREATE TABLE IF NOT EXISTS ZadatakSpecifikacija (
+    id              INTEGER PRIMARY KEY,
+    tip             INTEGER NOT NULL,
+    sifra_preduzeca INTEGER
+);
+CREATE TABLE IF NOT EXISTS ZadatakEvent (
+    id                    INTEGER PRIMARY KEY,
+    fk_ZadatakSpecifikacija INTEGER,
+    kor_id                INTEGER NOT NULL,
+    sifra_preduzeca       INTEGER,
+    NazivEventa           NVARCHAR(200),
+    Start                 DATETIME NOT NULL,
+    [End]                 DATETIME NOT NULL,
+    Zavrsen               BIT DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS ZadatakDodatniPodatak (
+    fk_ZadatakSpecifikacija INTEGER NOT NULL,
+    deo                   INTEGER NOT NULL,
+    fk                    INTEGER,
+    sifra                 NVARCHAR(50),
+    naziv                 NVARCHAR(200),
+    fk_st_22              INTEGER,
+    naziv_fk_st_22        NVARCHAR(200)
+);
