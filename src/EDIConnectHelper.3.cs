@@ -6,25 +6,14 @@ using System.Collections.Generic;
 using Albeno;
 using Albeno.Systems;
 using Albeno.Systems.Configurations;
-using CrystalDecisions.CrystalReports.Engine;
 using Albeno.Windows.Controls;
 using Albeno.Windows.Controls.HubieDialogs;
 using StampeDokumenata;
-using com.zalnorix.est.hubie;
 using EpH_RacunQRScraper;
 using RestSharp;
 using System.Net;
-using Albeno.Windows.Controls.EpTasks;
 using System.Web;
-using static BibliotekaKlasa.Helper.Constants;
-using BibliotekaKlasa.Podrska;
-using BibliotekaKlasa.Model.EDIConnect;
-using BibliotekaKlasa.Izvestaji;
 using BibliotekaKlasa;
-using BibliotekaKlasa.Kontroleri;
-using BibliotekaKlasa.Obajve;
-using BibliotekaKlasa.Helper;
-using BibliotekaKlasa.EDIConnect;
 
 namespace BibliotekaKlasa
 {

@@ -6,10 +6,8 @@ using Newtonsoft.Json;
 using StampeDokumenata.Opste;
 using EpH_RacunQRScraper;
 using System.Collections.Generic;
-using BibliotekaKlasa.Fiscal.Metode;
 using System.Threading;
 using Albeno;
-using Albeno.EF.Fiskalizacija;
 using Albeno.Windows.Controls;
 
 namespace BibliotekaKlasa

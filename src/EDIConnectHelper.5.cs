@@ -4,16 +4,10 @@ namespace BibliotekaKlasa
     using System.Net;
     using Europos;
     using Europos.Init;
-    using Europos.Kontroleri.Ppmu;
-    using Europos.Poslovne;
-    using Europos.Poslovne.Klase;
     using Europos.Windows.Controls.HubieDialogs;
-    using Housekeeping.Kontroleri;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using RestSharp;
-    using static BibliotekaKlasa.ApisFunction;
-    using static Europos.V_Jezgro;
 
     public sealed partial class EDIConnectHelper
     {

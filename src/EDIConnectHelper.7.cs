@@ -13,8 +13,6 @@ using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using Ionic.Zlib;
 using System.Linq;
-using Gel.EpRacuni;
-using Gel.EpRacuni.Filters;
 using System.Security.Cryptography.X509Certificates;
 
 namespace BibliotekaKlasa

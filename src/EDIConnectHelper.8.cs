@@ -1,4 +1,3 @@
-using Bat;
 using Albeno.Init;
 using Albeno.PoslovneKlase;
 using Albeno.Windows.Controls;
@@ -10,14 +9,6 @@ using System;
 using System.Data;
 using System.IO.Compression;
 using System.Net;
-using data = StampeDokumenata.Opste.GetPodatak;
-using lex = StampeDokumenata.Opste.GetLexema;
-using lexName = StampeDokumenata.Opste.GetLexemaName;
-using puruku = StampeDokumenata.Opste.GetPoruka;
-using uri = StampeDokumenata.Opste.GetURL_Parameter;
-using upoz = StampeDokumenata.Opste.GetURL_Upozorenje;
-using zav = StampeDokumenata.Opste.JedinstvenRacun.GetZavisniPodaci;
-using stavke = StampeDokumenata.Opste.JedinstvenRacun.GetStavkeRacuna;
 
 namespace BibliotekaKlasa
 {

@@ -1,36 +1,15 @@
 namespace BibliotekaKlasa
 {
-    using Europos.DomenskiModel;
-    using Europos.DomenskiServis;
     using Europos.Init;
-    using Europos.Kontroleri;
-    using Europos.Mini.EhfaktPrezentacionaLogika;
-    using Europos.PropertyGridHelpers;
-    using Europos.ServisnaKlasa;
-    using Europos.Systems.Configurations;
-    using Europos.System.CSS_extensions;
     using Europos.Windows.Controls.HubieDialogs;
-    using mod = Europos.Windows.Controls.HubieDialogs.PorukaDlg;
-    using gr = Europos.Windows.Controls.HubieDialogs.GreskaDlg;
 
     using System;
     using System.Collections.Generic;
     using System.Windows.Forms;
-    using Europos.ServisnaKlasa.BL;
-    using DM = Europos.DomenskiModel;
-    using Europos.Analiza.Grafikoni;
-    using Europos.Analiza.Izvestaji;
-    using Europos.Analiza.SpecGeneratoriDataSetova;
-    using Europos.Windows.Controls;
-    using Europos.Kontroleri.Razno;
-    using Europos.ClientServer.Sockovi;
-    using BibliotekaKlasa.ReportiranjeCRM;
     using System.Resources;
     using System.Data.SqlClient;
     using System.Data;
     using System.Xml.Serialization;
-    using Europos.ClientServerSocket.Knjigovodstvo;
-    using Microsoft.Office.Interop.Word;
     using RestSharp;
     using System.Net;
     using Newtonsoft.Json;

@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Windows.Forms;
-using Europos.BazniObjekti;
 using Europos;
 namespace BibliotekaKlasa
 {
