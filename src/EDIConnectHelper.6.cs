@@ -40,12 +40,12 @@ namespace BibliotekaKlasa
 
 
 
-            // When the status refresh returns true, the document goes to OtkaziFakturuEF and none
-            // of the checks below run. That overload gets neither error nor the raising mode, so
-            // error stays empty.
+            // When the status refresh returns true, the storno is redone through the overload that
+            // reloads the document by id and none of the checks below run. That overload gets
+            // neither error nor the raising mode, so error stays empty.
             if (this.OsvezavanjeEDIStatusa(podaci.fk_dokument.Value, podaci.pk_guid, podaci.fk_st_666.Value, podaci.fk_st_667.Value, podaci.fk_st_706 ?? 7592))
             {
-                return this.OtkaziFakturuEF(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_706 ?? 7592);
+                return this.StornirajFakturuEF(storno_broj, podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_706 ?? 7592);
             }
 
             if (!podaci.storno.HasValue || podaci.storno.Value == StornoStatus.NijeStorno) // ako nije storniran izlazi
@@ -457,7 +457,7 @@ namespace BibliotekaKlasa
 
             if (this.OsvezavanjeEDIStatusa(podaci.fk_dokument.Value, podaci.pk_guid, podaci.fk_st_666.Value, podaci.fk_st_667.Value, podaci.fk_st_706 ?? 7592))
             {
-                return this.OtkaziFakturuEF(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_706 ?? 7592);
+                return this.PonistiFakturuEF(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_706 ?? 7592);
             }
 
             if (!podaci.storno.HasValue || podaci.storno.Value == StornoStatus.NijeStorno) // ako nije storniran izlazi
@@ -638,7 +638,7 @@ namespace BibliotekaKlasa
             DataTable dt5 = Class1.zzGetTabela5();
 
              DataRow dr5;
-             foreach (EpH_eDokument_Fajl Fajl in fajlovi)
+             foreach (EpH_eDokument_Fajl Fajl in fajlovi ?? new List<EpH_eDokument_Fajl>())
              {
                  dr5 = dt5.NewRow();
                 dr5["t5_nvarchar0"] = Fajl.Broj;

@@ -558,7 +558,7 @@ namespace BibliotekaKlasa
         /// <param name="greska">Pri uspehu prazno, u protivnom poruka o grešci</param>
         /// <param name="fk_st_706">706</param>
         /// <param name="podatak">podatak koji se salje</param>
-        public void ZapocniKomunikaciju(long Fk_id, int fk_st_666, int fk_st_667, string Status,  Guid? fk_guid, ref string greska, int fk_st_706, string podatak)
+        public void ZapocniKomunikaciju(long Fk_id, int fk_st_666, int fk_st_667, string Status,  Guid? fk_guid, ref string greska, int fk_st_706, string podatak = "")
         {
             // Runs the procedure on the local database.
             ZapocniKomunikaciju(Fk_id, fk_st_666, fk_st_667, Status, fk_guid, ref greska, fk_st_706, podatak, false);
@@ -669,7 +669,7 @@ namespace BibliotekaKlasa
         /// <param name="fk_st_706"></param>
         /// <param name="podatak"></param>
         /// <returns></returns>
-        public bool AzurirajEDIStatus(long fk_id, int fk_st_666, int fk_st_667, string Status, DateTime VremeRazmene, long? fk_header, string error, int fk_st_706, string podatak)
+        public bool AzurirajEDIStatus(long fk_id, int fk_st_666, int fk_st_667, string Status, DateTime VremeRazmene, long? fk_header, string error, int fk_st_706, string podatak = "")
         {
             // Updates through the local database.
             return AzurirajEDIStatus(fk_id, fk_st_666, fk_st_667, Status, VremeRazmene, fk_header, error, fk_st_706, podatak, false);

@@ -58,7 +58,7 @@ namespace BibliotekaKlasa
         {
             get
             {
-                return _fk_statusEDI != null && _fk_Obavestenje.Value > 0;
+                return _fk_statusEDI != null && _fk_statusEDI.Value > 0;
             }
         }
         public long fk_racun

@@ -1,6 +1,7 @@
 // Stand-in of the host framework's settings (Albeno.Systems.Configurations): connection strings
 // are built from settings (environment variable BIBLIOTEKA_<KEY>, else appSettings <KEY> of the
 // host's .config; SQL_SERVER holds "host,port"), never from a fixed address.
+// Europos.Systems.Configurations.AppSettingsHelper is the same class under the other name.
 using System;
 using System.Configuration;
 
@@ -11,8 +12,10 @@ namespace Albeno.Systems.Enums
 
 namespace Albeno.Systems.Configurations
 {
-    public static class AppSettingsHelper
+    public class AppSettingsHelper
     {
+        protected AppSettingsHelper() { }
+
         public static Albeno.Systems.Enums.EpColorStyle ApplicationVisualStyle { get; set; }
 
         public static string Podesavanje(string kljuc, string podrazumevano)
@@ -33,5 +36,13 @@ namespace Albeno.Systems.Configurations
         {
             get { return FormirajKonekcioniStringZaBazu(Podesavanje("SQL_DATABASE", "Hubie")); }
         }
+    }
+}
+
+namespace Europos.Systems.Configurations
+{
+    public class AppSettingsHelper : Albeno.Systems.Configurations.AppSettingsHelper
+    {
+        protected AppSettingsHelper() { }
     }
 }

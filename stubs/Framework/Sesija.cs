@@ -1,5 +1,6 @@
 // Stand-in of the host framework's session (Albeno.Init): the host sets the active user,
-// company, language and year after login; the library only reads them.
+// company, language and year after login; the library only reads them. Europos.Init names the same
+// classes (derived, so the static members are shared).
 namespace Albeno.Init
 {
     public class AktivanKorisnik
@@ -9,6 +10,9 @@ namespace Albeno.Init
         public static AktivanKorisnik GetAktivniKorisnik { get; set; } = new AktivanKorisnik();
 
         public int Id { get { return ID; } }
+
+        /// <summary>The business partner of the active user's company (address, tax number).</summary>
+        public Albeno.PoslovneKlase.Partneri.PoslovniPartner AktivanPoslovniPartner { get; set; } = new Albeno.PoslovneKlase.Partneri.PoslovniPartner();
 
         /// <summary>Rights of the active user (the host loads them at login).</summary>
         public static System.Collections.Generic.HashSet<int> Prava { get; } = new System.Collections.Generic.HashSet<int>();
@@ -32,5 +36,43 @@ namespace Albeno.Init
     {
         public static int ID { get; set; }
         public static int BrojGodine { get; set; }
+    }
+}
+
+namespace Europos.Init
+{
+    public class AktivanKorisnik : Albeno.Init.AktivanKorisnik { }
+
+    public class AktivnoPreduzece : Albeno.Init.AktivnoPreduzece { }
+
+    public class AktivanJezik : Albeno.Init.AktivanJezik { }
+
+    public class AktivnaGodina : Albeno.Init.AktivnaGodina { }
+}
+
+namespace Albeno.PoslovneKlase.Partneri
+{
+    /// <summary>A business partner: tax number (PIB) and address.</summary>
+    public class PoslovniPartner
+    {
+        public string PoreskiBroj { get; set; } = "";
+        public Adresa Adresa { get; set; } = new Adresa();
+    }
+
+    public class Adresa
+    {
+        public string UlicaIBroj { get; set; } = "";
+        public Grad Grad { get; set; } = new Grad();
+    }
+
+    public class Grad
+    {
+        public Naziv Naziv { get; set; } = new Naziv();
+    }
+
+    /// <summary>A name in its original form (and translations the host keeps).</summary>
+    public class Naziv
+    {
+        public string Originalni { get; set; } = "";
     }
 }

@@ -1,0 +1,1 @@
+global using TipDizanjaGreske = Europos.Fiscal.Common.TipDizanjaGreske;
