@@ -962,6 +962,7 @@ namespace BibliotekaKlasa
         {
             //poziv sa ulaznim parametrima
             XProcedureName = nazivProcedure;
+            XCheckReturnValue = imaReturnValue;
             try
             {
                 // For an n×2 array, Length is n*2, so this gives the row count. Thirteen

@@ -44,3 +44,202 @@ CREATE TABLE IF NOT EXISTS ZadatakDodatniPodatak (
     fk_st_22              INTEGER,
     naziv_fk_st_22        NVARCHAR(200)
 );
+
+-- E-invoicing (EDI): the documents the client sends, with their partners, items and print
+-- attachments; the company's own data; EDI connections per provider (fk_st_706).
+-- Dokument.fk_storniran: on a reversing (storno) document, the id of the original it reverses.
+CREATE TABLE IF NOT EXISTS Preduzece (
+    sifra        INTEGER PRIMARY KEY,
+    naziv        NVARCHAR(200),
+    pib          NVARCHAR(20),
+    maticni_broj NVARCHAR(20),
+    adresa       NVARCHAR(200),
+    mesto        NVARCHAR(100),
+    racun        NVARCHAR(50)
+);
+CREATE TABLE IF NOT EXISTS Partner (
+    id           INTEGER PRIMARY KEY,
+    naziv        NVARCHAR(200),
+    pib          NVARCHAR(20),
+    maticni_broj NVARCHAR(20),
+    adresa       NVARCHAR(200),
+    mesto        NVARCHAR(100),
+    jbkjs        NVARCHAR(20)
+);
+CREATE TABLE IF NOT EXISTS Dokument (
+    id              INTEGER PRIMARY KEY,
+    fk_st_666       INTEGER NOT NULL,
+    sifra_preduzeca INTEGER,
+    broj            NVARCHAR(50),
+    datum           DATETIME,
+    fk_partner      INTEGER,
+    guid            UNIQUEIDENTIFIER,
+    fk_tip          INTEGER,
+    naziv_tip       NVARCHAR(100),
+    fk_st_707       INTEGER,
+    fk_orgJed       INTEGER,
+    zaEvidenciju    NVARCHAR(10),
+    fk_storniran    INTEGER,
+    komentar_storno NVARCHAR(500),
+    napomena        NVARCHAR(500)
+);
+CREATE TABLE IF NOT EXISTS DokumentStavka (
+    fk_dokument INTEGER NOT NULL,
+    rb          INTEGER,
+    naziv       NVARCHAR(200),
+    jm          NVARCHAR(10),
+    kolicina    DECIMAL(18,3),
+    cena        DECIMAL(18,2),
+    rabat       DECIMAL(18,2) DEFAULT 0,
+    pdv_stopa   DECIMAL(5,2)
+);
+CREATE TABLE IF NOT EXISTS DokumentPrilog (
+    guid        UNIQUEIDENTIFIER,
+    fk_dokument INTEGER,
+    fk_st_666   INTEGER,
+    naziv       NVARCHAR(200),
+    mime        NVARCHAR(100),
+    sadrzaj     NVARCHAR(4000),
+    vreme       DATETIME DEFAULT CURRENT_TIMESTAMP
+);
+CREATE TABLE IF NOT EXISTS EDIKonekcija (
+    id              INTEGER PRIMARY KEY,
+    fk_st_706       INTEGER NOT NULL,
+    sifra_preduzeca INTEGER
+);
+-- EDI state of a document (fk_id, fk_st_666 kind, fk_st_667 direction 6120 out / 6121 in):
+-- exchange status, foreign (SEF) status, header on the EDI service, last error; u_toku = 1 while
+-- a communication is started (sp_ZapocniKomunikacijuEDI) and not yet recorded.
+CREATE TABLE IF NOT EXISTS EDIDokument (
+    id              INTEGER PRIMARY KEY,
+    fk_id           INTEGER NOT NULL,
+    fk_st_666       INTEGER NOT NULL,
+    fk_st_667       INTEGER NOT NULL,
+    fk_st_706       INTEGER,
+    guid            UNIQUEIDENTIFIER,
+    fk_Konekcija    INTEGER,
+    status          NVARCHAR(50),
+    fk_stranistatus INTEGER,
+    fk_header       INTEGER,
+    VremeRazmene    DATETIME,
+    error           NVARCHAR(4000),
+    Code            INTEGER,
+    JSON_Zahteva    NVARCHAR(4000),
+    podatak         NVARCHAR(100),
+    fk_id_veza      INTEGER,
+    u_toku          BIT DEFAULT 0,
+    kor_id          INTEGER
+);
+CREATE TABLE IF NOT EXISTS EDILog (
+    id               INTEGER PRIMARY KEY,
+    Tabela           NVARCHAR(50),
+    fk_GUID          UNIQUEIDENTIFIER,
+    ID               INTEGER,
+    Analitika        INTEGER,
+    DodatnaAnalitika INTEGER,
+    Aktivnost        NVARCHAR(200),
+    Opis             NVARCHAR(4000),
+    DodatniPodatak   NVARCHAR(50),
+    DodatniPodatak1  NVARCHAR(100),
+    DodatniPodatak2  NVARCHAR(100),
+    kor_id           INTEGER,
+    vreme            DATETIME DEFAULT CURRENT_TIMESTAMP
+);
+CREATE TABLE IF NOT EXISTS EDIDodatniPodaci (
+    fk_id        INTEGER NOT NULL,
+    fk_st_666    INTEGER NOT NULL,
+    ugovor       NVARCHAR(100),
+    narudzbenica NVARCHAR(100),
+    IdeNaCRF     BIT
+);
+-- VAT records: summary records (fk_st_666 8448) and EPP records (8846), with their lines.
+CREATE TABLE IF NOT EXISTS Evidencija (
+    id                  INTEGER PRIMARY KEY,
+    fk_st_666           INTEGER NOT NULL,
+    broj                NVARCHAR(50),
+    period_od           DATETIME,
+    period_do           DATETIME,
+    osnovica            DECIMAL(18,2),
+    pdv                 DECIMAL(18,2),
+    osnovica_bez_naknade DECIMAL(18,2) DEFAULT 0,
+    avans               DECIMAL(18,2) DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS EvidencijaStavka (
+    fk_evidencija INTEGER NOT NULL,
+    rb            INTEGER,
+    opis          NVARCHAR(200),
+    osnovica      DECIMAL(18,2),
+    pdv           DECIMAL(18,2)
+);
+-- Other e-documents (fk_st_666 8919), among them the VAT notices about incoming invoices
+-- (fk_racun, fk_header_IN), and the incoming invoices that may get a notice.
+CREATE TABLE IF NOT EXISTS EDokumentOstalo (
+    id                   INTEGER PRIMARY KEY,
+    broj                 NVARCHAR(50),
+    naziv                NVARCHAR(200),
+    datum                DATETIME,
+    fk_partner           INTEGER,
+    fk_st_706            INTEGER,
+    fk_racun             INTEGER,
+    fk_header_IN         INTEGER,
+    Porez                DECIMAL(18,2),
+    Komentar             NVARCHAR(500),
+    Izvor                INTEGER,
+    Osnova               INTEGER,
+    TipIzvornogDokumenta INTEGER,
+    fk_st_666            INTEGER,
+    fk_st_645            INTEGER,
+    fk_id                INTEGER,
+    PeriodDatumOd        DATETIME,
+    PeriodDatumDo        DATETIME,
+    kor_id               INTEGER
+);
+CREATE TABLE IF NOT EXISTS UlaznaFaktura (
+    id              INTEGER PRIMARY KEY,
+    broj            NVARCHAR(50),
+    datum           DATETIME,
+    BrojEvidencije  INTEGER,
+    DatumEvidencije DATETIME,
+    fk_pg           INTEGER,
+    fk_partner      INTEGER,
+    fk_header_IN    INTEGER,
+    Porez           DECIMAL(18,2),
+    LikvidiranCeo   BIT DEFAULT 0,
+    LikvidiranTrans BIT DEFAULT 0,
+    TransCnt        INTEGER DEFAULT 0,
+    LikTransCnt     INTEGER DEFAULT 0
+);
+
+-- The EDI Connect service's own data (its "EDI database"), kept by the HTTP stand-in under /edi:
+-- the documents it was given (one header each, with the external id the tax system gave it and
+-- the document's status there) and its activities (requests executed later).
+CREATE TABLE IF NOT EXISTS EDI_Header (
+    header_id        INTEGER PRIMARY KEY,
+    id_ext           NVARCHAR(50),
+    vrsta            NVARCHAR(20),
+    fk_dokument      INTEGER,
+    fk_st_666        INTEGER,
+    guid             NVARCHAR(36),
+    connection_id    INTEGER,
+    broj             NVARCHAR(50),
+    status           NVARCHAR(20),
+    storno_broj      NVARCHAR(50),
+    komentar         NVARCHAR(500),
+    verzija          NVARCHAR(10),
+    sadrzaj          NVARCHAR(4000),
+    kor_id           INTEGER,
+    vreme            DATETIME,
+    osvezeno         DATETIME,
+    broj_osvezavanja INTEGER DEFAULT 0
+);
+CREATE TABLE IF NOT EXISTS EDI_Aktivnost (
+    id            INTEGER PRIMARY KEY,
+    tip           NVARCHAR(50),
+    header_id     INTEGER,
+    connection_id INTEGER,
+    podatak       NVARCHAR(4000),
+    status        NVARCHAR(20),
+    kor_id        INTEGER,
+    vreme         DATETIME,
+    zavrseno      DATETIME
+);

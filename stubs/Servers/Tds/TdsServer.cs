@@ -28,10 +28,11 @@ public sealed class TdsServer
     }
 }
 
-/// <summary>One client connection: its own SQLite connection and transaction.</summary>
-public sealed class TdsConnection(TcpClient client)
+/// <summary>One client connection: its own SQLite connection and transaction. Without a client
+/// (InProcess) the response goes to the given stream.</summary>
+public sealed class TdsConnection(TcpClient? client, Stream? output = null)
 {
-    readonly Stream net = client.GetStream();
+    readonly Stream net = output ?? client!.GetStream();
     readonly object writeLock = new();
     int packetSize = 4096, packetId;
     volatile bool attentionAcked;
