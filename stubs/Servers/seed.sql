@@ -131,7 +131,7 @@ CREATE TABLE IF NOT EXISTS EDIDokument (
     kor_id          INTEGER
 );
 CREATE TABLE IF NOT EXISTS EDILog (
-    id               INTEGER PRIMARY KEY,
+    rb               INTEGER PRIMARY KEY,
     Tabela           NVARCHAR(50),
     fk_GUID          UNIQUEIDENTIFIER,
     ID               INTEGER,

@@ -81,7 +81,7 @@ public static class EDI
                     d.guid AS pk_guid,
                     IFNULL(e.fk_Konekcija, (SELECT k.id FROM EDIKonekcija k WHERE k.fk_st_706 = IFNULL(e.fk_st_706, @fk_st_706)
                         AND (k.sifra_preduzeca IS NULL OR k.sifra_preduzeca = @sifra_preduzeca) ORDER BY k.id LIMIT 1)) AS fk_Konekcija,
-                    CASE WHEN d.fk_storniran IS NOT NULL THEN IFNULL(e.status, eo.status) ELSE e.status END AS status_ext,
+                    CASE WHEN d.fk_storniran IS NOT NULL THEN IFNULL(eo.status, e.status) ELSE e.status END AS status_ext,
                     h.id_ext AS IDext, e.fk_header, {StornoSql} AS storno,
                     d.fk_storniran AS fk_dokument_storniran, s.id AS fk_dokument_stornirajuci,
                     ho.id_ext AS IDext_izvorni, eo.fk_header AS fk_header_izvorni,
