@@ -27,12 +27,13 @@ namespace BibliotekaKlasa.Tests
             this.srv = srv;
             if (!pripremljeno)
             {
-                srv.Sql("INSERT INTO StaticneStavkeKonfiguracija (id, fk_StaticneStavke, parametar1, sifra_preduzeca) VALUES (7001, 8013, N'" + srv.HttpUrl + "/edi', NULL), (7002, 1736, N'688', NULL);"
+                srv.Sql("INSERT INTO StaticneStavkeKonfiguracija (id, fk_StaticneStavke, parametar1, sifra_preduzeca) VALUES (7002, 1736, N'688', NULL);"
                     + "INSERT INTO Preduzece (sifra, naziv, pib, maticni_broj, adresa, mesto, racun) VALUES (1, N'Preduzeće d.o.o.', N'100000001', N'20000001', N'Glavna 1', N'Beograd', N'160-1-11');"
                     + "INSERT INTO Partner (id, naziv, pib, maticni_broj, adresa, mesto) VALUES (1, N'Kupac d.o.o.', N'100000002', N'20000002', N'Druga 2', N'Novi Sad'), (2, N'Bez PIB-a', N'', N'', N'Treća 3', N'Niš');"
                     + "INSERT INTO EDIKonekcija (id, fk_st_706, sifra_preduzeca) VALUES (1, 7592, 1), (2, 9233, 1);");
                 pripremljeno = true;
             }
+            // The address of configuration 8013, set as the host does when it changes.
             api.SetujPutanjuAPI(srv.HttpUrl + "/edi");
         }
 
