@@ -30,8 +30,9 @@ public static class Rpc
         }
     }
 
-    /// <summary>Runs one procedure and writes its tokens, ending with DONEPROC.</summary>
-    public static void Call(TdsConnection cn, Resp resp, string name, List<RpcParam> ps, CancellationToken ct, bool more)
+    /// <summary>Runs one procedure and writes its tokens, ending with DONEPROC; returns its context
+    /// (null for an unknown procedure).</summary>
+    public static ProcContext? Call(TdsConnection cn, Resp resp, string name, List<RpcParam> ps, CancellationToken ct, bool more)
     {
         string key = Procs.Key(name);
         var proc = key.ToLowerInvariant() switch
@@ -78,5 +79,6 @@ public static class Rpc
             }
         }
         resp.Done(0xFE, (failed ? 2 : 0) | (more ? 1 : 0), 0xE0, 0);
+        return c;
     }
 }

@@ -40,6 +40,7 @@ public static class Store
         byte or short or int => Convert.ToInt64(v, CultureInfo.InvariantCulture),
         float f => (double)f,
         char ch => ch.ToString(),
+        byte[] => v,
         System.Collections.IList => throw new ProcError("A table-valued parameter cannot be used as a scalar value."),
         _ => v
     };

@@ -28,10 +28,11 @@ public sealed class TdsServer
     }
 }
 
-/// <summary>One client connection: its own SQLite connection and transaction.</summary>
-public sealed class TdsConnection(TcpClient client)
+/// <summary>One client connection: its own SQLite connection and transaction. Without a client
+/// (Local) it serves in-process calls and sends nothing.</summary>
+public sealed class TdsConnection(TcpClient? client)
 {
-    readonly Stream net = client.GetStream();
+    readonly Stream? net = client?.GetStream();
     readonly object writeLock = new();
     int packetSize = 4096, packetId;
     volatile bool attentionAcked;
@@ -44,13 +45,15 @@ public sealed class TdsConnection(TcpClient client)
     public bool NoCount;
     public string Database = "master";
 
+    public static TdsConnection Local() => new(null) { Db = Store.Open(), Database = "Hubie" };
+
     public async Task Run()
     {
         Task? current = null;
         CancellationTokenSource? cts = null;
         try
         {
-            client.NoDelay = true;
+            client!.NoDelay = true;
             while (true)
             {
                 var (type, status, data) = await ReadMessage();
@@ -87,7 +90,7 @@ public sealed class TdsConnection(TcpClient client)
             if (current != null) try { await current; } catch { }
             try { Tx?.Rollback(); } catch { }
             Db?.Dispose();
-            client.Dispose();
+            client!.Dispose();
         }
     }
 
@@ -98,10 +101,10 @@ public sealed class TdsConnection(TcpClient client)
         int type = -1, status = 0;
         while (true)
         {
-            try { await net.ReadExactlyAsync(head); } catch (EndOfStreamException) { return (-1, 0, []); }
+            try { await net!.ReadExactlyAsync(head); } catch (EndOfStreamException) { return (-1, 0, []); }
             int len = BinaryPrimitives.ReadUInt16BigEndian(head.AsSpan(2));
             var part = new byte[len - 8];
-            await net.ReadExactlyAsync(part);
+            await net!.ReadExactlyAsync(part);
             if (type < 0) { type = head[0]; status = head[1]; }
             body.Write(part);
             if ((head[1] & 1) != 0) return (type, status, body.ToArray());
@@ -110,6 +113,7 @@ public sealed class TdsConnection(TcpClient client)
 
     internal void Send(byte[] buf, int len, bool eom)
     {
+        if (net == null) return;
         lock (writeLock)
         {
             int off = 0, max = packetSize - 8;
@@ -247,9 +251,12 @@ public sealed class TdsConnection(TcpClient client)
     }
 }
 
-/// <summary>Response token stream. Flush() sends what is buffered at once (used for INFO messages).</summary>
+/// <summary>Response token stream. Flush() sends what is buffered at once (used for INFO messages).
+/// With Captured set (in-process calls) result sets and errors are also collected there.</summary>
 public sealed class Resp(TdsConnection conn) : W
 {
+    public LocalDb.Result? Captured;
+
     public Action Token(int token) { U8(token); return Len16(); }
     public void Done(int token, int status, int cmd, long count) { U8(token); U16(status); U16(cmd); I64(count); }
     public void EnvS(int type, string nv, string ov) { var e = Token(0xE3); U8(type); BStr(nv); BStr(ov); e(); }
@@ -258,6 +265,7 @@ public sealed class Resp(TdsConnection conn) : W
     public void Info(int number, int state, int cls, string text, string proc = "", int line = 1) => Message(0xAB, number, state, cls, text, proc, line);
     void Message(int tok, int number, int state, int cls, string text, string proc, int line)
     {
+        if (tok == 0xAA) Captured?.Errors.Add(text);
         var e = Token(tok); I32(number); U8(state); U8(cls); UsStr(text); BStr("TDSSTUB"); BStr(proc); I32(line); e();
     }
 
@@ -265,6 +273,7 @@ public sealed class Resp(TdsConnection conn) : W
     /// the caller writes the DONE/DONEINPROC with the row count.</summary>
     public void Result(IList<(string Name, SqlType Type)> cols, IEnumerable<object?[]> rows, CancellationToken ct)
     {
+        if (Captured != null) { var list = rows.ToList(); Captured.Tables.Add((cols.ToList(), list)); rows = list; }
         U8(0x81); U16(cols.Count);
         foreach (var (name, type) in cols) { I32(0); U16(0x0001); type.WriteInfo(this); BStr(name); }
         foreach (var row in rows)
