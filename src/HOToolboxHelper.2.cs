@@ -7,6 +7,7 @@ using System.Net;
 using System.Xml;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Formatting = Newtonsoft.Json.Formatting;
 using RestSharp;
 using Albeno.Dokumenti.ReferentneTabele.domen;
 using Albeno.Systems;

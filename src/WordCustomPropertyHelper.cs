@@ -194,8 +194,8 @@ namespace BibliotekaKlasa
 
         static void ModifyPageContentStream(PdfPage page, Dictionary<string, string> replacements)
         {
-            // Merges the page's content streams into one so each placeholder is searched in a
-            // single text.
+            // Merges the page's content streams into one new content, not yet on the page, so each
+            // placeholder is searched in a single text; the end puts it on the page in their place.
             PdfContent content = page.Contents.CreateSingleContent();
 
             // Pages without content are left as they are.
@@ -226,6 +226,9 @@ namespace BibliotekaKlasa
             }
 
             content.Stream.Value = (encoding.GetBytes(contentAsText));
+            page.Owner.Internals.AddObject(content);
+            page.Contents.Elements.Clear();
+            page.Contents.Elements.Add(content.Reference);
         }
 
         static string StringToHex(string text)
