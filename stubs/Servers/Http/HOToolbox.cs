@@ -58,7 +58,7 @@ public static class HOToolbox
             db.Sql("INSERT INTO AutomatikaPokretanja (EventName, vreme) VALUES (@n, GETDATE())", a);
             return Results.Ok();
         });
-        // Body: IzvrsenjeZadatakaParamDto; the task is queued (202).
+        // Body: IzvrsenjeZadatkaParamDto; the task is queued (202).
         api.MapPost("/Global/IzvrsiZadatak_Kalendar", async (HttpRequest rq) =>
         {
             var a = Args((JObject)await Json(rq));
