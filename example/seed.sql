@@ -3,3 +3,4 @@ INSERT INTO StaticneStavkeKonfiguracija (id, fk_StaticneStavke, parametar1, sifr
 -- Calendar notifications every minute; one task event of the example user later today.
 INSERT INTO StaticneStavkeKonfiguracija (id, fk_StaticneStavke, parametar1, sifra_preduzeca) VALUES (2, 9370, N'1', NULL);
 INSERT INTO ZadatakEvent (id, kor_id, NazivEventa, Start, [End]) VALUES (1, 1, N'Prijem robe', datetime('now', 'localtime', '+1 hour'), datetime('now', 'localtime', '+2 hours'));
+INSERT INTO StaticneStavkeKonfiguracija (id, fk_StaticneStavke, parametar1, sifra_preduzeca) VALUES (3, 8966, N'{http}/hotoolbox', NULL);
