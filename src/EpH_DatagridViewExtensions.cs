@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
-using Europos.Kontroleri;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 using Europos.Windows.Controls;
 using BibliotekaKlasa.Properties;
-using Europos.PoslovneKlase;
 using System.Collections.Generic;
 
 namespace BibliotekaKlasa
@@ -59,7 +57,7 @@ namespace BibliotekaKlasa
 					if (R.Contains(p)) {
                         string dataPropertyName = dgv.Rows[e.RowIndex].Cells[dataGridViewColumnName].OwningColumn.DataPropertyName;
                         ((DataView)dgv.DataSource)[e.RowIndex][dataPropertyName] = !checkValue;
-						((DataView)dgv.DataSource).Table.Rows[e.RowIndex].AcceptChanges();
+						((DataView)dgv.DataSource)[e.RowIndex].Row.AcceptChanges();
 						// The cell is repainted explicitly because the value was set on the data
 						// row, not through the cell.
 						dgv.InvalidateCell(dgv.Rows[e.RowIndex].Cells[dataGridViewColumnName]);

@@ -1,4 +1,3 @@
-using Albeno.PoslovneKlase;
 using System.Collections.Generic;
 using System.Linq;
 using System.Data;

@@ -1,4 +1,3 @@
-using Albeno.PoslovneKlase;
 using System;
 using System.Data;
 using System.Drawing;

@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using System.Collections.Generic;
-using Albeno.PoslovneKlase;
 
 namespace BibliotekaKlasa
 {

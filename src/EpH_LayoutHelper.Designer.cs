@@ -9,9 +9,6 @@ using System.Text;
 using System.Windows.Forms;
 using Europos.Forme;
 using Europos.Init;
-using Europos.Kontroleri;
-using Europos.Kontroleri.EpKontroleNewFormes;
-using Europos.Kontroleri.EpKontroleNewFormes.GridLayoutLite;
 using Europos.SistemskeOperacije;
 using Europos.Factory;
 

@@ -1,7 +1,9 @@
 // Stand-in of the host framework objects that the library creates when it starts
-// (EpAplUtilities): version info, event log, machine data, colour theme, B2B helper.
+// (EpAplUtilities): version info, event log, machine data, colour theme (light and dark colours
+// that the grid painters read), B2B helper.
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 
 namespace Albeno.CrossSectionLink
 {
@@ -47,7 +49,31 @@ namespace Albeno.Systems.Configurations
             public EpColorTablePicker(Albeno.Systems.Enums.EpColorStyle stil)
             {
                 Stil = stil;
+                bool tamna = stil == Albeno.Systems.Enums.EpColorStyle.Dark;
+                Text = tamna ? Color.FromArgb(230, 230, 230) : Color.FromArgb(30, 30, 30);
+                Background = tamna ? Color.FromArgb(45, 45, 48) : Color.FromArgb(250, 250, 250);
+                Border = tamna ? Color.FromArgb(90, 90, 96) : Color.FromArgb(160, 170, 180);
+                BorderInner = tamna ? Color.FromArgb(120, 120, 128) : Color.FromArgb(110, 120, 130);
+                GroupExpandedColor2 = tamna ? Color.FromArgb(150, 160, 175) : Color.FromArgb(70, 110, 160);
+                BandCollapsedBgColor1 = tamna ? Color.FromArgb(70, 70, 76) : Color.FromArgb(200, 215, 235);
+                BandCollapsedBgColor2 = tamna ? Color.FromArgb(58, 58, 64) : Color.FromArgb(180, 200, 225);
+                EpH_DGV_HeaderBackColor = tamna
+                    ? new[] { Color.FromArgb(75, 75, 82), Color.FromArgb(62, 62, 68), Color.FromArgb(50, 50, 55) }
+                    : new[] { Color.FromArgb(240, 244, 250), Color.FromArgb(222, 230, 242), Color.FromArgb(205, 216, 232) };
+                EpH_DGV_HeaderForeColor = tamna ? Color.FromArgb(235, 235, 235) : Color.FromArgb(25, 25, 25);
             }
+
+            // Theme colours that the library's painters read.
+            public Color Text { get; set; }
+            public Color Background { get; set; }
+            public Color Border { get; set; }
+            public Color BorderInner { get; set; }
+            public Color GroupExpandedColor2 { get; set; }
+            public Color BandCollapsedBgColor1 { get; set; }
+            public Color BandCollapsedBgColor2 { get; set; }
+            /// <summary>Three gradient colours of a grid's column headers.</summary>
+            public Color[] EpH_DGV_HeaderBackColor { get; set; }
+            public Color EpH_DGV_HeaderForeColor { get; set; }
         }
     }
 }

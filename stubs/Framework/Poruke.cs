@@ -1,12 +1,15 @@
 // Stand-in of the host's message dialogs (PorukaDlg) and message constants: each message is
-// recorded and printed, never shown in a blocking window.
+// recorded and printed, never shown in a blocking window. Europos.Windows.Controls.HubieDialogs.PorukaDlg
+// is the same class under the other name.
 using System;
 using System.Collections.Generic;
 
 namespace Albeno.Windows.Controls.HubieDialogs
 {
-    public static class PorukaDlg
+    public class PorukaDlg
     {
+        protected PorukaDlg() { }
+
         /// <summary>Every message shown, in order ("GRESKA: ..." or "INFO: ...").</summary>
         public static List<string> Poruke { get; } = new List<string>();
 
@@ -19,6 +22,14 @@ namespace Albeno.Windows.Controls.HubieDialogs
         public static void PrikaziGresku(string tekst) { Zapisi("GRESKA", tekst); }
 
         public static void PrikaziInfoPoruku(string tekst) { Zapisi("INFO", tekst); }
+    }
+}
+
+namespace Europos.Windows.Controls.HubieDialogs
+{
+    public class PorukaDlg : Albeno.Windows.Controls.HubieDialogs.PorukaDlg
+    {
+        protected PorukaDlg() { }
     }
 }
 

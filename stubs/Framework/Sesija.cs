@@ -1,5 +1,6 @@
 // Stand-in of the host framework's session (Albeno.Init): the host sets the active user,
-// company, language and year after login; the library only reads them.
+// company, language and year after login; the library only reads them. Europos.Init names the same
+// classes (derived, so the static members are shared).
 namespace Albeno.Init
 {
     public class AktivanKorisnik
@@ -28,4 +29,15 @@ namespace Albeno.Init
         public static int ID { get; set; }
         public static int BrojGodine { get; set; }
     }
+}
+
+namespace Europos.Init
+{
+    public class AktivanKorisnik : Albeno.Init.AktivanKorisnik { }
+
+    public class AktivnoPreduzece : Albeno.Init.AktivnoPreduzece { }
+
+    public class AktivanJezik : Albeno.Init.AktivanJezik { }
+
+    public class AktivnaGodina : Albeno.Init.AktivnaGodina { }
 }
