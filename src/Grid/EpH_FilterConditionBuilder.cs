@@ -4,6 +4,7 @@ using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml;
 
 namespace BibliotekaKlasa
 {
@@ -26,7 +27,7 @@ namespace BibliotekaKlasa
             if (dgv == null || gridState == null) return;
 
             PreuzmiFilterDomacina(dgv, gridState);
-            string korisnicki = KorisnickiFilter(gridState, null);
+            string korisnicki = KorisnickiFilter(EpH_DatagridViewExtensions.EpH_GetDataTableFromDataSource(dgv), gridState, null);
             Postavi(dgv, Spoji(gridState.DefaultFilterString, korisnicki), Sortiranje(dgv, gridState));
             gridState.LastUserFilterString = korisnicki;
         }
@@ -57,7 +58,7 @@ namespace BibliotekaKlasa
             HashSet<object> grupe = null;
             foreach (EpH_GridFilterState fs in gridState.ColumnFilters.Where(f => f != null && f.HasFilter))
             {
-                string uslov = UslovKolone(fs);
+                string uslov = UslovKolone(dt, fs);
                 if (uslov.Length == 0) continue;
                 bool detalj = md.XMASTER_DETAIL_COLUMNS_LIST != null && md.XMASTER_DETAIL_COLUMNS_LIST.EpH_IsDetailColumn(fs.Column);
                 HashSet<object> prosle = new HashSet<object>();
@@ -85,7 +86,7 @@ namespace BibliotekaKlasa
         public static string EpH_GetRowFilter(DataGridView dgv, EpH_DGV_State gridState, EpH_GridFilterState osim)
         {
             PreuzmiFilterDomacina(dgv, gridState);
-            return Spoji(gridState.DefaultFilterString, KorisnickiFilter(gridState, osim));
+            return Spoji(gridState.DefaultFilterString, KorisnickiFilter(EpH_DatagridViewExtensions.EpH_GetDataTableFromDataSource(dgv), gridState, osim));
         }
 
         /// <summary>
@@ -111,13 +112,15 @@ namespace BibliotekaKlasa
         }
 
         /// <summary>
-        /// Tekst vrednosti datuma/vremena kojim se vrednosti porede: prvih n znakova oblika
-        /// yyyy-MM-dd HH:mm:ss (10 = dan, 19 = sekunda); ostale vrednosti kao tekst.
+        /// Tekst vrednosti kojim se vrednosti porede, prvih n znakova: datum u obliku
+        /// yyyy-MM-dd HH:mm:ss (10 = dan, 19 = sekunda), vreme (TimeSpan) u ISO 8601 obliku kao u
+        /// tekstualnoj koloni EpH_ISO_ (npr. PT9H30M), ostalo kao tekst.
         /// </summary>
         public static string EpH_GetTekstVrednosti(object vrednost, int n)
         {
             if (vrednost == null || vrednost == DBNull.Value) return "";
             string t = vrednost is DateTime ? ((DateTime)vrednost).ToString(FormatDatuma, CultureInfo.InvariantCulture)
+                : vrednost is TimeSpan ? XmlConvert.ToString((TimeSpan)vrednost)
                 : Convert.ToString(vrednost, CultureInfo.CurrentCulture);
             return n > 0 && t.Length > n ? t.Substring(0, n) : t;
         }
@@ -158,7 +161,9 @@ namespace BibliotekaKlasa
             if (bs != null)
             {
                 if ((bs.Filter ?? "") != filter) bs.Filter = filter;
-                if ((bs.Sort ?? "") != sort) bs.Sort = sort;
+                if ((bs.Sort ?? "") == sort) return;
+                if (sort.Length == 0) bs.RemoveSort();
+                else bs.Sort = sort;
                 return;
             }
             DataView dv = EpH_DatagridViewExtensions.EpH_GetGridView(dgv);
@@ -171,9 +176,9 @@ namespace BibliotekaKlasa
         {
             EpH_GridFilterState s = gridState.ColumnFilters.FirstOrDefault(f => f != null && f.Column != null && (f.SortAsc || f.SortDesc));
             if (s != null)
-                return Kolona(s.Column.DataPropertyName) + (s.SortDesc ? " DESC" : " ASC");
+                return s.Column.DataPropertyName + (s.SortDesc ? " DESC" : " ASC");
             if (dgv.SortedColumn != null && !string.IsNullOrEmpty(dgv.SortedColumn.DataPropertyName) && dgv.SortOrder != SortOrder.None)
-                return Kolona(dgv.SortedColumn.DataPropertyName) + (dgv.SortOrder == SortOrder.Descending ? " DESC" : " ASC");
+                return dgv.SortedColumn.DataPropertyName + (dgv.SortOrder == SortOrder.Descending ? " DESC" : " ASC");
             return gridState.DefaultSortString ?? "";
         }
 
@@ -184,19 +189,19 @@ namespace BibliotekaKlasa
             return "(" + a + ") AND (" + b + ")";
         }
 
-        private static string KorisnickiFilter(EpH_DGV_State gridState, EpH_GridFilterState osim)
+        private static string KorisnickiFilter(DataTable dt, EpH_DGV_State gridState, EpH_GridFilterState osim)
         {
             List<string> uslovi = new List<string>();
             foreach (EpH_GridFilterState fs in gridState.ColumnFilters)
             {
                 if (fs == null || fs == osim || !fs.HasFilter || fs.Column == null) continue;
-                string u = UslovKolone(fs);
+                string u = UslovKolone(dt, fs);
                 if (u.Length > 0) uslovi.Add("(" + u + ")");
             }
             return string.Join(" AND ", uslovi);
         }
 
-        private static string UslovKolone(EpH_GridFilterState fs)
+        private static string UslovKolone(DataTable dt, EpH_GridFilterState fs)
         {
             string kol = Kolona(string.IsNullOrEmpty(fs.InternalColumnName) ? fs.Column.DataPropertyName : fs.InternalColumnName);
             List<string> delovi = new List<string>();
@@ -207,7 +212,7 @@ namespace BibliotekaKlasa
             if (fs.HasTextFilter && !string.IsNullOrEmpty(fs.TextValue))
                 delovi.Add(UslovTeksta(fs, kol));
             if (fs.IsRangeActive && (fs.RangeFrom != null || fs.RangeTo != null))
-                delovi.Add(UslovOpsega(fs, kol));
+                delovi.Add(UslovOpsega(dt, fs, kol));
 
             string uslov = string.Join(" AND ", delovi.Select(d => "(" + d + ")"));
             if (fs.AllowNull)
@@ -269,9 +274,22 @@ namespace BibliotekaKlasa
             }
         }
 
-        private static string UslovOpsega(EpH_GridFilterState fs, string kol)
+        private static string UslovOpsega(DataTable dt, EpH_GridFilterState fs, string kol)
         {
             List<string> d = new List<string>();
+            if (fs.ValueType == EpDataTypes.Time && dt != null)
+            {
+                // Izraz ne poredi TimeSpan vrednosti: opseg postaje lista vremena iz tabele koja su u njemu.
+                TimeSpan? od = fs.RangeFrom as TimeSpan?, doV = fs.RangeTo as TimeSpan?;
+                HashSet<string> u = new HashSet<string>();
+                foreach (DataRow r in dt.Rows)
+                {
+                    object v = r.RowState == DataRowState.Deleted ? null : r[fs.Column.DataPropertyName];
+                    if (v is TimeSpan && (od == null || (TimeSpan)v >= od) && (doV == null || (TimeSpan)v <= doV))
+                        u.Add(Literal(EpH_GetTekstVrednosti(v, 0)));
+                }
+                return u.Count == 0 ? "1 = 0" : kol + " IN (" + string.Join(", ", u) + ")";
+            }
             if (JeDatum(fs))
             {
                 if (fs.RangeFrom != null)

@@ -139,7 +139,7 @@ namespace epKontroleNew
             HashSet<string> oznaceni = new HashSet<string>(filter.CheckedValues.Select(v => EpH_FilterConditionBuilder.EpH_GetTekstVrednosti(v, Duzina)));
             bool deo = filter.CheckedValues.Count > 0 || filter.AllowNull;
             foreach (var par in vrednosti.OrderBy(p => p.Value, Comparer<object>.Create(System.Collections.Comparer.Default.Compare)))
-                clbVrednosti.Items.Add(new Stavka { Vrednost = par.Value, Tekst = par.Key }, !deo || oznaceni.Contains(par.Key));
+                clbVrednosti.Items.Add(new Stavka { Vrednost = par.Value, Tekst = Prikaz(par.Key) }, !deo || oznaceni.Contains(par.Key));
             if (imaPrazno)
                 clbVrednosti.Items.Add(new Stavka { Vrednost = null, Tekst = "(Prazno)" }, !deo || filter.AllowNull);
             chkSve.Checked = clbVrednosti.CheckedItems.Count == clbVrednosti.Items.Count;
@@ -149,6 +149,14 @@ namespace epKontroleNew
             txtOd.Enabled = txtDo.Enabled = ImaOpseg;
             txtOd.Text = Tekst(filter.RangeFrom ?? filter.LastRangeFrom);
             txtDo.Text = Tekst(filter.RangeTo ?? filter.LastRangeTo);
+        }
+
+        /// <summary>Vreme se u listi pokazuje kao hh:mm:ss (ključ je ISO oblik, npr. PT9H30M).</summary>
+        private string Prikaz(string kljuc)
+        {
+            if (filter.ValueType != EpDataTypes.Time) return kljuc;
+            try { return System.Xml.XmlConvert.ToTimeSpan(kljuc).ToString(); }
+            catch (FormatException) { return kljuc; }
         }
 
         private object Normalizuj(object v, string kljuc)
