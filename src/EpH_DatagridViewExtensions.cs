@@ -1747,7 +1747,8 @@ namespace BibliotekaKlasa
 		public static void EpH_DGV_ColumnCollapseExpandBoxMouseClick(this DataGridView dgv, DataGridViewCellMouseEventArgs e) {
 			if (e.Button == MouseButtons.Left) {
 				Point hitArea = e.Location;
-				DataGridView.HitTestInfo hit = dgv.HitTest(e.X, e.Y);
+				Rectangle celija = dgv.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, false);
+				DataGridView.HitTestInfo hit = dgv.HitTest(celija.X + e.X, celija.Y + e.Y);
 				if (hit.Type == DataGridViewHitTestType.ColumnHeader) {
 					// The 10x10 box at (4,4) is compared with e.Location, which for cell mouse
 					// events is relative to the clicked cell. Only clicks inside the box toggle
