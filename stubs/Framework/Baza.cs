@@ -15,6 +15,9 @@ namespace Albeno.SistemskeOperacije
         /// </summary>
         public DataSet IzvrsiStoredProceduru(string baza, string procedura, object[] parametri)
         {
+            // Without a server in the settings there is nothing to connect to (fail at once, not after a timeout).
+            if (Albeno.Systems.Configurations.AppSettingsHelper.Podesavanje("SQL_SERVER", "").Length == 0)
+                throw new System.InvalidOperationException("SQL_SERVER is not set: no database for " + procedura);
             using (SqlConnection cn = new SqlConnection(Albeno.Systems.Configurations.AppSettingsHelper.FormirajKonekcioniStringZaBazu(baza)))
             using (SqlCommand cmd = new SqlCommand(procedura, cn) { CommandType = CommandType.StoredProcedure })
             {
