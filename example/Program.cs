@@ -1,7 +1,10 @@
 // The short example: a WinForms window that plays the host program. It sets the session through
-// the framework stand-in and shows a grid and a combo filled by the library.
+// the framework stand-in and shows a grid and a combo filled by the library. The grid has painted
+// headers, a collapsible column group (box on the "Sifra" header), an Excel-like filter on a header
+// right click and a column picker (button "Kolone...").
 using System;
 using System.Data;
+using System.Drawing;
 using System.Windows.Forms;
 using Albeno.Init;
 using BibliotekaKlasa;
@@ -24,7 +27,7 @@ namespace Example
             AktivnaGodina.BrojGodine = DateTime.Today.Year;
 
             Application.EnableVisualStyles();
-            var forma = new Form { Text = "BibliotekaKlasa - primer", Width = 800, Height = 500 };
+            var forma = new Europos.Forme.BaznaFormaApstract { Text = "BibliotekaKlasa - primer", Width = 800, Height = 500 };
 
             var artikli = new DataTable("Artikli");
             artikli.Columns.Add("Sifra", typeof(int));
@@ -35,17 +38,45 @@ namespace Example
             artikli.Rows.Add(2, "Sveska A4", 120m, true);
             artikli.Rows.Add(3, "Gumica", 30m, false);
 
-            var grid = new DataGridView { Dock = DockStyle.Fill, DataSource = new BindingSource { DataSource = artikli } };
+            var grid = new DataGridView { Name = "dgvArtikli", Dock = DockStyle.Fill, AutoGenerateColumns = false };
+            foreach (DataColumn c in artikli.Columns)
+                grid.Columns.Add(new EpDGV_TextBoxColumnHeader { Name = c.ColumnName, DataPropertyName = c.ColumnName });
+            var grupa = (EpDGV_TextBoxColumnHeader)grid.Columns["Sifra"];
+            grupa.CollapseExpandBox = true;
+            grupa.GroupColumnCount = 2;
+            grupa.GroupColor = Color.LightSkyBlue;
+            grid.DataSource = new BindingSource { DataSource = artikli };
+            grid.EpH_DGV_SetAllColumnsSortMode(DataGridViewColumnSortMode.Programmatic);
+            grid.CellPainting += (s, e) =>
+            {
+                if (e.RowIndex < 0) grid.EpH_CustomPaintColumnMultiHeader(e, new EpH_DGV_MultiHeaderList());
+                else if (e.ColumnIndex >= 0) grid.EpH_CheckBoxCellPaintingColored(e, "Oznacen", Color.DarkRed);
+            };
+            grid.ColumnHeaderMouseClick += (s, e) => grid.EpH_DGV_ColumnCollapseExpandBoxMouseClick(e);
+            new EpH_DGV_Sort_Filter_Component().SetXEnableDGVFilter(grid, true);
+            var raspored = new EpH_LayoutHelper { XOwner = forma, DGV = grid };
+            var kolone = new Button { Text = "Kolone...", Dock = DockStyle.Top };
+            kolone.Click += (s, e) => raspored.EpH_ShowPickerList();
             var vrsta = new ComboBox { Dock = DockStyle.Top, DropDownStyle = ComboBoxStyle.DropDownList };
             forma.Controls.Add(grid);
+            forma.Controls.Add(kolone);
             forma.Controls.Add(vrsta);
-            forma.Load += (s, e) => EpH_EnumComboHelper.EpH_FillComboFromEnum<EpH_EventVrstaZadatka>(vrsta);
+            forma.Load += (s, e) =>
+            {
+                EpH_EnumComboHelper.EpH_FillComboFromEnum<EpH_EventVrstaZadatka>(vrsta);
+                grid.EpH_DGV_SetAllColumnsHeaderColor();
+            };
 
             // "--zatvori N" closes the window after N seconds (for runs without a person).
             if (args.Length == 2 && args[0] == "--zatvori")
             {
                 var t = new Timer { Interval = int.Parse(args[1]) * 1000 };
-                t.Tick += (s, e) => forma.Close();
+                t.Tick += (s, e) =>
+                {
+                    // The topmost window first (an open dialog), one per tick, the main window last.
+                    t.Interval = 300;
+                    Application.OpenForms[Application.OpenForms.Count - 1].Close();
+                };
                 t.Start();
             }
             Application.Run(forma);
