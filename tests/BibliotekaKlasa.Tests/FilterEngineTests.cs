@@ -126,13 +126,13 @@ namespace BibliotekaKlasa.Tests
             cena.IsRangeActive = true;
             cena.RangeFrom = 100m;
             EpH_FilterConditionBuilder.ApplyAllFilters_MasterDetail(dgv, stanje);
-            Assert.Equal(1, dt.DefaultView.Count);
+            Assert.Single(dt.DefaultView);
 
             var glavni = new DataGridViewCheckBoxColumn { DataPropertyName = "Oznacen" };
             var id = new DataGridViewTextBoxColumn { DataPropertyName = "Sifra" };
             stanje.MD_ARGS = new EpH_DatagridViewExtensions.EpH_MasterDetailInitializeEventArgs(null, null, null, null, glavni, id, null);
             EpH_FilterConditionBuilder.ApplyAllFilters_MasterDetail(dgv, stanje);
-            Assert.Equal(0, dt.DefaultView.Count);
+            Assert.Empty(dt.DefaultView);
         }
 
         [Theory]

@@ -253,7 +253,7 @@ namespace BibliotekaKlasa.Tests
 
                 var bezTabele = p.Grid.EpH_GetMappedDataTableFromSelection_Result("Oznacen", mape, EpH_zzTabele.zzTabela2);
                 Assert.False(bezTabele.Success);
-                Assert.Equal(0, p.Grid.EpH_GetMappedDataTableFromSelection("Oznacen", mape, EpH_zzTabele.zzTabela2).Columns.Count);
+                Assert.Empty(p.Grid.EpH_GetMappedDataTableFromSelection("Oznacen", mape, EpH_zzTabele.zzTabela2).Columns);
                 var sve = bs.EpH_MapAllRowsFromBindingSource(Table_Helper.zzGetTabela0(),
                     new List<EpH_TableColumnMapping> { new EpH_TableColumnMapping("t0_int_0", "Sifra") });
                 Assert.Equal(new[] { 1, 2, 3, 4, 5 }, sve.ResultTable.AsEnumerable().Select(x => x.Field<int>(0)));
