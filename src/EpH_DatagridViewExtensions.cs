@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
-using Europos.Kontroleri;
 using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 using Europos.Windows.Controls;
 using BibliotekaKlasa.Properties;
-using Europos.PoslovneKlase;
 using System.Collections.Generic;
 
 namespace BibliotekaKlasa
@@ -59,7 +57,7 @@ namespace BibliotekaKlasa
 					if (R.Contains(p)) {
                         string dataPropertyName = dgv.Rows[e.RowIndex].Cells[dataGridViewColumnName].OwningColumn.DataPropertyName;
                         ((DataView)dgv.DataSource)[e.RowIndex][dataPropertyName] = !checkValue;
-						((DataView)dgv.DataSource).Table.Rows[e.RowIndex].AcceptChanges();
+						((DataView)dgv.DataSource)[e.RowIndex].Row.AcceptChanges();
 						// The cell is repainted explicitly because the value was set on the data
 						// row, not through the cell.
 						dgv.InvalidateCell(dgv.Rows[e.RowIndex].Cells[dataGridViewColumnName]);
@@ -1749,7 +1747,8 @@ namespace BibliotekaKlasa
 		public static void EpH_DGV_ColumnCollapseExpandBoxMouseClick(this DataGridView dgv, DataGridViewCellMouseEventArgs e) {
 			if (e.Button == MouseButtons.Left) {
 				Point hitArea = e.Location;
-				DataGridView.HitTestInfo hit = dgv.HitTest(e.X, e.Y);
+				Rectangle celija = dgv.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, false);
+				DataGridView.HitTestInfo hit = dgv.HitTest(celija.X + e.X, celija.Y + e.Y);
 				if (hit.Type == DataGridViewHitTestType.ColumnHeader) {
 					// The 10x10 box at (4,4) is compared with e.Location, which for cell mouse
 					// events is relative to the clicked cell. Only clicks inside the box toggle

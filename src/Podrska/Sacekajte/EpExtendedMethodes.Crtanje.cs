@@ -5,20 +5,10 @@ using System.Drawing.Drawing2D;
 namespace BibliotekaKlasa
 {
     /// <summary>
-    /// Proširenja za boje i crtanje (olovke, četke, gradijenti, okviri).
+    /// Proširenja za boje i crtanje (svetlina, gradijenti, okviri).
     /// </summary>
     public static partial class EpExtendedMethodes
     {
-        public static Pen EpH_PenFromColor(this Color boja)
-        {
-            return new Pen(boja);
-        }
-
-        public static SolidBrush EpH_BrushFromColor(this Color boja)
-        {
-            return new SolidBrush(boja);
-        }
-
         /// <summary>
         /// Menja svetlinu boje: pozitivan iznos je približava beloj (1 = bela), negativan crnoj (-1 = crna).
         /// </summary>
