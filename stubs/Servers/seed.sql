@@ -167,3 +167,17 @@ CREATE TABLE IF NOT EXISTS KursnaLista (
     kor_id          INTEGER,
     PRIMARY KEY (sifra_preduzeca, datum, sifra_alfa)
 );
+
+-- Saved grid column layouts (templates) per company, form and user (sp_PageDataGridColumnsLayout):
+-- one row per column a template shows.
+CREATE TABLE IF NOT EXISTS DataGridColumnsLayout (
+    id              INTEGER NOT NULL,
+    sifra_preduzeca INTEGER,
+    fk_forma        INTEGER,
+    kor_id          INTEGER,
+    DataGridName    NVARCHAR(128),
+    DataGridIndex   INTEGER,
+    TemplateName    NVARCHAR(128),
+    DaLiDefault     BIT DEFAULT 0,
+    ColumnName      NVARCHAR(128)
+);

@@ -192,3 +192,30 @@ namespace BibliotekaKlasa.Tests
         }
     }
 }
+
+namespace BibliotekaKlasa.Tests
+{
+    [Collection("Servers")]
+    public class LayoutTemplatesFromDatabaseTests
+    {
+        private readonly ServersFixture srv;
+        public LayoutTemplatesFromDatabaseTests(ServersFixture srv) { this.srv = srv; }
+
+        [Fact]
+        public void TemplatesLoadOnTheOwnerFormsLoadAndTheDefaultOneIsApplied()
+        {
+            srv.Sql("DELETE FROM DataGridColumnsLayout;"
+                + "INSERT INTO DataGridColumnsLayout (id, sifra_preduzeca, fk_forma, kor_id, DataGridName, TemplateName, DaLiDefault, ColumnName) VALUES (1, 1, 0, NULL, N'dgvTest', N'Osnovni', 1, N'Datum');"
+                + "INSERT INTO DataGridColumnsLayout (id, sifra_preduzeca, fk_forma, kor_id, DataGridName, TemplateName, DaLiDefault, ColumnName) VALUES (2, 1, 0, 1, N'dgvTest', N'Moj', 0, N'Naziv');"
+                + "INSERT INTO DataGridColumnsLayout (id, sifra_preduzeca, fk_forma, kor_id, DataGridName, TemplateName, DaLiDefault, ColumnName) VALUES (3, 1, 0, 2, N'dgvTest', N'Tudji', 0, N'Naziv');");
+            var forma = new Europos.Forme.BaznaFormaApstract { KoristimLayoutDGV_Helper = true };
+            var helper = new EpH_LayoutHelper { XOwner = forma };
+            using (var p = new Prozor(Podaci.Artikli(), g => g.Columns["Datum"].Visible = false, forma))
+            {
+                helper.EpH_SetDGVColumns(p.Grid);
+                Assert.True(p.Grid.Columns["Datum"].Visible);
+                Assert.Equal(new[] { "Osnovni", "Moj" }, helper.EpH_RefreshTemplateList("dgvTest", null).Select(t => t.TemplateName));
+            }
+        }
+    }
+}
