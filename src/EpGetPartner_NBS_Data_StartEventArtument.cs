@@ -27,8 +27,9 @@ namespace BibliotekaKlasa
         public EpGetPartner_NBS_Data_StartEventArtument(object[] xParametriZaPodizanjeInfoForme, bool cancel, int fk_partner)
         {
             this.Cancel = cancel;
+            this.FK_PARTNER = fk_partner;
             if (fk_partner > 0) //Kada postoji poslovni partner u sistemu polje XParametri moram da resetujem jer nakon toga metoda ide da pita NBS API
-                xParametriZaPodizanjeInfoForme = null; 
+                this.XParametriZaPodizanjeInfoForme = null; 
             else
                 this.XParametriZaPodizanjeInfoForme = xParametriZaPodizanjeInfoForme;
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading;
-using Albeno.BazniObjekti;
 using Albeno.Windows.Controls;
 using Newtonsoft.Json;
 using System.Text;

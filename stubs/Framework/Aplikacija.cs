@@ -1,5 +1,6 @@
 // Stand-in of the host framework objects that the library creates when it starts
-// (EpAplUtilities): version info, event log, machine data, colour theme, B2B helper.
+// (EpAplUtilities): version info, event log, machine data, colour theme, B2B helper (which also
+// runs the host's B2B procedures, KreirajDataset).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -64,5 +65,32 @@ namespace Albeno.Systems.Configurations
 namespace Albeno.Prodaja
 {
     /// <summary>Host's B2B helper.</summary>
-    public class EpB2B_Helper { }
+    public class EpB2B_Helper
+    {
+        /// <summary>Kinds of the host's B2B (Cube) forms.</summary>
+        public enum EpB2B_TipForme_Cube { ProveraPostojeceKompanije = 1 }
+
+        /// <summary>
+        /// Runs the stored procedure with the parameters ({name, value} rows) on the given
+        /// connection and returns its result sets.
+        /// </summary>
+        public static System.Data.DataSet KreirajDataset(string procedura, object[,] parametri, string konekcioniString)
+        {
+            var ds = new System.Data.DataSet();
+            using (var cn = new System.Data.SqlClient.SqlConnection(konekcioniString))
+            using (var cmd = new System.Data.SqlClient.SqlCommand(procedura, cn) { CommandType = System.Data.CommandType.StoredProcedure })
+            {
+                for (int i = 0; parametri != null && i < parametri.GetLength(0); i++)
+                    cmd.Parameters.AddWithValue((string)parametri[i, 0], parametri[i, 1] ?? DBNull.Value);
+                new System.Data.SqlClient.SqlDataAdapter(cmd).Fill(ds);
+            }
+            return ds;
+        }
+    }
+}
+
+namespace Albeno
+{
+    /// <summary>The same B2B helper as reached through the namespace Albeno.</summary>
+    public class EpB2B_Helper : Albeno.Prodaja.EpB2B_Helper { }
 }

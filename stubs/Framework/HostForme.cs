@@ -1,4 +1,5 @@
-// Stand-in of the host's forms that the library opens by name (calendar, planner). Each is a
+// Stand-in of the host's forms that the library opens by name (calendar, planner, partner from
+// the NBS register). Each is a
 // plain form that takes the constructor arguments and hands back RETURN_VALUE and DialogResult;
 // shown modally it closes itself at once with the answer of the setting FORMA_ODGOVOR (default
 // OK), so no run waits for a person. Forms opened record themselves in Otvorene.
@@ -45,4 +46,14 @@ namespace Framework
 
     /// <summary>Forming a requisition by proposal from a calendar item.</summary>
     public class FrmFormiranjeTrebovanjaPredlogom_NEW : HostForma { public FrmFormiranjeTrebovanjaPredlogom_NEW(object calendarItem) : base(calendarItem) { } }
+
+    /// <summary>
+    /// A business partner from the NBS register: opened empty, or to check an existing company
+    /// (its PIB or registration number, code and id); hands the partner back as RETURN_VALUE.
+    /// </summary>
+    public class EpPoslovniPartner_B2B_NBS : HostForma
+    {
+        public EpPoslovniPartner_B2B_NBS() { }
+        public EpPoslovniPartner_B2B_NBS(Albeno.Prodaja.EpB2B_Helper.EpB2B_TipForme_Cube tip, object pibIliMaticniBroj, int sifra, int fk_Partner) : base(tip, pibIliMaticniBroj, sifra, fk_Partner) { }
+    }
 }

@@ -5,8 +5,10 @@ using System.Collections.Generic;
 
 namespace Albeno.Windows.Controls.HubieDialogs
 {
-    public static class PorukaDlg
+    public class PorukaDlg
     {
+        protected PorukaDlg() { }
+
         /// <summary>Every message shown, in order ("GRESKA: ..." or "INFO: ...").</summary>
         public static List<string> Poruke { get; } = new List<string>();
 
@@ -30,6 +32,12 @@ namespace Albeno.Windows.Controls.HubieDialogs
                 ? System.Windows.Forms.DialogResult.Yes : System.Windows.Forms.DialogResult.No;
         }
     }
+}
+
+namespace Europos.Windows.Controls.HubieDialogs
+{
+    /// <summary>The same dialogs under the Europos name (one record of messages).</summary>
+    public class PorukaDlg : Albeno.Windows.Controls.HubieDialogs.PorukaDlg { }
 }
 
 namespace Albeno.SystemConsts

@@ -44,3 +44,15 @@ CREATE TABLE IF NOT EXISTS ZadatakDodatniPodatak (
     fk_st_22              INTEGER,
     naziv_fk_st_22        NVARCHAR(200)
 );
+
+-- Business partners (sp_GetPartner_NazivPIBRegBrojPDVMBR). sifra_preduzeca NULL = every company.
+CREATE TABLE IF NOT EXISTS Partner (
+    id               INTEGER PRIMARY KEY,
+    sifra            NVARCHAR(50),
+    naziv            NVARCHAR(200),
+    poreski_broj     NVARCHAR(20),
+    registarski_broj NVARCHAR(20),
+    pdv_broj         NVARCHAR(20),
+    maticni_broj     NVARCHAR(20),
+    sifra_preduzeca  INTEGER
+);
