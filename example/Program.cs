@@ -1,6 +1,7 @@
 // The short example: a WinForms window that plays the host program. It sets the session through
-// the framework stand-in and shows a grid and a combo filled by the library; example/run.sh starts
-// the servers stand-in and points the host settings at it.
+// the framework stand-in and shows a grid and a combo filled by the library (Ctrl+Space looks up
+// a partner through the NBS form); example/run.sh starts the servers stand-in and points the host
+// settings at it.
 using System;
 using System.Data;
 using System.Windows.Forms;
@@ -69,6 +70,13 @@ namespace Example
                 // Working hours from the static item configuration in the database stand-in.
                 forma.Text += " - radno vreme " + EpH_TimeRangeParser.EpH_ParseAndFormat();
             };
+
+            // Partner from the NBS register: Ctrl+Space on the window opens the host's NBS form for
+            // the example's partner (example/seed.sql); the partner handed back goes into the title.
+            forma.KeyPreview = true;
+            var nbs = new EpH_GetPartnerDataFromNBS { XOwner = forma };
+            nbs.EpGetPartner_NBS_Data_Start += (s, e) => e.FK_PARTNER = 1;
+            nbs.EpGetPartner_NBS_Data_Stop += (s, e) => forma.Text += " - NBS partner: " + string.Join(", ", e.RETURN_VALUE_FROM_NBS ?? new object[0]);
 
             // "--zatvori N" closes the window after N seconds (for runs without a person).
             if (args.Length == 2 && args[0] == "--zatvori")
