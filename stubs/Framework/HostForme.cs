@@ -1,8 +1,8 @@
 // Stand-in of the host's forms that the library opens by name (calendar, planner, partner from
-// the NBS register). Each is a
-// plain form that takes the constructor arguments and hands back RETURN_VALUE and DialogResult;
-// shown modally it closes itself at once with the answer of the setting FORMA_ODGOVOR (default
-// OK), so no run waits for a person. Forms opened record themselves in Otvorene.
+// the NBS register). Each is a plain form that takes the constructor arguments and hands back
+// RETURN_VALUE and DialogResult; shown modally it closes itself at once with the answer of the
+// setting FORMA_ODGOVOR (default OK), so no run waits for a person. Forms opened record
+// themselves in Otvorene.
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Albeno.Forme;
