@@ -1,8 +1,9 @@
 // The short example: a WinForms window that plays the host program. It sets the session through
 // the framework stand-in and shows a grid and a combo filled by the library. The grid has painted
 // headers, a collapsible column group (box on the "Sifra" header), an Excel-like filter on a header
-// right click and a column picker (button "Kolone..."); a please-wait overlay and the calendar
-// notifier are joined to the window. example/run.sh starts the servers stand-in.
+// right click and a column picker (button "Kolone..."); a please-wait overlay, the calendar notifier
+// and the NBS partner lookup (Ctrl+Space) are joined to the window. example/run.sh starts the
+// servers stand-in and points the host settings at it.
 using System;
 using System.Data;
 using System.Drawing;
@@ -92,6 +93,13 @@ namespace Example
                 forma.Text += " - radno vreme " + EpH_TimeRangeParser.EpH_ParseAndFormat();
                 grid.EpH_DGV_SetAllColumnsHeaderColor();
             };
+
+            // Partner from the NBS register: Ctrl+Space on the window opens the host's NBS form for
+            // the example's partner (example/seed.sql); the partner handed back goes into the title.
+            forma.KeyPreview = true;
+            var nbs = new EpH_GetPartnerDataFromNBS { XOwner = forma };
+            nbs.EpGetPartner_NBS_Data_Start += (s, e) => e.FK_PARTNER = 1;
+            nbs.EpGetPartner_NBS_Data_Stop += (s, e) => forma.Text += " - NBS partner: " + string.Join(", ", e.RETURN_VALUE_FROM_NBS ?? new object[0]);
 
             // "--zatvori N" closes the window after N seconds (for runs without a person).
             if (args.Length == 2 && args[0] == "--zatvori")
