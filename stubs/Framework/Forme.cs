@@ -1,8 +1,11 @@
 // Stand-in of the host's form framework: the base form of host forms (BaznaFormaApstract), the
-// form registry (Administracija/FormaHubie) and the factory that creates a form by its type name
-// (FormFactory). Host forms that the library opens by name are in HostForme.cs.
+// form registry (Administracija/FormaHubie) and the form factory (FormFactory), which creates a
+// form by full type name from a named assembly of the application's folder (the way the library
+// opens the host's forms, e.g. epKontroleNew.EpH_DGV_Sort_Filter_Form). Europos.Forme and
+// Europos.Factory name the same classes. Host forms opened by name are in HostForme.cs.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -13,7 +16,15 @@ namespace Albeno.Forme
     {
         public bool IspunjenPreduslovZaStartovanje { get; set; } = true;
         public object RETURN_VALUE { get; set; }
+
+        /// <summary>The form keeps grid column layouts (EpH_LayoutHelper loads them on Load).</summary>
+        public bool KoristimLayoutDGV_Helper { get; set; }
     }
+}
+
+namespace Europos.Forme
+{
+    public class BaznaFormaApstract : Albeno.Forme.BaznaFormaApstract { }
 }
 
 namespace Albeno.PoslovneKlase
@@ -42,19 +53,31 @@ namespace Albeno.Kontroleri
 
 namespace Albeno.Factory
 {
-    public static class FormFactory
+    public class FormFactory
     {
+        protected FormFactory() { }
+
         /// <summary>
-        /// Creates the form of the given full type name from the named assembly (loaded from the
-        /// application's folder), passing the parameters to its constructor.
+        /// Creates typeName (full name) from the assembly assemblyName with the constructor that
+        /// takes args. The assembly is taken from those already loaded, else loaded from the
+        /// application's folder.
         /// </summary>
-        public static object KreirajFormu(string nazivSklopa, string punNazivTipa, object[] parametri)
+        public static object KreirajFormu(string assemblyName, string typeName, object[] args)
         {
-            Assembly a;
-            try { a = Assembly.Load(nazivSklopa); }
-            catch (IOException) { a = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, nazivSklopa + ".dll")); }
-            Type t = a.GetType(punNazivTipa, true);
-            return Activator.CreateInstance(t, parametri ?? new object[0]);
+            Assembly a = AppDomain.CurrentDomain.GetAssemblies()
+                .FirstOrDefault(p => string.Equals(p.GetName().Name, assemblyName, StringComparison.OrdinalIgnoreCase));
+            if (a == null)
+                a = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, assemblyName + ".dll"));
+            Type t = a.GetType(typeName, true);
+            return Activator.CreateInstance(t, args ?? new object[0]);
         }
+    }
+}
+
+namespace Europos.Factory
+{
+    public class FormFactory : Albeno.Factory.FormFactory
+    {
+        protected FormFactory() { }
     }
 }

@@ -19,27 +19,25 @@ namespace BibliotekaKlasa.Tests
     public class EdiTests
     {
         private readonly ServersFixture srv;
-        private static bool pripremljeno;
         private EDIConnectHelper api { get { return EDIConnectHelper.API; } }
 
         public EdiTests(ServersFixture srv)
         {
             this.srv = srv;
-            if (!pripremljeno)
-            {
-                srv.Sql("INSERT INTO StaticneStavkeKonfiguracija (id, fk_StaticneStavke, parametar1, sifra_preduzeca) VALUES (7002, 1736, N'688', NULL);"
-                    + "INSERT INTO Preduzece (sifra, naziv, pib, maticni_broj, adresa, mesto, racun) VALUES (1, N'Preduzeće d.o.o.', N'100000001', N'20000001', N'Glavna 1', N'Beograd', N'160-1-11');"
-                    + "INSERT INTO Partner (id, naziv, pib, maticni_broj, adresa, mesto) VALUES (1, N'Kupac d.o.o.', N'100000002', N'20000002', N'Druga 2', N'Novi Sad'), (2, N'Bez PIB-a', N'', N'', N'Treća 3', N'Niš');"
-                    + "INSERT INTO EDIKonekcija (id, fk_st_706, sifra_preduzeca) VALUES (1, 7592, 1), (2, 9233, 1);");
-                pripremljeno = true;
-            }
+            // Company, partners (71 with a PIB, 72 without) and connections; the local database,
+            // not the head-office toolbox (no configuration 8966).
+            srv.Sql("DELETE FROM StaticneStavkeKonfiguracija WHERE fk_StaticneStavke IN (1736, 8966); DELETE FROM Preduzece; DELETE FROM Partner WHERE id IN (71, 72); DELETE FROM EDIKonekcija;"
+                + "INSERT INTO StaticneStavkeKonfiguracija (id, fk_StaticneStavke, parametar1, sifra_preduzeca) VALUES (7002, 1736, N'688', NULL);"
+                + "INSERT INTO Preduzece (sifra, naziv, pib, maticni_broj, adresa, mesto, racun) VALUES (1, N'Preduzeće d.o.o.', N'100000001', N'20000001', N'Glavna 1', N'Beograd', N'160-1-11');"
+                + "INSERT INTO Partner (id, naziv, poreski_broj, maticni_broj, adresa, mesto) VALUES (71, N'Kupac d.o.o.', N'100000002', N'20000002', N'Druga 2', N'Novi Sad'), (72, N'Bez PIB-a', N'', N'', N'Treća 3', N'Niš');"
+                + "INSERT INTO EDIKonekcija (id, fk_st_706, sifra_preduzeca) VALUES (1, 7592, 1), (2, 9233, 1);");
             // The address of configuration 8013, set as the host does when it changes.
             api.SetujPutanjuAPI(srv.HttpUrl + "/edi");
         }
 
         // ---------- data ----------
 
-        private void Dok(long id, int vrsta = 6119, int partner = 1, long? storniran = null)
+        private void Dok(long id, int vrsta = 6119, int partner = 71, long? storniran = null)
         {
             srv.Sql($"INSERT INTO Dokument (id, fk_st_666, sifra_preduzeca, broj, datum, fk_partner, guid, naziv_tip, fk_storniran, komentar_storno) VALUES ({id}, {vrsta}, 1, N'F-{id}', '2026-03-05', {partner}, '{Guid.NewGuid()}', N'Faktura', {(storniran.HasValue ? storniran.ToString() : "NULL")}, {(storniran.HasValue ? "N'greška u ceni'" : "NULL")});"
                 + $"INSERT INTO DokumentStavka (fk_dokument, rb, naziv, jm, kolicina, cena, pdv_stopa) VALUES ({id}, 1, N'Roba', N'kom', 2, 100, 20), ({id}, 2, N'Usluga', N'h', 1, 50, 10);");
@@ -156,7 +154,7 @@ namespace BibliotekaKlasa.Tests
         [Fact]
         public void E3_RefusedUploadReversingDocumentAndRequest()
         {
-            Dok(3101, partner: 2);
+            Dok(3101, partner: 72);
             long? h = null;
             string poruka = api.SendEDI(ref h, 3101, 6119, new DodatniPodaci { BrojUgovora = "U-1" }, 7592);
             Assert.Contains("Kupac nema PIB", poruka);
@@ -186,7 +184,7 @@ namespace BibliotekaKlasa.Tests
         {
             srv.Sql("INSERT INTO Evidencija (id, fk_st_666, broj, period_od, period_do, osnovica, pdv, avans) VALUES (4001, 8448, N'ZE-1', '2026-02-01', '2026-02-28', 1000, 200, 100), (4002, 8448, N'ZE-2', '2026-03-01', '2026-03-31', 500, 100, 0), (4003, 8846, N'EPP-1', '2026-02-01', '2026-02-28', 300, 60, 0);"
                 + "INSERT INTO EvidencijaStavka (fk_evidencija, rb, opis, osnovica, pdv) VALUES (4003, 1, N'Promet', 300, 60);"
-                + "INSERT INTO EDokumentOstalo (id, broj, naziv, datum, fk_partner, fk_st_706) VALUES (4004, N'ED-1', N'Ugovor', '2026-03-01', 1, 7592);");
+                + "INSERT INTO EDokumentOstalo (id, broj, naziv, datum, fk_partner, fk_st_706) VALUES (4004, N'ED-1', N'Ugovor', '2026-03-01', 71, 7592);");
             long? h = null;
             Assert.Equal("", api.UploadZbirneEvidencijeEF(ref h, 4001, TipDizanjaGreske.Silent, null));
             Assert.Contains("IznosiAvansa", Convert.ToString(Vrednost($"SELECT sadrzaj FROM EDI_Header WHERE header_id = {h}")));
@@ -353,7 +351,7 @@ namespace BibliotekaKlasa.Tests
         [Fact]
         public void E12_CandidatesAndVatNotice()
         {
-            srv.Sql("INSERT INTO UlaznaFaktura (id, broj, datum, BrojEvidencije, DatumEvidencije, fk_pg, fk_partner, fk_header_IN, Porez) VALUES (12001, N'UF-1', '2026-02-10', 501, '2026-02-12', 1, 1, 9001, 200), (12002, N'UF-2', '2026-02-11', 502, '2026-02-12', 1, 1, 9002, 0)");
+            srv.Sql("INSERT INTO UlaznaFaktura (id, broj, datum, BrojEvidencije, DatumEvidencije, fk_pg, fk_partner, fk_header_IN, Porez) VALUES (12001, N'UF-1', '2026-02-10', 501, '2026-02-12', 1, 71, 9001, 200), (12002, N'UF-2', '2026-02-11', 502, '2026-02-12', 1, 71, 9002, 0)");
             var kandidati = new DataTable("Kandidati");
             kandidati.Columns.Add("fk_racun", typeof(long));
             kandidati.Rows.Add(12001L);
@@ -386,7 +384,7 @@ namespace BibliotekaKlasa.Tests
         [Fact]
         public void A11_ProceduresInOneTransaction()
         {
-            srv.Sql("INSERT INTO UlaznaFaktura (id, broj, fk_partner, fk_header_IN, Porez) VALUES (11001, N'UF-11', 1, 9101, 50)");
+            srv.Sql("INSERT INTO UlaznaFaktura (id, broj, fk_partner, fk_header_IN, Porez) VALUES (11001, N'UF-11', 71, 9101, 50)");
             Func<int, decimal, EpH_SqlProcedureCall> obavestenje = (osnova, porez) => new EpH_SqlProcedureCall("sp_KreirajObavestenje", new object[,]
             {
                 {"@sifra_preduzeca", 1}, {"@jezik_id", 1}, {"@Kor_id", 1}, {"@fk_header_IN", 9101L}, {"@Porez", porez}, {"@Komentar", "A11"},
@@ -418,12 +416,11 @@ namespace BibliotekaKlasa.Tests
         [Fact]
         public void HeadOfficeRoutingOfRequestsAndLog()
         {
-            string ho = srv.HttpUrl + "/ho";
-            srv.Sql("INSERT INTO StaticneStavkeKonfiguracija (id, fk_StaticneStavke, parametar1, sifra_preduzeca) VALUES (7004, 8966, N'" + ho + "', NULL)");
+            srv.Sql("INSERT INTO StaticneStavkeKonfiguracija (id, fk_StaticneStavke, parametar1, sifra_preduzeca) VALUES (7004, 8966, N'" + srv.HttpUrl + "/hotoolbox', NULL)");
             try
             {
-                // The host reads configuration 8966 when it starts; the toolbox is made here after it.
-                typeof(HOToolboxHelper).GetField("PutanjaAPI", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(HOToolboxHelper.API, ho);
+                // The toolbox client reads configuration 8966 when it is made, as when the host starts.
+                typeof(HOToolboxHelper).GetField("_instance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
                 Dok(8001);
                 long? h = null;
                 Assert.Equal("", api.SendEDI(ref h, 8001, 6119, 9233));

@@ -117,7 +117,7 @@ public static class EDI
                     FROM Dokument d LEFT JOIN EDIDodatniPodaci p ON p.fk_id = d.id AND p.fk_st_666 = d.fk_st_666 WHERE d.id = @id",
                     "broj nvarchar(50), datum datetime, naziv_tip nvarchar(100), napomena nvarchar(500), ugovor nvarchar(100), narudzbenica nvarchar(100), IdeNaCRF bit, komentar_storno nvarchar(500), osnovica decimal(18,2), pdv decimal(18,2)", args);
                 c.Query("SELECT naziv, pib, maticni_broj, adresa, mesto, racun FROM Preduzece WHERE sifra = @Sifra_Preduzeca");
-                c.Query("SELECT p.naziv, p.pib, p.maticni_broj, p.adresa, p.mesto, p.jbkjs FROM Dokument d JOIN Partner p ON p.id = d.fk_partner WHERE d.id = @id", null, args);
+                c.Query("SELECT p.naziv, p.poreski_broj AS pib, p.maticni_broj, p.adresa, p.mesto, p.jbkjs FROM Dokument d JOIN Partner p ON p.id = d.fk_partner WHERE d.id = @id", null, args);
                 c.Query("SELECT p.adresa, p.mesto FROM Dokument d JOIN Partner p ON p.id = d.fk_partner WHERE d.id = @id", null, args);
                 c.Query(@"SELECT '30' AS sifra_placanja, (SELECT racun FROM Preduzece WHERE sifra = @Sifra_Preduzeca) AS racun,
                         ROUND(SUM((kolicina * cena - rabat) * (1 + pdv_stopa / 100)), 2) AS iznos FROM DokumentStavka WHERE fk_dokument = @id",
@@ -154,7 +154,7 @@ public static class EDI
         Procs.Add("sp_VratiEDokumentOstaloPodaciEDI", "@Sifra_Preduzeca int, @Jezik_Id int, @kor_id int, @fk_evidencija bigint, @fk_st_706 int", c =>
         {
             Zaglavlje(c, "EDokumentOstalo", 8919, c.Long("fk_evidencija"), c.Int("fk_st_706"));
-            c.Query("SELECT e.broj, e.naziv, e.datum, p.naziv AS primalac, p.pib FROM EDokumentOstalo e LEFT JOIN Partner p ON p.id = e.fk_partner WHERE e.id = @fk_evidencija",
+            c.Query("SELECT e.broj, e.naziv, e.datum, p.naziv AS primalac, p.poreski_broj AS pib FROM EDokumentOstalo e LEFT JOIN Partner p ON p.id = e.fk_partner WHERE e.id = @fk_evidencija",
                 "broj nvarchar(50), naziv nvarchar(200), datum datetime, primalac nvarchar(200), pib nvarchar(20)");
         });
 
@@ -166,7 +166,7 @@ public static class EDI
             c.Query("SELECT broj, datum, Porez, Komentar, Izvor, Osnova, TipIzvornogDokumenta, PeriodDatumOd, PeriodDatumDo FROM EDokumentOstalo WHERE id = @fk_eDokument",
                 "broj nvarchar(50), datum datetime, Porez decimal(18,2), Komentar nvarchar(500), Izvor int, Osnova int, TipIzvornogDokumenta int, PeriodDatumOd datetime, PeriodDatumDo datetime");
             c.Query("SELECT naziv, pib, maticni_broj, adresa, mesto FROM Preduzece WHERE sifra = @Sifra_Preduzeca");
-            c.Query("SELECT p.naziv, p.pib, p.maticni_broj, p.adresa, p.mesto FROM EDokumentOstalo e JOIN UlaznaFaktura u ON u.id = e.fk_racun JOIN Partner p ON p.id = u.fk_partner WHERE e.id = @fk_eDokument");
+            c.Query("SELECT p.naziv, p.poreski_broj AS pib, p.maticni_broj, p.adresa, p.mesto FROM EDokumentOstalo e JOIN UlaznaFaktura u ON u.id = e.fk_racun JOIN Partner p ON p.id = u.fk_partner WHERE e.id = @fk_eDokument");
             c.Query("SELECT u.broj, u.datum, u.fk_header_IN FROM EDokumentOstalo e JOIN UlaznaFaktura u ON u.id = e.fk_racun WHERE e.id = @fk_eDokument",
                 "broj nvarchar(50), datum datetime, fk_header_IN bigint");
         });
