@@ -11,7 +11,6 @@ namespace BibliotekaKlasa
     using Albeno.SystemConsts;
     using Albeno.Systems.Configurations;
     using Albeno.Windows.Controls;
-    using HubieDialogs = Albeno.Windows.Controls.HubieDialogs;
 
     /// <summary>
     /// Stored procedure helpers. Every overload reports problems through the error string and, if
