@@ -91,9 +91,9 @@ namespace BibliotekaKlasa
                 }
                 else
                 {
-                    Albeno.Windows.Controls.HubieDialogs.PorukaDlg.PrikaziGresku("Greška prilikom preuzimanja pdf-a: " + response.StatusDescription + "\n"
+                    error = "Greška prilikom preuzimanja pdf-a: " + response.StatusDescription + "\n"
                                                                                     + (response.ErrorMessage != null && response.ErrorMessage.Length > 0 ? response.ErrorMessage + "\n" : "")
-                                                                                    + response.Content);
+                                                                                    + response.Content;
                     switch (dizanjeGreske)
                     {
                         case TipDizanjaGreske.HubieDialog:

@@ -57,13 +57,14 @@ namespace BibliotekaKlasa
         public DateTime? datum_od { get; set; }
         public DateTime? datum_do { get; set; }
         public bool? samo_nove { get; set; }
-        public string status { get; set; }
+        /// <summary>Status fakture na sistemu e-faktura; null su sve.</summary>
+        public StatusFaktureEF? status { get; set; }
         public int fk_st_667 { get; set; }
 
-        /// <summary>Status za upit; null kada nije zadat.</summary>
+        /// <summary>Naziv statusa za upit; null kada nije zadat.</summary>
         public string getStatusStr()
         {
-            return string.IsNullOrWhiteSpace(status) ? null : status.Trim();
+            return status.HasValue ? status.Value.ToString() : null;
         }
 
         /// <summary>Grupa ruta servisa: Export za izlazne (6120), inače Import.</summary>
@@ -107,8 +108,8 @@ namespace BibliotekaKlasa
         public string euid { get; set; }
         public long headerId { get; set; }
         public int connectionID { get; set; }
-        /// <summary>Nivo odobravanja u likvidaturi.</summary>
-        public int level { get; set; }
+        /// <summary>Nivo likvidature na kome se odlučuje.</summary>
+        public NivoLikvidature level { get; set; }
         public long fk_delovodnikEDI { get; set; }
         public AcceptRejectDodatneAktivnosti dodatneAktivnostiLikvidatura { get; set; }
         public bool isError { get; set; }

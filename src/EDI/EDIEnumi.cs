@@ -25,7 +25,7 @@ namespace BibliotekaKlasa
     }
 
     /// <summary>
-    /// Strana koja je izdala dokument u SEOP razmeni.
+    /// Strana koja je izdala dokument u SEOP razmeni (nezadata vrednost 0 se odbija pre poziva servisa).
     /// </summary>
     public enum TipIzdavaoca
     {
@@ -34,18 +34,47 @@ namespace BibliotekaKlasa
     }
 
     /// <summary>
-    /// Vrsta zahteva za promenu statusa dokumenta (application response) u SEOP-u.
+    /// Vrsta zahteva za promenu statusa dokumenta (application response) u SEOP-u: storno
+    /// storniranog dokumenta, prihvatanje ili odbijanje primljenog dokumenta (vrednost ide proceduri).
     /// </summary>
     public enum App_Response_Type
     {
-        Storno = 1
+        Storno = 1,
+        Prihvatanje = 2,
+        Odbijanje = 3
     }
 
     /// <summary>
-    /// Dodatna aktivnost posle prihvatanja/odbijanja fakture iz likvidature (vrednost ide proceduri).
+    /// Dodatna aktivnost posle prihvatanja/odbijanja fakture iz likvidature (vrednost ide proceduri):
+    /// ZavrsiLikvidaturu zaključuje likvidaturu fakture o kojoj je odluka poslata.
     /// </summary>
     public enum AcceptRejectDodatneAktivnosti
     {
-        Nista = 0
+        Nista = 0,
+        ZavrsiLikvidaturu = 1
+    }
+
+    /// <summary>
+    /// Nivo likvidature ulazne fakture na kome se donosi odluka: formalna, računska i suštinska kontrola.
+    /// </summary>
+    public enum NivoLikvidature
+    {
+        Formalna = 1,
+        Racunska = 2,
+        Sustinska = 3
+    }
+
+    /// <summary>
+    /// Status fakture na sistemu e-faktura (naziv ide servisu kao filter).
+    /// </summary>
+    public enum StatusFaktureEF
+    {
+        New,
+        Sent,
+        Seen,
+        Approved,
+        Rejected,
+        Cancelled,
+        Storno
     }
 }

@@ -354,13 +354,52 @@ CREATE TABLE IF NOT EXISTS UlaznaFaktura (
     LikTransCnt     INTEGER DEFAULT 0
 );
 
+-- Received e-documents as the EDI service writes them into the ERP (EDI registry, "delovodnik"):
+-- the tax system's header, external id, supplier, amount and status of each incoming invoice or
+-- delivery note, and whether its liquidation is finished; the decisions recorded on them
+-- (nivo: liquidation level 1-3, NULL when decided directly).
+CREATE TABLE IF NOT EXISTS DelovodnikEDI (
+    id              INTEGER PRIMARY KEY,
+    fk_header       INTEGER,
+    id_ext          NVARCHAR(50),
+    connection_id   INTEGER,
+    vrsta           NVARCHAR(20),
+    broj            NVARCHAR(50),
+    datum           DATETIME,
+    pib             NVARCHAR(20),
+    naziv           NVARCHAR(200),
+    iznos           DECIMAL(18,2),
+    status          NVARCHAR(20),
+    fk_stranistatus INTEGER,
+    komentar        NVARCHAR(500),
+    likvidiran      BIT DEFAULT 0,
+    vreme           DATETIME
+);
+CREATE TABLE IF NOT EXISTS DelovodnikEDIOdobrenje (
+    id               INTEGER PRIMARY KEY,
+    fk_delovodnikEDI INTEGER,
+    nivo             INTEGER,
+    odobreno         BIT,
+    komentar         NVARCHAR(500),
+    kor_id           INTEGER,
+    vreme            DATETIME
+);
+
 -- The EDI Connect service's own data (its "EDI database"), kept by the HTTP stand-in under /edi:
--- the documents it was given (one header each, with the external id the tax system gave it and
--- the document's status there) and its activities (requests executed later).
+-- the documents it was given and those the tax system holds for the company (one header each,
+-- smer OUT sent / IN received, with the external id the tax system gave it, the document's date,
+-- partner, amount and status there) and its activities (requests executed later, daily syncs).
+-- Tests put received documents in as rows with smer 'IN' (vrsta Faktura, Obavestenje, Otpremnica,
+-- Prijemnica; status New).
 CREATE TABLE IF NOT EXISTS EDI_Header (
     header_id        INTEGER PRIMARY KEY,
     id_ext           NVARCHAR(50),
     vrsta            NVARCHAR(20),
+    smer             NVARCHAR(3) DEFAULT 'OUT',
+    datum            NVARCHAR(10),
+    pib              NVARCHAR(20),
+    naziv            NVARCHAR(200),
+    iznos            DECIMAL(18,2),
     fk_dokument      INTEGER,
     fk_st_666        INTEGER,
     guid             NVARCHAR(36),

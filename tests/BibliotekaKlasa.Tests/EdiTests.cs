@@ -16,7 +16,7 @@ namespace BibliotekaKlasa.Tests
     /// (EDI_Header, EDI_Aktivnost) and the document's EDI state (EDIDokument).
     /// </summary>
     [Collection("Servers")]
-    public class EdiTests
+    public partial class EdiTests
     {
         private readonly ServersFixture srv;
         private EDIConnectHelper api { get { return EDIConnectHelper.API; } }

@@ -5,7 +5,8 @@
 // EDI_Aktivnost (requests done later, traffic data, subscriptions). Status refreshes write the
 // tax system's status into the ERP's EDIDokument rows, as the service does. Answers are computed
 // from the request and that state: ExportDataDto for uploads, InvoiceStatusDto for the status,
-// a double-encoded {"ActivityID":n} for the request routes.
+// a double-encoded {"ActivityID":n} for the request routes. The received documents, daily syncs,
+// PDFs and SEOP routes are in EdiConnectPrijem.cs.
 using System.Globalization;
 using System.Text.Json;
 using Microsoft.Data.Sqlite;
@@ -13,14 +14,14 @@ using Servers.Tds;
 
 namespace Servers.Http;
 
-public static class EdiConnect
+public static partial class EdiConnect
 {
     static readonly object Brava = new();
 
     // Status at the tax system -> its id there and the exchange status the ERP records.
     static readonly Dictionary<string, (int Id, string Hubie)> Statusi = new()
     {
-        ["Sent"] = (2, "HubieExportedEDI"), ["Seen"] = (3, "HubieExportedEDI"), ["Approved"] = (4, "HubieExportedEDI"),
+        ["New"] = (1, "HubieExportedEDI"), ["Sent"] = (2, "HubieExportedEDI"), ["Seen"] = (3, "HubieExportedEDI"), ["Approved"] = (4, "HubieExportedEDI"),
         ["Rejected"] = (5, "HubieExportedEDI"), ["Cancelled"] = (6, "HubieStorno"), ["Storno"] = (7, "HubieStorno"),
         ["Deleted"] = (8, "Delete"), ["Annulled"] = (9, "HubieStorno"),
     };
@@ -32,7 +33,9 @@ public static class EdiConnect
         ["Storno"] = ["Sent", "Seen", "Approved"], ["Annulled"] = ["Sent", "Seen", "Approved", "Rejected"],
     };
 
-    sealed record Header(long Id, string IdExt, string Status, long FkDokument, int Fk666, int Konekcija);
+    // A document of the service: sent (Smer OUT) or received (IN), with its date, partner and amount.
+    sealed record Header(long Id, string IdExt, string Status, long FkDokument, int Fk666, int Konekcija,
+        string Vrsta, string Smer, string? Datum, string? Pib, string? Naziv, decimal Iznos, string? Broj, string? Komentar);
 
     public static void Map(IEndpointRouteBuilder app)
     {
@@ -83,7 +86,7 @@ public static class EdiConnect
             }
         });
         g.MapPost("/Global/SubscribeForNotifications", (HttpRequest q) => Konekcija(q) is int k
-            ? Aktivnost("Subscribe", null, k, "", q, "Zavrsena") : Greska(400, "Konekcija nije zadata."));
+            ? Aktivnost("Subscribe", null, k, DateTime.Today.ToString("yyyy-MM-dd"), q, "Zavrsena") : Greska(400, "Konekcija nije zadata."));
 
         g.MapPost("/Export/UploadInvoice", UploadInvoice);
         g.MapPost("/Export/UploadRequest", UploadRequest);
@@ -111,6 +114,7 @@ public static class EdiConnect
         }
         g.MapPost("/Import/RequestStatusPurchaseEFMKD", (HttpRequest q) => Konekcija(q) is int k
             ? Aktivnost("RefreshStatusPeriod", null, k, q.Query["dateFrom"] + ".." + q.Query["dateTo"], q, "Spremna") : Greska(400, "Konekcija nije zadata."));
+        MapPrijem(g);
     }
 
     // ---------- routes ----------
@@ -165,18 +169,23 @@ public static class EdiConnect
         }
     }
 
-    /// <summary>Takes a request document (provider 9233): kept as received, nothing returned.</summary>
+    /// <summary>Takes a request document (provider 9233): kept as received, nothing returned. A
+    /// document-change request (app_resp_type in the header) is kept as an activity instead.</summary>
     static async Task<IResult> UploadRequest(HttpRequest q)
     {
         string telo = await new StreamReader(q.Body).ReadToEndAsync();
         using var doc = JsonDocument.Parse(telo);
         if (!Redovi(doc.RootElement, "Zaglavlje").Any()) return Greska(400, "Nedostaje zaglavlje zahteva.");
         var z = Redovi(doc.RootElement, "Zaglavlje").First();
+        if (Tekst(z, "app_resp_type") != null) return ZahtevZaPromenu(q, z, doc.RootElement);
         if (!Redovi(doc.RootElement, "Stavke").Any()) return Greska(400, "Zahtev nema stavki.");
         lock (Brava)
         {
             using var db = Store.Open();
-            Upisi(db, "Zahtev", Dugi(z, "fk_dokument"), (int)Dugi(z, "fk_st_666"), Tekst(z, "guid"), (int)Dugi(z, "connection_id"), Tekst(z, "broj"), telo, q);
+            long id = Upisi(db, "Zahtev", Dugi(z, "fk_dokument"), (int)Dugi(z, "fk_st_666"), Tekst(z, "guid"), (int)Dugi(z, "connection_id"), Tekst(z, "broj"), telo, q);
+            // The document's header and connection go to the ERP's EDI row, as for invoices.
+            Exec(db, "UPDATE EDIDokument SET fk_header = @h, fk_Konekcija = @k, fk_stranistatus = @s WHERE fk_id = @d AND fk_st_666 = @v AND fk_st_667 = 6120",
+                ("h", id), ("k", Dugi(z, "connection_id")), ("s", Statusi["Sent"].Id), ("d", Dugi(z, "fk_dokument")), ("v", Dugi(z, "fk_st_666")));
             return Results.Ok();
         }
     }
@@ -241,12 +250,13 @@ public static class EdiConnect
 
     static string? Izvrsi(SqliteConnection db, long id)
     {
-        using var cmd = Cmd(db, "SELECT tip, header_id, podatak FROM EDI_Aktivnost WHERE id = @id", ("id", id));
+        using var cmd = Cmd(db, "SELECT tip, header_id, podatak, IFNULL(connection_id, 0) FROM EDI_Aktivnost WHERE id = @id", ("id", id));
         using var rd = cmd.ExecuteReader();
         rd.Read();
         string tip = rd.GetString(0);
         long? hid = rd.IsDBNull(1) ? null : rd.GetInt64(1);
         string podatak = rd.IsDBNull(2) ? "" : rd.GetString(2);
+        int k = rd.GetInt32(3);
         rd.Close();
         var h = hid is long x ? Nadji(db, "header_id = @h", ("h", x)) : null;
         string? greska = null;
@@ -257,6 +267,8 @@ public static class EdiConnect
         }
         else if (h != null && tip == "RefreshStatus")
             UpisiStatus(db, h);
+        else
+            greska = IzvrsiPrijem(db, tip, h, podatak, k);
         Exec(db, "UPDATE EDI_Aktivnost SET status = @s, zavrseno = GETDATE() WHERE id = @id", ("s", greska == null ? "Zavrsena" : "Greska"), ("id", id));
         return greska;
     }
@@ -270,7 +282,14 @@ public static class EdiConnect
             VALUES (@vrsta, @fk, @v, @g, @k, @b, 'Sent', @t, @u, GETDATE())",
             ("vrsta", vrsta), ("fk", fk), ("v", v), ("g", guid), ("k", k), ("b", broj), ("t", telo), ("u", Broj(q, "user_id")));
         long id = Convert.ToInt64(Skalar(db, "SELECT last_insert_rowid()"));
-        Exec(db, "UPDATE EDI_Header SET id_ext = @x WHERE header_id = @h", ("x", (100000 + id).ToString(CultureInfo.InvariantCulture)), ("h", id));
+        // Date, receiver and amount of the document as the tax system shows them.
+        using var doc = JsonDocument.Parse(telo);
+        var pd = Redovi(doc.RootElement, "PodaciDokumenta").FirstOrDefault();
+        var pr = Redovi(doc.RootElement, "Primalac").FirstOrDefault();
+        string? iznos = Tekst(Redovi(doc.RootElement, "NaciniPlacanja").FirstOrDefault(), "iznos") ?? Tekst(pd, "Porez") ?? Tekst(pd, "pdv");
+        Exec(db, "UPDATE EDI_Header SET id_ext = @x, datum = @d, pib = @p, naziv = @n, iznos = @i WHERE header_id = @h", ("x", (100000 + id).ToString(CultureInfo.InvariantCulture)),
+            ("d", Tekst(pd, "datum") is { Length: >= 10 } d ? d[..10] : DateTime.Today.ToString("yyyy-MM-dd")), ("p", Tekst(pr, "pib")), ("n", Tekst(pr, "naziv")),
+            ("i", decimal.TryParse(iznos, NumberStyles.Number, CultureInfo.InvariantCulture, out var m) ? m : null), ("h", id));
         return id;
     }
 
@@ -279,9 +298,7 @@ public static class EdiConnect
         lock (Brava)
         {
             using var db = Store.Open();
-            Exec(db, "INSERT INTO EDI_Aktivnost (tip, header_id, connection_id, podatak, status, kor_id, vreme) VALUES (@t, @h, @k, @p, @s, @u, GETDATE())",
-                ("t", tip), ("h", header), ("k", k), ("p", podatak), ("s", status), ("u", Broj(q, "user_id")));
-            long id = Convert.ToInt64(Skalar(db, "SELECT last_insert_rowid()"));
+            long id = NovaAktivnost(db, tip, header, k, podatak, status, q);
             return Results.Text(JsonSerializer.Serialize(JsonSerializer.Serialize(new { ActivityID = id })), "application/json");
         }
     }
@@ -292,11 +309,27 @@ public static class EdiConnect
         return Results.Ok();
     }
 
-    static Header? Nadji(SqliteConnection db, string uslov, params (string, object?)[] p)
+    static long NovaAktivnost(SqliteConnection db, string tip, long? header, int? k, string podatak, string status, HttpRequest q)
     {
-        using var cmd = Cmd(db, "SELECT header_id, id_ext, status, fk_dokument, fk_st_666, connection_id FROM EDI_Header WHERE " + uslov + " ORDER BY header_id DESC LIMIT 1", p);
+        Exec(db, "INSERT INTO EDI_Aktivnost (tip, header_id, connection_id, podatak, status, kor_id, vreme) VALUES (@t, @h, @k, @p, @s, @u, GETDATE())",
+            ("t", tip), ("h", header), ("k", k), ("p", podatak), ("s", status), ("u", Broj(q, "user_id")));
+        return Convert.ToInt64(Skalar(db, "SELECT last_insert_rowid()"));
+    }
+
+    static Header? Nadji(SqliteConnection db, string uslov, params (string, object?)[] p)
+        => Headeri(db, uslov + " ORDER BY header_id DESC LIMIT 1", p).FirstOrDefault();
+
+    static List<Header> Headeri(SqliteConnection db, string uslov, params (string, object?)[] p)
+    {
+        using var cmd = Cmd(db, @"SELECT header_id, id_ext, status, IFNULL(fk_dokument, 0), IFNULL(fk_st_666, 0), IFNULL(connection_id, 0), IFNULL(vrsta, ''), IFNULL(smer, 'OUT'),
+            datum, pib, naziv, IFNULL(iznos, 0), broj, komentar FROM EDI_Header WHERE " + uslov, p);
         using var rd = cmd.ExecuteReader();
-        return rd.Read() ? new Header(rd.GetInt64(0), rd.GetString(1), rd.GetString(2), rd.GetInt64(3), rd.GetInt32(4), rd.IsDBNull(5) ? 0 : rd.GetInt32(5)) : null;
+        var l = new List<Header>();
+        string? S(int i) => rd.IsDBNull(i) ? null : rd.GetString(i);
+        while (rd.Read())
+            l.Add(new Header(rd.GetInt64(0), rd.GetString(1), rd.GetString(2), rd.GetInt64(3), rd.GetInt32(4), rd.GetInt32(5), rd.GetString(6), rd.GetString(7),
+                S(8), S(9), S(10), rd.GetDecimal(11), S(12), S(13)));
+        return l;
     }
 
     // ---------- helpers ----------
@@ -327,7 +360,7 @@ public static class EdiConnect
         return cmd;
     }
 
-    static void Exec(SqliteConnection db, string sql, params (string, object?)[] p) { using var c = Cmd(db, sql, p); c.ExecuteNonQuery(); }
+    static int Exec(SqliteConnection db, string sql, params (string, object?)[] p) { using var c = Cmd(db, sql, p); return c.ExecuteNonQuery(); }
     static object? Skalar(SqliteConnection db, string sql, params (string, object?)[] p) { using var c = Cmd(db, sql, p); var v = c.ExecuteScalar(); return v is DBNull ? null : v; }
     static List<long> Lista(SqliteConnection db, string sql) { using var c = Cmd(db, sql); using var rd = c.ExecuteReader(); var l = new List<long>(); while (rd.Read()) l.Add(rd.GetInt64(0)); return l; }
 }
