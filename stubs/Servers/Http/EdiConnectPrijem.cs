@@ -99,6 +99,8 @@ public static partial class EdiConnect
             }
         g.MapGet("/Global/GetSupplierChanges", (HttpRequest q) => Promene(q, "OUT"));
         g.MapGet("/Global/GetCustomerChanges", (HttpRequest q) => Promene(q, "IN"));
+        // The day's change requests: waiting ones are done; without only_new the outcome of those
+        // done before is written to the ERP again.
         g.MapGet("/Export/GetRequests", (HttpRequest q) =>
         {
             if (Konekcija(q) is not int k || Datum(q, "date") is not DateTime dan) return Greska(400, "Konekcija ili dan nisu zadati.");
@@ -113,7 +115,7 @@ public static partial class EdiConnect
                     while (rd.Read()) zahtevi.Add((rd.GetInt64(0), rd.GetString(1), rd.GetInt64(2), rd.GetString(3)));
                 foreach (var z in zahtevi)
                     if (z.Status == "Spremna") Izvrsi(db, z.Id);
-                    else if (!samoNovi && Nadji(db, "header_id = @h", ("h", z.Header)) is Header h) IshodZahteva(db, h, z.Podatak, null);
+                    else if (!samoNovi && z.Status == "Zavrsena" && Nadji(db, "header_id = @h", ("h", z.Header)) is Header h) IshodZahteva(db, h, z.Podatak, null);
                 return Results.Ok();
             }
         });
