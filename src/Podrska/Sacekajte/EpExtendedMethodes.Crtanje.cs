@@ -26,12 +26,8 @@ namespace BibliotekaKlasa
         {
             if (r.Width <= 0 || r.Height <= 0 || boje == null || boje.Length == 0)
                 return;
-            using (LinearGradientBrush b = new LinearGradientBrush(new Rectangle(r.X, r.Y - 1, r.Width, r.Height + 2), boje[0], boje[boje.Length - 1], LinearGradientMode.Vertical))
-            {
-                if (boje.Length > 1 && pozicije != null && pozicije.Length == boje.Length)
-                    b.InterpolationColors = new ColorBlend { Colors = boje, Positions = pozicije };
+            using (LinearGradientBrush b = EpH_GraphicsUtil.EpH_GetLGB(r, boje, pozicije))
                 g.FillRectangle(b, r);
-            }
         }
 
         /// <summary>
@@ -48,8 +44,7 @@ namespace BibliotekaKlasa
         /// </summary>
         public static void DrawLockedFrame(this Graphics g, Rectangle r, bool zakljucan)
         {
-            using (Pen p = new Pen(EpAplUtilities.ASP_COLORTABLE.Border))
-                g.DrawRectangle(p, r.X, r.Y, r.Width - 1, r.Height - 1);
+            g.DrawBorder(r);
             if (zakljucan)
                 using (Pen p = new Pen(EpAplUtilities.ASP_COLORTABLE.BorderInner))
                     g.DrawRectangle(p, r.X + 1, r.Y + 1, r.Width - 3, r.Height - 3);
