@@ -96,7 +96,6 @@ namespace Example
 
             // Partner from the NBS register: Ctrl+Space on the window opens the host's NBS form for
             // the example's partner (example/seed.sql); the partner handed back goes into the title.
-            forma.KeyPreview = true;
             var nbs = new EpH_GetPartnerDataFromNBS { XOwner = forma };
             nbs.EpGetPartner_NBS_Data_Start += (s, e) => e.FK_PARTNER = 1;
             nbs.EpGetPartner_NBS_Data_Stop += (s, e) => forma.Text += " - NBS partner: " + string.Join(", ", e.RETURN_VALUE_FROM_NBS ?? new object[0]);

@@ -198,8 +198,8 @@ namespace BibliotekaKlasa
             var fk_dokument = 0L;
             var fk_dokument_stornirajuci = 0L;
 
-            // Every status other than Storniran, NijeStorno included, is treated as the reversing
-            // side. It uses the original's external id, header and id.
+            // As in ObrisiFakturuEF: the reversing side uses the original's external id, header and
+            // id; a reversed or not reversed document uses its own.
             if (podaci.storno.Value == StornoStatus.Storniran)
             {
                 IDext = podaci.IDext;
@@ -207,12 +207,18 @@ namespace BibliotekaKlasa
                 fk_dokument = (Int64)podaci.fk_dokument;
                 fk_dokument_stornirajuci = (Int64)podaci.fk_dokument_stornirajuci;
             }
-            else
+            else if (podaci.storno.Value == StornoStatus.Stornirajuc)
             {
                 IDext = podaci.IDext_izvorni;
                 fk_header = podaci.fk_header_izvorni;
                 fk_dokument = (Int64)podaci.fk_dokument_storniran;
                 fk_dokument_stornirajuci = (Int64)podaci.fk_dokument;
+            }
+            else     // Status.nijestorno
+            {
+                IDext = podaci.IDext;
+                fk_header = podaci.fk_header;
+                fk_dokument = (Int64)podaci.fk_dokument;
             }
 
 

@@ -1877,7 +1877,7 @@ namespace BibliotekaKlasa
 					                    e.CellBounds.Right - 1, e.CellBounds.Top, e.CellBounds.Right - 1, e.CellBounds.Bottom);
 					e.PaintContent(e.CellBounds);
 					// The marker appears only when the text is wider than the column.
-					if (cell.Value != null && TextRenderer.MeasureText(cell.Value.ToString(), cell.Style.Font).Width > cell.OwningColumn.Width)
+					if (cell.Value != null && TextRenderer.MeasureText(cell.Value.ToString(), cell.Style.Font ?? dgv.Font).Width > cell.OwningColumn.Width)
 					{
 						cell.ToolTipText = EpCoreMethodes.EpH_GetTekstLekseme(19071);
 						using (SolidBrush b = new SolidBrush(toolTipMarkerColor)) {

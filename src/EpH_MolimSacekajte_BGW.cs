@@ -1084,8 +1084,7 @@ namespace BibliotekaKlasa
             }
             if (e.Error != null)
             {
-                object sRes = null;
-                if (e.Result != null) sRes = e.Result.ToString(); else sRes = "";
+                object sRes = "";
                 EpH_RunWorkerCompletedEventArgs erwcEA = new EpH_RunWorkerCompletedEventArgs(sRes, e.Error, e.Cancelled, DS_EI, DS_ERROR_MESSAGE, XIdObrada);
                 OnEpRunWorkerCompletedEvent(erwcEA);
 
@@ -1093,8 +1092,7 @@ namespace BibliotekaKlasa
             }
             else if (e.Cancelled)
             {
-                object sRes = null;
-                if (e.Result != null) sRes = e.Result.ToString(); else sRes = "";
+                object sRes = "";
                 EpH_RunWorkerCompletedEventArgs erwcEA = new EpH_RunWorkerCompletedEventArgs(sRes, e.Error, e.Cancelled, DS_EI, DS_ERROR_MESSAGE, XIdObrada);
                 OnEpRunWorkerCompletedEvent(erwcEA);
                 DS_ERROR_MESSAGE = "Canceled";

@@ -7,8 +7,8 @@ namespace BibliotekaKlasa
 	{
 		/// <summary>
 		/// This is read once, when the type initializes, so later configuration changes are not
-		/// seen. If the lookup throws or returns an empty list, every member of this class fails
-		/// with TypeInitializationException, including EpH_FormatTimeSpan.
+		/// seen. An empty or unreadable configuration 9378 gives "", so parsing gives false and
+		/// EpH_ParseAndFormat gives "".
 		/// </summary>
 		private static string KONFIGURISANO_RADNO_VREME =
 			EpH_StaticneStavkeKonfiguracija.EpH_GetStaticnaStavkaKonfiguracijaString(9378);

@@ -11,9 +11,12 @@ using System.Windows.Forms;
 
 namespace Albeno.Forme
 {
-    /// <summary>Base of the host's forms: a start precondition and a value handed back to the caller.</summary>
+    /// <summary>Base of the host's forms: a start precondition and a value handed back to the caller.
+    /// It previews keys, so a key pressed in any of its fields reaches its KeyDown.</summary>
     public class BaznaFormaApstract : Form
     {
+        public BaznaFormaApstract() { KeyPreview = true; }
+
         public bool IspunjenPreduslovZaStartovanje { get; set; } = true;
         public object RETURN_VALUE { get; set; }
 

@@ -257,11 +257,16 @@ namespace epKontroleNew
 
         private void Primeni()
         {
+            // Set while this apply runs and cleared after it, as the component's own apply does.
             stanje.PokrenuoSamFilterForm = true;
-            if (stanje.IsMasterDetailMode)
-                EpH_FilterConditionBuilder.ApplyAllFilters_MasterDetail(dgv, stanje);
-            else
-                EpH_FilterConditionBuilder.ApplyAllFilters(dgv, stanje);
+            try
+            {
+                if (stanje.IsMasterDetailMode)
+                    EpH_FilterConditionBuilder.ApplyAllFilters_MasterDetail(dgv, stanje);
+                else
+                    EpH_FilterConditionBuilder.ApplyAllFilters(dgv, stanje);
+            }
+            finally { stanje.PokrenuoSamFilterForm = false; }
             dgv.Invalidate();
 
             DataView dv = EpH_DatagridViewExtensions.EpH_GetGridView(dgv);

@@ -140,6 +140,9 @@ namespace BibliotekaKlasa.Tests
             Assert.Equal(header, Broj("SELECT fk_header FROM EDIDokument WHERE fk_id = 3001"));
             Assert.Equal("Sent", StatusNaServisu(3001));
             string poslato = Convert.ToString(Vrednost($"SELECT sadrzaj FROM EDI_Header WHERE header_id = {header}"));
+            // Items 2 x 100 at 20 % and 50 at 10 %: the amount to pay carries both rates.
+            var iznosi = Newtonsoft.Json.Linq.JObject.Parse(poslato);
+            Assert.Equal(295m, (decimal)iznosi["NaciniPlacanja"][0]["iznos"]);
             Assert.Contains("\"Attachmenti\"", poslato);
             Assert.Contains("Dokument_F-3001.pdf", poslato);
             string pdf = Convert.ToString(Vrednost("SELECT sadrzaj FROM DokumentPrilog WHERE fk_dokument = 3001"));
@@ -261,11 +264,15 @@ namespace BibliotekaKlasa.Tests
             Assert.Equal("", api.IzvrsiAktivnost(akt));
             Assert.Equal("Storno", StatusNaServisu(5201));
 
-            // Not reversed, never sent, annul forbidden by configuration 9692.
+            // Not reversed (cancel refused, delete request runs), never sent, annul forbidden by configuration 9692.
             Poslat(5203);
             string greska = "";
             Assert.False(api.OtkaziFakturuEF(Podaci(5203), ref greska, TipDizanjaGreske.Silent));
             Assert.Equal("Dokument nije storniran.", greska);
+            long brisanje = api.ObrisiFakturuEFZahtev(5203, 6119, ref greska, TipDizanjaGreske.Silent);
+            Assert.True(brisanje > 0);
+            Assert.Equal("", api.IzvrsiAktivnost(brisanje));
+            Assert.Equal("Deleted", StatusNaServisu(5203));
             Dok(5204); Dok(5205, storniran: 5204);
             Assert.True(api.StornirajFakturuEF("", Podaci(5205), ref greska, TipDizanjaGreske.Silent));
             Assert.Equal("Dokument je proglašen da nije za slanje", greska);

@@ -43,6 +43,7 @@ namespace BibliotekaKlasa.Tests
                         else if (k == "Sifra") g.EpH_ComboBoxCellPaintingColored(e, k, Color.Yellow, true);
                         else if (k == "Datum") g.EpH_CustomPaintCellToolTipMark(e, Color.Blue);
                         else if (k == "Aktivan") g.EpH_CheckBoxCellPaintingImage(e, k, slika);
+                        else if (k == "Cena" && e.RowIndex != g.CurrentCell.RowIndex) g.EpH_TextBoxCellPaintingColoredWithToolTipMarker(e, k, Color.White, false, Color.Green);
                         else if (e.RowIndex == g.CurrentCell.RowIndex) g.EpH_CustomPaintCurrentCell(e);
                     }
                     catch (Exception ex) { greske.Add(ex); }
@@ -51,6 +52,7 @@ namespace BibliotekaKlasa.Tests
             {
                 var c = p.Grid.Columns;
                 c["Datum"].Width = 40;
+                c["Cena"].Width = 15;
                 zaglavlja.Add(new EpH_DGV_MultiHeader
                 {
                     FirstColumn = c["Naziv"].Index, COLLAPSE_FROM_TO_LIST = new List<int> { c["Cena"].Index },
@@ -70,6 +72,8 @@ namespace BibliotekaKlasa.Tests
                 Assert.True(Podaci.ImaBoju(slikaGrida, celija(0, 3), Color.Yellow));
                 Assert.True(Podaci.ImaBoju(slikaGrida, celija(3, 0), Color.Blue));
                 Assert.Equal(Class1.EpH_GetTekstLekseme(19071), p.Grid.Rows[0].Cells["Datum"].ToolTipText);
+                Assert.True(Podaci.ImaBoju(slikaGrida, celija(2, 1), Color.Green));
+                Assert.Equal(Class1.EpH_GetTekstLekseme(19071), p.Grid.Rows[1].Cells["Cena"].ToolTipText);
                 Assert.True(Podaci.ImaBoju(slikaGrida, p.Grid.GetCellDisplayRectangle(-1, 2, true), Color.Aqua));
                 Rectangle grupa = Rectangle.Union(celija(1, -1), celija(2, -1));
                 Assert.True(Podaci.ImaBoju(slikaGrida, new Rectangle(grupa.X, 0, grupa.Width, 20), Color.Orange));

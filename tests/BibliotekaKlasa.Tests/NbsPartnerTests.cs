@@ -1,4 +1,6 @@
+using System;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Albeno.Forme;
 using Albeno.Windows.Controls.HubieDialogs;
@@ -12,7 +14,24 @@ namespace BibliotekaKlasa.Tests
     {
         private class Vlasnik : BaznaFormaApstract
         {
-            public void Pritisni(Keys k) { OnKeyDown(new KeyEventArgs(k)); }
+            [DllImport("libX11.so.6")] private static extern IntPtr XOpenDisplay(IntPtr ime);
+            [DllImport("libX11.so.6")] private static extern int XCloseDisplay(IntPtr ekran);
+            [DllImport("libX11.so.6")] private static extern int XSetInputFocus(IntPtr ekran, IntPtr prozor, int vracanje, IntPtr vreme);
+            [DllImport("libX11.so.6")] private static extern int XKeysymToKeycode(IntPtr ekran, IntPtr simbol);
+            [DllImport("libXtst.so.6")] private static extern int XTestFakeKeyEvent(IntPtr ekran, int taster, bool pritisnut, IntPtr kasnjenje);
+
+            /// <summary>Ctrl+Space typed on the X server's keyboard while this window has the input focus.</summary>
+            public void PritisniCtrlRazmak()
+            {
+                IntPtr ekran = XOpenDisplay(IntPtr.Zero);
+                XSetInputFocus(ekran, Handle, 2, IntPtr.Zero);
+                int ctrl = XKeysymToKeycode(ekran, (IntPtr)0xffe3), razmak = XKeysymToKeycode(ekran, (IntPtr)0x20);
+                XTestFakeKeyEvent(ekran, ctrl, true, IntPtr.Zero);
+                XTestFakeKeyEvent(ekran, razmak, true, IntPtr.Zero);
+                XTestFakeKeyEvent(ekran, razmak, false, IntPtr.Zero);
+                XTestFakeKeyEvent(ekran, ctrl, false, IntPtr.Zero);
+                XCloseDisplay(ekran);
+            }
         }
 
         private readonly ServersFixture srv;
@@ -38,8 +57,13 @@ namespace BibliotekaKlasa.Tests
             using (var vlasnik = new Vlasnik())
             {
                 EpGetPartner_NBS_Data_StopEventArtument kraj = null;
+                var polje = new TextBox();
+                vlasnik.Controls.Add(polje);
                 Komponenta(vlasnik, 42).EpGetPartner_NBS_Data_Stop += (s, e) => kraj = e;
-                vlasnik.Pritisni(Keys.Control | Keys.Space);
+                polje.Focus();
+                Prozor.Pumpaj();
+                vlasnik.PritisniCtrlRazmak();
+                OverlayTests.Cekaj(() => kraj != null);
 
                 Assert.False(kraj.Cancel);
                 Assert.Equal(new object[] { Tip.ProveraPostojeceKompanije, 101234567, 1042, 42 }, kraj.RETURN_VALUE_FROM_NBS);

@@ -147,7 +147,9 @@ namespace BibliotekaKlasa.Tests
             var o = NaFormi(forma, EpH_MessageBoxTip.OnlyProgressLocalCount);
             int koraka = 0;
             bool zatvorena = false;
+            EpH_RunWorkerCompletedEventArgs kraj = null;
             forma.FormClosed += (s, e) => zatvorena = true;
+            o.EpRunWorkerCompletedEvent += (s, e) => kraj = e;
             o.EpH_LocalWorkInitializeEvent += (s, e) => e.XCount = 100;
             o.EpLocalWorkEvent += (s, e) => { koraka++; System.Threading.Thread.Sleep(50); };
             o.Visible = true;
@@ -156,6 +158,8 @@ namespace BibliotekaKlasa.Tests
             Assert.False(zatvorena);
             Cekaj(() => zatvorena);
             Assert.True(koraka < 100);
+            Cekaj(() => kraj != null);
+            Assert.True(kraj.Cancelled);
         }
     }
 }

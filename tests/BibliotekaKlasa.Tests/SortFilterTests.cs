@@ -189,7 +189,11 @@ namespace BibliotekaKlasa.Tests
                 Assert.Null(Otvori(p.Grid, "Cena"));
                 komp.XIsFilerSuspended = false;
 
-                // A new data source from the host resets the column filters.
+                // A new data source from the host, after the filter form was used, resets the column filters.
+                forma = Otvori(p.Grid, "Naziv");
+                Prozor.Kontrola<TextBox>(forma, "txtTekst").Text = "olovka 2";
+                Prozor.Kontrola<Button>(forma, "btnPrimeni").PerformClick();
+                Assert.Equal(new[] { 6 }, Podaci.Sifre(p.Grid));
                 p.Grid.DataSource = Podaci.Artikli();
                 Prozor.Pumpaj();
                 Assert.Empty(EpH_DGV_Sort_Filter_Component.GetFiltersForGrid(p.Grid));

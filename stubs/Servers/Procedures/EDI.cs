@@ -113,16 +113,16 @@ public static class EDI
                     "fk_dokument bigint, fk_st_666 int, guid uniqueidentifier, fk_st_706 int, broj nvarchar(50), storno int, connection_id int", args);
                 c.Query(@"SELECT d.broj, d.datum, d.naziv_tip, d.napomena, p.ugovor, p.narudzbenica, p.IdeNaCRF, d.komentar_storno,
                         (SELECT ROUND(SUM(kolicina * cena - rabat), 2) FROM DokumentStavka WHERE fk_dokument = d.id) AS osnovica,
-                        (SELECT ROUND(SUM((kolicina * cena - rabat) * pdv_stopa / 100), 2) FROM DokumentStavka WHERE fk_dokument = d.id) AS pdv
+                        (SELECT ROUND(SUM((kolicina * cena - rabat) * pdv_stopa / 100.0), 2) FROM DokumentStavka WHERE fk_dokument = d.id) AS pdv
                     FROM Dokument d LEFT JOIN EDIDodatniPodaci p ON p.fk_id = d.id AND p.fk_st_666 = d.fk_st_666 WHERE d.id = @id",
                     "broj nvarchar(50), datum datetime, naziv_tip nvarchar(100), napomena nvarchar(500), ugovor nvarchar(100), narudzbenica nvarchar(100), IdeNaCRF bit, komentar_storno nvarchar(500), osnovica decimal(18,2), pdv decimal(18,2)", args);
                 c.Query("SELECT naziv, pib, maticni_broj, adresa, mesto, racun FROM Preduzece WHERE sifra = @Sifra_Preduzeca");
                 c.Query("SELECT p.naziv, p.poreski_broj AS pib, p.maticni_broj, p.adresa, p.mesto, p.jbkjs FROM Dokument d JOIN Partner p ON p.id = d.fk_partner WHERE d.id = @id", null, args);
                 c.Query("SELECT p.adresa, p.mesto FROM Dokument d JOIN Partner p ON p.id = d.fk_partner WHERE d.id = @id", null, args);
                 c.Query(@"SELECT '30' AS sifra_placanja, (SELECT racun FROM Preduzece WHERE sifra = @Sifra_Preduzeca) AS racun,
-                        ROUND(SUM((kolicina * cena - rabat) * (1 + pdv_stopa / 100)), 2) AS iznos FROM DokumentStavka WHERE fk_dokument = @id",
+                        ROUND(SUM((kolicina * cena - rabat) * (1 + pdv_stopa / 100.0)), 2) AS iznos FROM DokumentStavka WHERE fk_dokument = @id",
                     "sifra_placanja nvarchar(10), racun nvarchar(50), iznos decimal(18,2)", args);
-                c.Query(@"SELECT pdv_stopa, ROUND(SUM(kolicina * cena - rabat), 2) AS osnovica, ROUND(SUM((kolicina * cena - rabat) * pdv_stopa / 100), 2) AS pdv
+                c.Query(@"SELECT pdv_stopa, ROUND(SUM(kolicina * cena - rabat), 2) AS osnovica, ROUND(SUM((kolicina * cena - rabat) * pdv_stopa / 100.0), 2) AS pdv
                     FROM DokumentStavka WHERE fk_dokument = @id GROUP BY pdv_stopa ORDER BY pdv_stopa",
                     "pdv_stopa decimal(5,2), osnovica decimal(18,2), pdv decimal(18,2)", args);
                 c.Query("SELECT rb, naziv, jm, kolicina, cena, rabat, pdv_stopa, ROUND(kolicina * cena - rabat, 2) AS iznos FROM DokumentStavka WHERE fk_dokument = @id ORDER BY rb",
