@@ -562,7 +562,7 @@ namespace BibliotekaKlasa
         {
             try
             {
-                var client = new RestClient(this.PutanjaAPI + "/api/" + filteri.getGetAPIGroup() + "/RequestStatusPurchaseEFMKD?user_id=" + Albeno.Init.AktivanKorisnik.ID.ToString() + (filteri != null ?
+                var client = new RestClient(this.PutanjaAPI + "/api/" + (filteri != null ? filteri.getGetAPIGroup() : "Import") + "/RequestStatusPurchaseEFMKD?user_id=" + Albeno.Init.AktivanKorisnik.ID.ToString() + (filteri != null ?
                     (filteri.datum_od.HasValue ? "&dateFrom=" + filteri.datum_od.Value.ToString("yyyy-MM-dd") : "") +
                     (filteri.datum_do.HasValue ? "&dateTo=" + filteri.datum_do.Value.ToString("yyyy-MM-dd") : "") : "") + "&connection_id=" + fk_Konekcija);
                 client.Timeout = Int32.MaxValue;

@@ -22,7 +22,7 @@ namespace BibliotekaKlasa
             {
                 // Both date bounds are optional and sent as yyyy-MM-dd; a null date leaves its
                 // parameter out of the query.
-                var klijent = new RestSharp.RestClient(PutanjaAPI + "/api/" + filteri.getGetAPIGroup() + "/RequestStatusSalesEFMKD?user_id=" + Albeno.Init.AktivanKorisnik.ID.ToString() + (filteri != null ? (filteri.datum_od != null ? "&dateFrom=" + filteri.datum_od.Value.ToString("yyyy-MM-dd") : "") + (filteri.datum_do != null ? "&dateTo=" + filteri.datum_do.Value.ToString("yyyy-MM-dd") : "") : "") + "&connection_id=" + fk_Konekcija.ToString());
+                var klijent = new RestSharp.RestClient(PutanjaAPI + "/api/" + (filteri != null ? filteri.getGetAPIGroup() : "Export") + "/RequestStatusSalesEFMKD?user_id=" + Albeno.Init.AktivanKorisnik.ID.ToString() + (filteri != null ? (filteri.datum_od != null ? "&dateFrom=" + filteri.datum_od.Value.ToString("yyyy-MM-dd") : "") + (filteri.datum_do != null ? "&dateTo=" + filteri.datum_do.Value.ToString("yyyy-MM-dd") : "") : "") + "&connection_id=" + fk_Konekcija.ToString());
                 // int.MaxValue removes any practical timeout, so Execute blocks the calling thread
                 // until the service answers.
                 klijent.Timeout = int.MaxValue;

@@ -269,7 +269,7 @@ namespace BibliotekaKlasa
                     sqlInserCommand.Parameters.Add("@fk_id", System.Data.SqlDbType.BigInt).Value = fk_id;
                     sqlInserCommand.Parameters.Add("@fk_dok_EDI", System.Data.SqlDbType.BigInt);
                     sqlInserCommand.Parameters["@fk_dok_EDI"].Direction = System.Data.ParameterDirection.Output;
-                    sqlInserCommand.Parameters.Add("@fk_st_706", System.Data.SqlDbType.Int);
+                    sqlInserCommand.Parameters.Add("@fk_st_706", System.Data.SqlDbType.Int).Value = fk_st_706;
 
                     sqlInserCommand.ExecuteNonQuery();
 

@@ -99,7 +99,7 @@ namespace BibliotekaKlasa
             // The printed PDF attachment is generated into param before the data is formed,
             // because FormirajParametre reads the filled param. A non-empty result means the print
             // failed and nothing is sent.
-            errorMsg = EDIRazneMetode.DopuniCrystalStampu(ref param, (int)podaci.fk_st_666, (int)podaci.fk_st_706, false, getLex, getPor);
+            errorMsg = EDIRazneMetode.DopuniCrystalStampu(ref param, (int)podaci.fk_st_666, podaci.fk_st_706 == null ? 7592 : (int)podaci.fk_st_706, false, getLex, getPor);
 
             if (errorMsg != "")
             {
@@ -118,7 +118,7 @@ namespace BibliotekaKlasa
 
             // poruka receives the JSON body that is posted below, and errorMsg may receive the
             // reason when no data comes back.
-            DataSet ds = FormirajParametre(param, (int)podaci.fk_st_666, (int)podaci.fk_st_706, ref poruka, ref errorMsg);
+            DataSet ds = FormirajParametre(param, (int)podaci.fk_st_666, podaci.fk_st_706 == null ? 7592 : (int)podaci.fk_st_706, ref poruka, ref errorMsg);
 
             if (ds == null || ds.Tables.Count == 0)
             {

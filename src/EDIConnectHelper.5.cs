@@ -40,11 +40,11 @@ namespace BibliotekaKlasa
                 return false;
             }
 
-            // When the refresh reports true, the id-and-type overload redoes the work and this
-            // podaci is not used further.
+            // When the refresh reports true, the work is redone with the data reloaded by id (with
+            // the document's own fk_st_706) and this podaci is not used further.
             if (this.OsvezavanjeEDIStatusa(podaci.fk_dokument.Value, podaci.pk_guid, podaci.fk_st_666.Value, podaci.fk_st_667.Value, (podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 7592)))
             {
-                return this.ObrisiFakturuEF((Int64)podaci.fk_dokument, (Int32)podaci.fk_st_666, ref error, dizanjeGreske);
+                return this.ObrisiFakturuEF(new PodaciDokumentaEDI((Int64)podaci.fk_dokument, (Int32)podaci.fk_st_666, 6120, (podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 7592)), ref error, dizanjeGreske);
             }
 
             // izvorni ili stornirani
@@ -186,10 +186,10 @@ namespace BibliotekaKlasa
                 return 0;
             }
 
-            // The overload above rebuilds the data from the id, always with 7592 as fk_st_706.
+            // The data is rebuilt from the id with the document's own fk_st_706.
             if (this.OsvezavanjeEDIStatusa(podaci.fk_dokument.Value, podaci.pk_guid, podaci.fk_st_666.Value, podaci.fk_st_667.Value, (podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 7592)))
             {
-                return this.ObrisiFakturuEFZahtev((Int64)podaci.fk_dokument, (Int32)podaci.fk_st_666, ref error, dizanjeGreske);
+                return this.ObrisiFakturuEFZahtev(new PodaciDokumentaEDI((Int64)podaci.fk_dokument, (Int32)podaci.fk_st_666, 6120, (podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 7592)), ref error, dizanjeGreske);
             }
 
             // izvorni ili stornirani
@@ -335,10 +335,9 @@ namespace BibliotekaKlasa
 
             if (this.OsvezavanjeEDIStatusa(podaci.fk_dokument.Value, podaci.pk_guid, podaci.fk_st_666.Value, podaci.fk_st_667.Value, (podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 7592)))
             {
-                // When the refresh reports true, the work is redone through the three-argument
-                // overload, which always uses dialogs. The caller's dizanjeGreske and verzija are
-                // dropped, and error stays empty.
-                return this.OtkaziFakturuEF((Int64)podaci.fk_dokument, (Int32)podaci.fk_st_666, (podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 7592));
+                // When the refresh reports true, the work is redone with the data reloaded by id,
+                // keeping the caller's error, dizanjeGreske and verzija.
+                return this.OtkaziFakturuEF(new PodaciDokumentaEDI((Int64)podaci.fk_dokument, (Int32)podaci.fk_st_666, 6120, (podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 7592)), ref error, dizanjeGreske, verzija);
             }
 
             #region OTKAZANA FAKTURA

@@ -40,12 +40,11 @@ namespace BibliotekaKlasa
 
 
 
-            // When the status refresh returns true, the storno is redone through the overload that
-            // reloads the document by id and none of the checks below run. That overload gets
-            // neither error nor the raising mode, so error stays empty.
+            // When the status refresh returns true, the storno is redone with the document reloaded
+            // by id, keeping error and the raising mode, and none of the checks below run.
             if (this.OsvezavanjeEDIStatusa(podaci.fk_dokument.Value, podaci.pk_guid, podaci.fk_st_666.Value, podaci.fk_st_667.Value, podaci.fk_st_706 ?? 7592))
             {
-                return this.StornirajFakturuEF(storno_broj, podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_706 ?? 7592);
+                return this.StornirajFakturuEF(storno_broj, new PodaciDokumentaEDI(podaci.fk_dokument.Value, podaci.fk_st_666.Value, 6120, podaci.fk_st_706 ?? 7592), ref error, dizanjeGreske);
             }
 
             if (!podaci.storno.HasValue || podaci.storno.Value == StornoStatus.NijeStorno) // ako nije storniran izlazi
@@ -457,7 +456,7 @@ namespace BibliotekaKlasa
 
             if (this.OsvezavanjeEDIStatusa(podaci.fk_dokument.Value, podaci.pk_guid, podaci.fk_st_666.Value, podaci.fk_st_667.Value, podaci.fk_st_706 ?? 7592))
             {
-                return this.PonistiFakturuEF(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_706 ?? 7592);
+                return this.PonistiFakturuEF(new PodaciDokumentaEDI(podaci.fk_dokument.Value, podaci.fk_st_666.Value, 6120, podaci.fk_st_706 ?? 7592), ref error, dizanjeGreske);
             }
 
             if (!podaci.storno.HasValue || podaci.storno.Value == StornoStatus.NijeStorno) // ako nije storniran izlazi

@@ -112,7 +112,7 @@ namespace BibliotekaKlasa
             }
 
             if (is_HO_Upload == false)
-                error = EDIRazneMetode.DopuniCrystalStampu(ref param, podaci.fk_st_666.Value, podaci.fk_st_706.Value, false, getLex, getPor);
+                error = EDIRazneMetode.DopuniCrystalStampu(ref param, podaci.fk_st_666.Value, podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 9233, false, getLex, getPor);
 
             // When is_HO_Upload is true, error is still "" here, so this branch fires only when
             // DopuniCrystalStampu fails.
@@ -132,7 +132,7 @@ namespace BibliotekaKlasa
             }
 
             // This fills toJSON, which becomes the request body, and may set error through ref.
-            DataSet ds = FormirajParametre(param, podaci.fk_st_666.Value, podaci.fk_st_706.Value, ref toJSON, ref error, is_HO_Upload);
+            DataSet ds = FormirajParametre(param, podaci.fk_st_666.Value, podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 9233, ref toJSON, ref error, is_HO_Upload);
 
             if (ds == null || ds.Tables.Count == 0)
             {

@@ -83,9 +83,9 @@ namespace BibliotekaKlasa
             try
             {
                 var client = new RestClient(PutanjaAPI + "/api/Global/Attention");
-                // RestSharp's Timeout is in milliseconds. Int32.MaxValue ms is about 24.8 days, so
-                // the request waits for the server and blocks the calling thread until then.
-                client.Timeout = Int32.MaxValue;
+                // RestSharp's Timeout is in milliseconds: a service that does not answer within
+                // five seconds counts as unreachable.
+                client.Timeout = 5000;
                 var request = new RestRequest(Method.GET);
                 IRestResponse response = client.Execute(request);
                 // Only 200 counts as reachable, so other 2xx codes also return false. RestSharp
@@ -172,7 +172,7 @@ namespace BibliotekaKlasa
                         statusRecieve.isError = true;
                         // A transport failure can leave StatusDescription empty, and the RestSharp
                         // error message is then used instead.
-                        statusRecieve.error = response.StatusDescription == "" ? response.ErrorMessage : response.StatusDescription;
+                        statusRecieve.error = string.IsNullOrEmpty(response.StatusDescription) ? response.ErrorMessage : response.StatusDescription;
                     }
 
                 }

@@ -340,8 +340,7 @@ namespace BibliotekaKlasa
                               {"@fk_st_645", _fk_st_645},
                               {"@fk_id", _fk_id },
                              };
-            // Any exception is swallowed, so the caller gets the message collected so far, often
-            // an empty string, and cannot tell failure from success by an exception.
+            // An exception's message is returned as the message.
             try
             {
                 ds = EpH_SQL_For_BackGroundWorker.EpH_VratiDataSetPodaci(sp_name
@@ -376,13 +375,13 @@ namespace BibliotekaKlasa
                     }
                 }
             }
-            catch { }
+            catch (Exception ex) { msg = ex.Message; }
             finally { }
             return msg;
         }
         /// <summary>
-        /// Requires _fk_Obavestenje to have a value. Without one, .Value throws, the exception is
-        /// swallowed, and an empty message comes back. The id written back into outPar is not kept.
+        /// Requires _fk_Obavestenje to have a value. Without one, or when the upload throws, the
+        /// exception's message comes back. The id written back into outPar is not kept.
         /// </summary>
         public string PosaljiObavestenje()
         {
@@ -393,9 +392,9 @@ namespace BibliotekaKlasa
                 msg = EDIConnectHelper.API.UploadSEFObavestenje(ref outPar, _fk_Obavestenje.Value, Europos.Fiscal.Common.TipDizanjaGreske.Silent);
 
             }
-            catch
+            catch (Exception ex)
             {
-
+                msg = ex.Message;
             }
             return msg;
         }

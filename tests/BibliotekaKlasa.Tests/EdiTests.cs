@@ -76,6 +76,24 @@ namespace BibliotekaKlasa.Tests
             api.SetujPutanjuAPI(srv.HttpUrl + "/edi");
             Assert.True(api.ProveriDostupnost());
 
+            // A service that takes the connection and never answers counts as unreachable.
+            var tih = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            tih.Start();
+            var primljen = tih.AcceptSocketAsync();
+            try
+            {
+                api.SetujPutanjuAPI("http://localhost:" + ((System.Net.IPEndPoint)tih.LocalEndpoint).Port);
+                var provera = System.Threading.Tasks.Task.Run(() => api.ProveriDostupnost());
+                Assert.True(provera.Wait(30000));
+                Assert.False(provera.Result);
+            }
+            finally
+            {
+                api.SetujPutanjuAPI(srv.HttpUrl + "/edi");
+                if (primljen.IsCompleted) primljen.Result.Close();
+                tih.Stop();
+            }
+
             PorukaDlg.Poruke.Clear();
             api.OsveziKonfiguraciju(1);
             api.OsveziKonfiguraciju(0);
@@ -95,6 +113,8 @@ namespace BibliotekaKlasa.Tests
             Assert.Equal("", g);
             Assert.Equal(1L, Broj("SELECT u_toku FROM EDIDokument WHERE fk_id = 2001"));
 
+            // The lookup is by provider: another provider has nothing undefined.
+            Assert.False(api.OsvezavanjeEDIStatusa(2001, null, 6119, 6120, 9233));
             Assert.True(api.OsvezavanjeEDIStatusa(2001, null, 6119, 6120, 7592));
             Assert.Equal("HubieExportedEDI", Status(2001));
             Assert.Equal(0L, Broj("SELECT u_toku FROM EDIDokument WHERE fk_id = 2001"));
@@ -178,6 +198,17 @@ namespace BibliotekaKlasa.Tests
             Assert.Equal("", api.SendEDI(ref h, 3103, 6119, 9233));
             Assert.Equal("Zahtev", Vrednost("SELECT vrsta FROM EDI_Header WHERE fk_dokument = 3103"));
             Assert.Equal(200L, Broj("SELECT Code FROM EDIDokument WHERE fk_id = 3103"));
+
+            // Data without a provider: the invoice goes as 7592, the request as 9233.
+            Dok(3104); Dok(3105);
+            var bez = Podaci(3104);
+            bez.fk_st_706 = null;
+            Assert.Equal("", api.UploadFakture(ref h, bez, new StampeDokumenata.ParametriZaStampu { Fk_Dokument = 3104, SifraPreduzeca = 1 }, TipDizanjaGreske.Silent));
+            Assert.Equal("Sent", StatusNaServisu(3104));
+            bez = Podaci(3105);
+            bez.fk_st_706 = null;
+            Assert.Equal("", api.UploadRequest(bez, new StampeDokumenata.ParametriZaStampu { Fk_Dokument = 3105, SifraPreduzeca = 1 }, TipDizanjaGreske.Silent, true));
+            Assert.Equal("Zahtev", Vrednost("SELECT vrsta FROM EDI_Header WHERE fk_dokument = 3105"));
         }
 
         // ---------- E4 ----------
@@ -267,8 +298,12 @@ namespace BibliotekaKlasa.Tests
             // Not reversed (cancel refused, delete request runs), never sent, annul forbidden by configuration 9692.
             Poslat(5203);
             string greska = "";
+            // After a refresh of an interrupted communication the caller's mode and error stay.
+            api.ZapocniKomunikaciju(5203, 6119, 6120, "ReadyEDI", null, ref greska, 7592);
+            PorukaDlg.Poruke.Clear();
             Assert.False(api.OtkaziFakturuEF(Podaci(5203), ref greska, TipDizanjaGreske.Silent));
             Assert.Equal("Dokument nije storniran.", greska);
+            Assert.Empty(PorukaDlg.Poruke);
             long brisanje = api.ObrisiFakturuEFZahtev(5203, 6119, ref greska, TipDizanjaGreske.Silent);
             Assert.True(brisanje > 0);
             Assert.Equal("", api.IzvrsiAktivnost(brisanje));
@@ -384,6 +419,8 @@ namespace BibliotekaKlasa.Tests
             Assert.True(neposlato.OBAVESTENJE_KREIRANO);
             Assert.False(neposlato.OBAVESTENJE_POSLATO);
             Assert.Contains("mora biti veći od nule", new EpH_Obavestenje_LIK { fk_Header_UlazneFakture = 9002, Osnova = 3, fk_id = 12002 }.KreirajObavestenje());
+            // Sending a notice that has no id is an error, not an empty message.
+            Assert.NotEqual("", new EpH_Obavestenje_LIK().PosaljiObavestenje());
         }
 
         // ---------- A11 ----------

@@ -54,11 +54,11 @@ public static class EDI
                 }
             });
 
-        // @fk_dok_EDI: the EDI row of the document when a communication was started and its
-        // outcome never recorded (the state is not known here), else 0.
+        // @fk_dok_EDI: the EDI row of the document when a communication with provider @fk_st_706
+        // was started and its outcome never recorded (the state is not known here), else 0.
         Procs.Add("sp_GetEDIdokumentNedefinisan",
             "@sifra_preduzeca int, @fk_st_666 int, @fk_id bigint, @fk_dok_EDI bigint = NULL OUTPUT, @fk_st_706 int = NULL",
-            c => c.Out("fk_dok_EDI", Convert.ToInt64(c.Scalar("SELECT IFNULL(MAX(id), 0) FROM EDIDokument WHERE fk_id = @fk_id AND fk_st_666 = @fk_st_666 AND u_toku = 1") ?? 0L)));
+            c => c.Out("fk_dok_EDI", Convert.ToInt64(c.Scalar("SELECT IFNULL(MAX(id), 0) FROM EDIDokument WHERE fk_id = @fk_id AND fk_st_666 = @fk_st_666 AND fk_st_706 = @fk_st_706 AND u_toku = 1") ?? 0L)));
 
         // Contract, order and CRF flag of a document, written before it is sent.
         Procs.Add("sp_SinhronizujDodatnePodatkeSaBazom",
