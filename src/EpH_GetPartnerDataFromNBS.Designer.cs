@@ -107,6 +107,7 @@ namespace BibliotekaKlasa
                                     {
                                         vratio = form.RETURN_VALUE as Object[];
                                     }
+                                    form.Dispose();
                                 }
                             }
 
@@ -185,7 +186,7 @@ namespace BibliotekaKlasa
                 
                     finally
                     {
-                        dataset.Dispose();
+                        if (dataset != null) dataset.Dispose();
                     }
                 }
             }
@@ -210,6 +211,8 @@ namespace BibliotekaKlasa
             }
             set 
             {
+                if (_parentForm != null)
+                    _parentForm.KeyDown -= _parentForm_KeyDown;
                 _parentForm = value;
                 if (_parentForm != null)
                 {

@@ -201,6 +201,7 @@ namespace BibliotekaKlasa
         public static ParametriSPDto FormirajParam(object param, string naziv)
         {
             ParametriSPDto sqlp = new ParametriSPDto();
+            if (param == null) param = DBNull.Value;
             sqlp.SqlTip = NadjiTipBaza(param);
             sqlp.CustomTip = NajiCustomTabelu(param);
             sqlp.Naziv = naziv;
@@ -305,8 +306,8 @@ namespace BibliotekaKlasa
             try
             {
                 var client = new RestClient(PutanjaAPI + "/api/Global/Attention");
-            
-                client.Timeout = int.MaxValue;
+                // A service that does not answer within five seconds counts as unreachable.
+                client.Timeout = 5000;
                 var request = new RestRequest(Method.GET);
                 IRestResponse response = client.Execute(request);
 
@@ -396,6 +397,8 @@ namespace BibliotekaKlasa
                         case TipDizanjaGreske.HubieDialog:
                             PorukaDlg.PrikaziGresku(error);
                             break;
+                        case TipDizanjaGreske.ThrowException:
+                            throw new Exception(error);
                     }
                 }
                 else
@@ -409,6 +412,8 @@ namespace BibliotekaKlasa
                     case TipDizanjaGreske.HubieDialog:
                         PorukaDlg.PrikaziGresku(error);
                         break;
+                    case TipDizanjaGreske.ThrowException:
+                        throw new Exception(error);
                 }
             }
             return x;
@@ -487,6 +492,8 @@ namespace BibliotekaKlasa
                         case TipDizanjaGreske.HubieDialog:
                             PorukaDlg.PrikaziGresku(error);
                             break;
+                        case TipDizanjaGreske.ThrowException:
+                            throw new Exception(error);
                     }
                 }
                 else
@@ -500,6 +507,8 @@ namespace BibliotekaKlasa
                     case TipDizanjaGreske.HubieDialog:
                         PorukaDlg.PrikaziGresku(error);
                         break;
+                    case TipDizanjaGreske.ThrowException:
+                        throw new Exception(error);
                 }
             }
             return x;
@@ -657,6 +666,8 @@ namespace BibliotekaKlasa
                         case TipDizanjaGreske.HubieDialog:
                             PorukaDlg.PrikaziGresku(error);
                             break;
+                        case TipDizanjaGreske.ThrowException:
+                            throw new Exception(error);
                     }
                 }
                 else
@@ -673,6 +684,8 @@ namespace BibliotekaKlasa
                     case TipDizanjaGreske.HubieDialog:
                         PorukaDlg.PrikaziGresku(error);
                         break;
+                    case TipDizanjaGreske.ThrowException:
+                        throw new Exception(error);
                 }
             }
             return retVal;
@@ -804,7 +817,7 @@ namespace BibliotekaKlasa
                         break;
                 }
             }
-            return "";
+            return error;
         }
 
 
@@ -2021,6 +2034,7 @@ namespace BibliotekaKlasa
                     return ret;
                 }
 
+                string greskaCitanja = null;
                 if (!string.IsNullOrEmpty(response.Content))
                 {
                     try
@@ -2029,15 +2043,15 @@ namespace BibliotekaKlasa
                     }
                     catch (Exception jsonEx)
                     {
-                        error = response.Content +" "+jsonEx.Message;
+                        error = greskaCitanja = response.Content +" "+jsonEx.Message;
                     }
                 }
 
                 if (response.StatusCode != System.Net.HttpStatusCode.OK)
                 {
-                    error = ret != null
+                    error = ret != null && !string.IsNullOrEmpty(ret.GreskaDetalji)
                         ? ret.GreskaDetalji                        
-                        : Class1.EpH_GetTekstPoruke(8899);
+                        : greskaCitanja ?? Class1.EpH_GetTekstPoruke(8899);
 
                     switch (tipDizanjaGreske)
                     {
@@ -2124,6 +2138,7 @@ namespace BibliotekaKlasa
                     return ret;
                 }
 
+                string greskaCitanja = null;
                 if (!string.IsNullOrEmpty(response.Content))
                 {
                     try
@@ -2133,15 +2148,15 @@ namespace BibliotekaKlasa
                     }
                     catch (Exception jsonEx)
                     {
-                        error = response.Content + " " + jsonEx.Message;
+                        error = greskaCitanja = response.Content + " " + jsonEx.Message;
                     }
                 }
 
                 if (response.StatusCode != System.Net.HttpStatusCode.OK)
                 {
-                    error = ret != null
+                    error = ret != null && !string.IsNullOrEmpty(ret.Poruka)
                         ? ret.Poruka
-                        : Class1.EpH_GetTekstPoruke(8899);
+                        : greskaCitanja ?? Class1.EpH_GetTekstPoruke(8899);
 
                     switch (tipDizanjaGreske)
                     {

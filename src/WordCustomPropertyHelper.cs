@@ -107,6 +107,7 @@ namespace BibliotekaKlasa
                     catch (Exception ex)
                     {
                         result.ErrorMessage = ex.Message;
+                        if (dummy != null) File.Delete(dummy.ToString());
                     }
                 }
                 else if (Path.GetExtension(templateFilename) == ".dotx")
@@ -217,7 +218,8 @@ namespace BibliotekaKlasa
                 // A placeholder matches only when a whole string operand is exactly "@Name", in
                 // literal "(@Name)" or hex "<...>" form. Text split across several operands or
                 // array items is not found.
-                contentAsText = contentAsText.Replace("(@" + property + ")", "(" + value + ")");
+                // In the literal form a backslash or parenthesis of the value is escaped.
+                contentAsText = contentAsText.Replace("(@" + property + ")", "(" + value.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)") + ")");
                 // For example, "@A" becomes "4041". Hex placeholders in the file must use the same
                 // uppercase digits to match.
                 string propertyString = StringToHex("@" + property);
@@ -275,9 +277,9 @@ namespace BibliotekaKlasa
                 Microsoft.Office.Interop.Word.Application wordApp = new Microsoft.Office.Interop.Word.Application();
                 object missing =  System.Reflection.Missing.Value;
                 object readOnly = false;
-                // These are fixed names in the startup folder, and the export lands beside them:
-                // ...\Temp.docx gives ...\Temp.pdf. Both are deleted after Quit.
-                object dummy = System.IO.Path.Combine(Application.StartupPath, "Temp.docx");
+                // A GUID name in the temp folder keeps concurrent exports apart, and the export
+                // lands beside it: ...\{guid}.docx gives ...\{guid}.pdf. Both are deleted after Quit.
+                object dummy = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString() + ".docx");
                 object pdfFilename = System.IO.Path.ChangeExtension(dummy.ToString(), "pdf");
                 try
                 {
@@ -341,7 +343,7 @@ namespace BibliotekaKlasa
             }
             else
             {
-                if (sqlResult.WordTempFile == null)
+                if (sqlResult.WordTempFile == null && string.IsNullOrEmpty(sqlResult.ErrorMessage))
                 {
                     result.ErrorMessage = "Word template ne postoji;";
                 }
@@ -373,9 +375,9 @@ namespace BibliotekaKlasa
                         {
                             adapter.Fill(dataSet);
                             // Output parameters can only be read after the result sets are
-                            // consumed, which Fill does. A NULL @WordTempFile arrives as DBNull,
-                            // the cast throws, and the catch returns that as an error.
-                            return new Response<string, DataSet,byte[],string> { Podatak = dataSet, WordTempFile = (byte[])cmd.Parameters["@WordTempFile"].Value, FileName = cmd.Parameters["@FileName"].Value as string };
+                            // consumed, which Fill does. A NULL @WordTempFile arrives as DBNull and
+                            // gives no template; a database error comes back as the error.
+                            return new Response<string, DataSet,byte[],string> { Podatak = dataSet, WordTempFile = cmd.Parameters["@WordTempFile"].Value as byte[], FileName = cmd.Parameters["@FileName"].Value as string };
                         }
                         catch (Exception ex)
                         {

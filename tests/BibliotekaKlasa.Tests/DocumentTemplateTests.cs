@@ -75,12 +75,12 @@ namespace BibliotekaKlasa.Tests
         public void P1_PdfTemplatePlaceholdersAreReplaced()
         {
             string sablon = PdfSablon("Kupac:", "@Kupac", "@Iznos");
-            var r = WordCustomPropertyHelper.GeneratePDFFromTemplate(sablon, new Dictionary<string, string> { { "Kupac", "Pera Peric" }, { "Iznos", "1.250,00" } }, true);
+            var r = WordCustomPropertyHelper.GeneratePDFFromTemplate(sablon, new Dictionary<string, string> { { "Kupac", "Pera (Peric" }, { "Iznos", "1.250,00" } }, true);
             Assert.Null(r.ErrorMessage);
             Assert.Equal(r.Podatak, File.ReadAllBytes(r.FileName));
             string t = PdfTekst(r.Podatak);
             Assert.Contains("(Kupac:)", t);
-            Assert.Contains("(Pera Peric)", t);
+            Assert.Contains("(Pera \\(Peric)", t);
             Assert.Contains("(1.250,00)", t);
             Assert.DoesNotContain("@", t);
             File.Delete(r.FileName);

@@ -22,10 +22,10 @@ namespace BibliotekaKlasa.Tests
 
         /// <summary>Configuration 8966 points at the HO Toolbox stand-in (or is left out) and the
         /// client is made anew, as when the host starts.</summary>
-        private HOToolboxHelper Api(bool saPutanjom = true)
+        private HOToolboxHelper Api(bool saPutanjom = true, string putanja = "/hotoolbox")
         {
             srv.Sql("DELETE FROM StaticneStavkeKonfiguracija WHERE fk_StaticneStavke = 8966" + (saPutanjom
-                ? "; INSERT INTO StaticneStavkeKonfiguracija (id, fk_StaticneStavke, parametar1) VALUES (8966, 8966, N'" + srv.HttpUrl + "/hotoolbox')" : ""));
+                ? "; INSERT INTO StaticneStavkeKonfiguracija (id, fk_StaticneStavke, parametar1) VALUES (8966, 8966, N'" + srv.HttpUrl + putanja + "')" : ""));
             typeof(HOToolboxHelper).GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             return HOToolboxHelper.API;
         }
@@ -221,6 +221,27 @@ namespace BibliotekaKlasa.Tests
             Assert.Contains("GRESKA: " + error, PorukaDlg.Poruke);
             // Exception is the older name of ThrowException.
             Assert.Contains("@nepoznat", Assert.Throws<Exception>(() => api.SEOP_VratiPodatkeIzlazneOtpremnice_BO(null, los, TDG.Exception, ref error)).Message);
+
+            // An address that answers 404 with an empty body: each call reports it in its mode.
+            srv.Sql("INSERT INTO AutomatikaEvent (tip, naziv) SELECT N'WakeEventName', N'HubieBudjenje' WHERE NOT EXISTS (SELECT 1 FROM AutomatikaEvent WHERE tip = N'WakeEventName')");
+            api = Api(putanja: "/nema");
+            try
+            {
+                Assert.NotEqual("", api.G_SendEventAutomatika(Automatika_Event.WakeEventName, TDG.Silent));
+                Assert.Throws<Exception>(() => api.G_GetDatasetExecText("SELECT 1", TDG.ThrowException, ref error));
+                Assert.Throws<Exception>(() => api.G_ExecDataAdapterProcedure("sp_ObradiStavkeSaNapretkom", los, TDG.ThrowException, ref error));
+                var elementi = new ElementiProcedure_Dto();
+                elementi.FormirajElementeProcedure("sp_ObradiStavkeSaNapretkom", los, new List<EpH_OutputParameter>());
+                Assert.Throws<Exception>(() => api.G_ExecProcedureRetVal(elementi, null, TDG.ThrowException, ref error));
+                byte[] csv = Encoding.UTF8.GetBytes("sifra;cena\n");
+                error = "";
+                api.ExportCenovnika_UploadToAzure(csv, "c.csv", 876, TDG.Silent, ref error);
+                Assert.Equal(Class1.EpH_GetTekstPoruke(8899), error);
+                error = "";
+                api.ExportCenovnika_UploadAsFileToAzure(csv, "c.csv", 876, TDG.Silent, ref error);
+                Assert.Equal(Class1.EpH_GetTekstPoruke(8899), error);
+            }
+            finally { Api(); }
         }
 
         [Fact]
