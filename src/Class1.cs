@@ -421,7 +421,7 @@ namespace BibliotekaKlasa
                 if (bs != null)
                 {
                     object inner = EpH_CreateDeepCopy(bs.DataSource);
-                    return new BindingSource { DataSource = inner };
+                    return new BindingSource { DataSource = inner, Filter = bs.Filter, Sort = bs.Sort };
                 }
 
                 // 2) DataSet
@@ -435,7 +435,7 @@ namespace BibliotekaKlasa
                 DataView dv = dataSource as DataView;
                 if (dv != null)
                 {
-                    return new DataView(dv.Table.Copy());
+                    return new DataView(dv.Table.Copy(), dv.RowFilter, dv.Sort, dv.RowStateFilter);
                 }
 
                 // 4) DataTable

@@ -10,6 +10,7 @@ namespace BibliotekaKlasa
     {
         #region ---------PROPERTIES--------
 
+        [NonSerialized]
         private DataGridView dgv;
         private int? index;
         private EpH_ColumnPickerItemList itemList;

@@ -197,13 +197,17 @@ namespace BibliotekaKlasa
             }
             else
             {
-                // Teardown mirrors enabling. Handlers are detached before the state is removed.
+                // Teardown mirrors enabling. Handlers are detached before the state is removed; the
+                // static ones serve every mapped grid, so they go only with the last grid.
                 if (_gridMappings.ContainsKey(dgv))
                 {
                     // NOVO - uklanjanje statičkih reference
-                    StaticRowFilterChanged -= EpH_DGV_Sort_Filter_Component_StaticRowFilterChanged;
-                    MasterDetailInitialize -= EpH_DGV_Sort_Filter_Component_MasterDetailInitialize;
-                    EpH_DatagridViewExtensions.EpH_DGV_TriggerSleepBroker.StaticTriggerSleepChanged -= EpH_DGV_Sort_Filter_Component_StaticLocSleepChanged;
+                    if (_gridMappings.Count == 1)
+                    {
+                        StaticRowFilterChanged -= EpH_DGV_Sort_Filter_Component_StaticRowFilterChanged;
+                        MasterDetailInitialize -= EpH_DGV_Sort_Filter_Component_MasterDetailInitialize;
+                        EpH_DatagridViewExtensions.EpH_DGV_TriggerSleepBroker.StaticTriggerSleepChanged -= EpH_DGV_Sort_Filter_Component_StaticLocSleepChanged;
+                    }
                     dgv.Disposed -= OnDgvDisposed;
                     DetachEvents(dgv);
                     _gridMappings.Remove(dgv);
@@ -243,10 +247,13 @@ namespace BibliotekaKlasa
             {
                 if (_gridMappings.ContainsKey(dgv))
                 {
-                    // NOVO - cleanup statičkih reference
-                    StaticRowFilterChanged -= EpH_DGV_Sort_Filter_Component_StaticRowFilterChanged;
-                    MasterDetailInitialize -= EpH_DGV_Sort_Filter_Component_MasterDetailInitialize;
-                    EpH_DatagridViewExtensions.EpH_DGV_TriggerSleepBroker.StaticTriggerSleepChanged -= EpH_DGV_Sort_Filter_Component_StaticLocSleepChanged;
+                    // NOVO - cleanup statičkih reference (only with the last mapped grid)
+                    if (_gridMappings.Count == 1)
+                    {
+                        StaticRowFilterChanged -= EpH_DGV_Sort_Filter_Component_StaticRowFilterChanged;
+                        MasterDetailInitialize -= EpH_DGV_Sort_Filter_Component_MasterDetailInitialize;
+                        EpH_DatagridViewExtensions.EpH_DGV_TriggerSleepBroker.StaticTriggerSleepChanged -= EpH_DGV_Sort_Filter_Component_StaticLocSleepChanged;
+                    }
                     DetachEvents(dgv);
                    _gridMappings.Remove(dgv);
                 }
@@ -346,7 +353,7 @@ namespace BibliotekaKlasa
                     if (!sourceTable.Columns.Contains(isoName))
                     {
                         // Formiramo DataTable expression: vrednost kolone kao string
-                        sourceTable.Columns.Add(isoName, typeof(string), "Convert(" + col.DataPropertyName + ", 'System.String')");
+                        sourceTable.Columns.Add(isoName, typeof(string), "Convert([" + col.DataPropertyName + "], 'System.String')");
                     }
                 }
 

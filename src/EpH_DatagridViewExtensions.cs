@@ -1549,10 +1549,10 @@ namespace BibliotekaKlasa
 		
 		public static DataGridViewCellStyle EpH_CellStyleDecimalCustom(this DataGridViewCellStyle csNumeric, int decimalPlaces) {
 			csNumeric.Alignment      = DataGridViewContentAlignment.MiddleRight;
-			// Built from the current culture's separators: "," and "." with 2 places give
-			// "#,##0.00".
-			string customFormat = "#"+EpAplUtilities.CULTURE.AspCurrentCulture.NumberFormat.NumberGroupSeparator
-				+ "##0"+ EpAplUtilities.CULTURE.AspCurrentCulture.NumberFormat.NumberDecimalSeparator
+			// "," and "." are the format's group and decimal placeholders, which the current
+			// culture's separators replace when formatting: 2 places give "#,##0.00".
+			string customFormat = "#,"
+				+ "##0."
 				+ new string('0',decimalPlaces);
 			csNumeric.Format  = customFormat;
 			// The Tag marks the style for export code that checks EpH_ExportToAnyTagState.
@@ -2120,7 +2120,7 @@ namespace BibliotekaKlasa
 			Action scrollAction = () =>
 			{
 				try {
-					dgv.FirstDisplayedScrollingRowIndex = rowIndex.Value;
+					dgv.FirstDisplayedScrollingRowIndex = rIndex;
 					dgv.ClearSelection();
 					dgv.Rows[rIndex].Selected = true;
 				} catch {

@@ -383,6 +383,7 @@ namespace BibliotekaKlasa
                                         }
                                         else
                                         {
+                                            vis_selected = false;
                                             DbgLog("EpH_SetDGVList --- Kolona '" + c.Name + "' DataPropertyName='" + c.DataPropertyName + "' NIJE pronadjena u templateu. Selected=" + vis_selected);
                                         }
                                     }

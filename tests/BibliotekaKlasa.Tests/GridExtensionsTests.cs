@@ -140,9 +140,13 @@ namespace BibliotekaKlasa.Tests
                 g.EpH_DGV_SetAllColumnsVisible(true);
                 Assert.True(g.Columns["Oznacen"].Visible);
 
-                var nf = EpAplUtilities.CULTURE.AspCurrentCulture.NumberFormat;
+                // A culture with "." for groups and "," for decimals formats with its own separators.
+                var kultura = EpAplUtilities.CULTURE;
+                var sr = new System.Globalization.CultureInfo("sr-Latn-RS");
+                EpAplUtilities.CULTURE = new EpH_CultureInfo(sr.LCID);
                 var decimalni = new DataGridViewCellStyle().EpH_CellStyleDecimalCustom(3);
-                Assert.Equal("#" + nf.NumberGroupSeparator + "##0" + nf.NumberDecimalSeparator + "000", decimalni.Format);
+                EpAplUtilities.CULTURE = kultura;
+                Assert.Equal("1.234,500", 1234.5m.ToString(decimalni.Format, sr));
                 Assert.Equal(EpH_ExportToAnyTagState.CustomDecimalFormat, decimalni.Tag);
                 Assert.Equal("09:30", 930.ToString(new DataGridViewCellStyle().EpH_CellStyleIntToTime().Format));
                 Assert.Equal("dd.MM.yyyy", new DataGridViewCellStyle().EpH_CellStyleDate(" ").Format);

@@ -214,6 +214,7 @@ namespace BibliotekaKlasa.Tests
             {
                 helper.EpH_SetDGVColumns(p.Grid);
                 Assert.True(p.Grid.Columns["Datum"].Visible);
+                Assert.False(p.Grid.Columns["Naziv"].Visible);
                 Assert.Equal(new[] { "Osnovni", "Moj" }, helper.EpH_RefreshTemplateList("dgvTest", null).Select(t => t.TemplateName));
             }
         }

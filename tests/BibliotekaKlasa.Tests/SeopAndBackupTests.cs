@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Data;
 using System.Windows.Forms;
 using Xunit;
@@ -63,6 +64,14 @@ namespace BibliotekaKlasa.Tests
                 var vraceno = (DataTable)((BindingSource)grid.DataSource).DataSource;
                 Assert.Single(vraceno.Rows);
                 Assert.Equal("prvi", vraceno.Rows[0]["Naziv"]);
+
+                // A filtered and sorted view comes back with its filter and sort.
+                grid.DataSource = new DataView(dt, "Naziv <> 'izmenjen'", "Naziv DESC", DataViewRowState.CurrentRows);
+                EpH_DataSourceBackupManager.EpH_Backup(grid);
+                EpH_DataSourceBackupManager.EpH_Restore(grid);
+                var pogled = (DataView)grid.DataSource;
+                Assert.Equal(new[] { "drugi" }, pogled.Cast<DataRowView>().Select(r => (string)r["Naziv"]));
+                Assert.Equal("Naziv DESC", pogled.Sort);
             }
         }
     }

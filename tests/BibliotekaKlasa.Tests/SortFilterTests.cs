@@ -171,6 +171,10 @@ namespace BibliotekaKlasa.Tests
                 Assert.Equal(new[] { 2, 4, 5 }, Podaci.Sifre(p.Grid));
                 EpH_DGV_Sort_Filter_Component.EpH_ReApplyLastFilter(p.Grid);
                 Assert.Equal(new[] { 5 }, Podaci.Sifre(p.Grid));
+                // Another grid of the component enabled and disabled: this one still follows the host.
+                var drugi = new DataGridView();
+                komp.SetXEnableDGVFilter(drugi, true);
+                komp.SetXEnableDGVFilter(drugi, false);
                 bs.Filter = "Cena < 50";
                 p.Grid.EpH_TriggerRowFilterChanged();
                 Assert.Equal(new[] { 1 }, Podaci.Sifre(p.Grid));
