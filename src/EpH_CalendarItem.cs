@@ -228,8 +228,8 @@ namespace BibliotekaKlasa
             }
         }
         /// <summary>
-        /// For all-day items only the day of Start counts and End is not read, so an all-day item
-        /// spanning several days reports expired after its first day.
+        /// For all-day items the whole day of End counts, as in IsActive, so an all-day item
+        /// spanning several days reports expired after its last day.
         /// </summary>
         public bool IsExpired
         {
@@ -239,7 +239,7 @@ namespace BibliotekaKlasa
 
                 if (IsAllDay)
                 {
-                    DateTime endOfDay = this.Start.Date.AddDays(1).AddTicks(-1); // kraj dana
+                    DateTime endOfDay = this.End.Date.AddDays(1).AddTicks(-1); // kraj dana
                     return now > endOfDay;
                 }
                 else

@@ -325,6 +325,7 @@ namespace BibliotekaKlasa
 
                         if (kreiranaForma.RETURN_VALUE != null)
                             parametri = kreiranaForma.RETURN_VALUE as object[];
+                        kreiranaForma.Dispose();
                     }
                 }
             }

@@ -884,9 +884,8 @@ namespace BibliotekaKlasa
                                     XProgressText = eDoWorkEA.XProgressMessage;
 
                                     // Progress is reported at most once per 50 ms to avoid
-                                    // flooding the UI thread. Iterations that finish within 50 ms
-                                    // of the last report are not reported, so the last shown value
-                                    // can stay below 100.
+                                    // flooding the UI thread; the report after the loop shows the
+                                    // final value.
                                     if (duration.ElapsedMilliseconds >= 50)
                                     {
                                         // The percentage shown is computed from LocalCurrent and
@@ -906,6 +905,7 @@ namespace BibliotekaKlasa
                                 Debug.WriteLine("LocalWork Exception" + ex.Message);
                             }
                         }
+                        if (!e.Cancel) worker.ReportProgress(100);
                     }
                     break;
                 case EpH_MessageBoxTip.OnlyProgress:
@@ -974,7 +974,7 @@ namespace BibliotekaKlasa
                         }
                         catch { }
                     }
-                    EpH_ProgressChangedEventArgs pceBGWA = new EpH_ProgressChangedEventArgs(e.ProgressPercentage, e.UserState, (float)pC, "", XIdObrada, iLast, iC);
+                    EpH_ProgressChangedEventArgs pceBGWA = new EpH_ProgressChangedEventArgs(e.ProgressPercentage, e.UserState, (float)pC, XProgressText, XIdObrada, iLast, iC);
                     OnEpProgressChangedEvent(pceBGWA);
                     // angleCount is set once per run, because AnulirajProgress resets it to 0.
                     if (angleCount == 0.0f)
@@ -999,7 +999,7 @@ namespace BibliotekaKlasa
                     // passes 0. The handler must supply the percentage and the message.
                     if (XLocalProgressChangeHandle)
                     {
-                        EpH_ProgressChangedEventArgs pceKontrolaLocalA = new EpH_ProgressChangedEventArgs(e.ProgressPercentage, e.UserState, 0.0f, "", XIdObrada);
+                        EpH_ProgressChangedEventArgs pceKontrolaLocalA = new EpH_ProgressChangedEventArgs(e.ProgressPercentage, e.UserState, 0.0f, XProgressText, XIdObrada);
                         OnEpProgressChangedEvent(pceKontrolaLocalA);
                         if (angleCount == 0.0f)
                         {
@@ -1042,7 +1042,7 @@ namespace BibliotekaKlasa
                             }
                         }
                         catch { }
-                        EpH_ProgressChangedEventArgs pceKontrolaA = new EpH_ProgressChangedEventArgs(e.ProgressPercentage, e.UserState, (float)pC, "", XIdObrada, iLast, iC);
+                        EpH_ProgressChangedEventArgs pceKontrolaA = new EpH_ProgressChangedEventArgs(e.ProgressPercentage, e.UserState, (float)pC, XProgressText, XIdObrada, iLast, iC);
                         OnEpProgressChangedEvent(pceKontrolaA);
                         if (angleCount == 0.0f)
                         {

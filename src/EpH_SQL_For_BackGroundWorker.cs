@@ -120,9 +120,8 @@ namespace BibliotekaKlasa
                     int param_length = parameters.Length / 2;
 
                     // The setting after the connection string makes server errors of severity up
-                    // to 16 arrive as InfoMessage events instead of a SqlException. Such errors
-                    // reach the handler below and not the catch block, and ones without the prefix
-                    // are dropped.
+                    // to 16 arrive as InfoMessage events instead of a SqlException. The handler
+                    // below keeps such an error, and it is raised after Fill into the catch block.
                     cn.ConnectionString =
                         AppSettingsHelper.FormirajKonekcioniStringZaBazu(baza);
 
@@ -143,10 +142,14 @@ namespace BibliotekaKlasa
                     // Set to 1 while a ReportProgress call is in progress. Messages that arrive
                     // meanwhile are dropped, not queued.
                     int pendingUiUpdate = 0;
+                    string greskaServera = null;
 
                     // The handler captures this call's locals, so each call throttles on its own.
                     cn.InfoMessage += (o, args) =>
                     {
+                        foreach (SqlError greska in args.Errors)
+                            if (greska.Class > 10) { greskaServera = args.Message; return; }
+
                         // ignorisi sve sto nije progress najava
                         // sve razumljive poruke mora da imaju prefix INFO_MSG_PREFIX
                         // ako nije u pitanju prefix poruka, ignorise se
@@ -262,6 +265,7 @@ namespace BibliotekaKlasa
                         // Fill opens and closes the connection itself. Each result set becomes one
                         // table, named Table, Table1 and so on.
                         da.Fill(uRezultat);
+                        if (greskaServera != null) throw new Exception(greskaServera);
 
                         try
                         {
@@ -366,11 +370,15 @@ namespace BibliotekaKlasa
                     swInfo.Start();
 
                     int pendingUiUpdate = 0;
+                    string greskaServera = null;
 
                     // Progress handling is the same as in the overload above: the first prefixed
                     // message carries the total, and the rest are throttled.
                     cn.InfoMessage += (o, args) =>
                     {
+                        foreach (SqlError greska in args.Errors)
+                            if (greska.Class > 10) { greskaServera = args.Message; return; }
+
                         // ignorisi sve sto nije progress najava
                         // sve razumljive poruke mora da imaju prefix INFO_MSG_PREFIX
                         // ako nije u pitanju prefix poruka, ignorise se
@@ -467,6 +475,7 @@ namespace BibliotekaKlasa
 
                         da.SelectCommand = cmd;
                         da.Fill(uRezultat);
+                        if (greskaServera != null) throw new Exception(greskaServera);
 
                         try
                         {
@@ -948,8 +957,8 @@ namespace BibliotekaKlasa
         /////////////////////////////////////////////////////////////////
         private static SqlDbType vratiVrednostParametra(object o)
         {
-            // Maps by exact runtime type, so types not listed here, such as double, float, byte or
-            // DBNull, fall through to NVarChar. A boxed nullable value arrives as its underlying
+            // Maps by exact runtime type, so types not listed here, such as byte or DBNull, fall
+            // through to NVarChar. A boxed nullable value arrives as its underlying
             // type. Null must be turned into DBNull before this is called, or GetType throws.
             if (o.GetType() == typeof(int))
             {
@@ -978,6 +987,14 @@ namespace BibliotekaKlasa
             else if (o.GetType() == typeof(Decimal))
             {
                 return SqlDbType.Decimal;
+            }
+            else if (o.GetType() == typeof(Double))
+            {
+                return SqlDbType.Float;
+            }
+            else if (o.GetType() == typeof(Single))
+            {
+                return SqlDbType.Real;
             }
             else if (o.GetType() == typeof(System.Data.DataTable))
             {

@@ -1074,6 +1074,14 @@ namespace BibliotekaKlasa
             {
                 return SqlDbType.Decimal;
             }
+            else if (o.GetType() == typeof(double))
+            {
+                return SqlDbType.Float;
+            }
+            else if (o.GetType() == typeof(float))
+            {
+                return SqlDbType.Real;
+            }
             else if (o.GetType() == typeof(DataTable))
             {
                 return SqlDbType.Structured;

@@ -101,6 +101,24 @@ namespace BibliotekaKlasa.Tests
             ds = EpH_SQL_For_BackGroundWorker.EpH_VratiDataSetPodaci("sp_ObradiStavkeSaNapretkom",
                 new object[,] { { "@broj", 4 }, { "@kasnjenje_ms", 0 } }, false, true, null, ref error);
             Assert.Equal(4, ds.Tables[0].Rows.Count);
+
+            // A double value under a culture with a decimal comma reaches the procedure as a number.
+            srv.Sql("INSERT INTO IR_Dokument (pk_id, pk_guid_id, fk_st_448, sifra_preduzeca, kor_id, datum) VALUES (7101, N'D-7101', 2487, 1, 1, '2026-03-01')");
+            var kultura = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("sr-Latn-RS");
+            try
+            {
+                EpH_SQL_For_BackGroundWorker.EpH_VratiDataSetPodaci("sp_IR_DodajStavku",
+                    new object[,] { { "@fk_id", 7101L }, { "@sifra_artikla", "A1" }, { "@kolicina", 2.5 } }, false, true, "", ref error);
+            }
+            finally { Thread.CurrentThread.CurrentCulture = kultura; }
+            Assert.Equal("", error);
+            using (var cn = new SqlConnection(Albeno.Systems.Configurations.AppSettingsHelper.KonekcioniStringSaUserIDIPassword))
+            using (var upit = new SqlCommand("SELECT kolicina FROM IR_Stavka WHERE fk_dokument = 7101", cn))
+            {
+                cn.Open();
+                Assert.Equal(2.5m, Convert.ToDecimal(upit.ExecuteScalar()));
+            }
         }
 
         [Fact]
@@ -165,6 +183,15 @@ namespace BibliotekaKlasa.Tests
             // Reports are throttled: fewer than the 21 messages the procedure sent, each "cur~^total".
             Assert.True(p.Length > 3 && p.Length <= 21, string.Join(" ", p));
             Assert.All(p, m => Assert.Matches(@"^\d+~\^20", m));
+
+            // A server error of the procedure comes back as the error in both overloads.
+            var bezIzlaza = new List<EpH_OutputParameter>();
+            SqlCommand komanda = null;
+            bgw.EpH_KreirajDataSetPodaciForBGW("sp_ObradiStavkeSaNapretkom", new object[,] { { "@nepoznat", 1 } }, false, true, "", ref bezIzlaza, ref error);
+            Assert.Contains("@nepoznat", error);
+            error = "";
+            bgw.EpH_KreirajDataSetPodaciForBGW("sp_ObradiStavkeSaNapretkom", new object[,] { { "@nepoznat", 1 } }, false, true, "", ref bezIzlaza, ref error, ref komanda);
+            Assert.Contains("@nepoznat", error);
         }
     }
 }
