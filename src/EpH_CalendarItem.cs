@@ -271,7 +271,7 @@ namespace BibliotekaKlasa
         /// <summary>
         /// Both bounds are inclusive. For a timed event with Start &lt;= End, exactly one of
         /// IsUpcoming, IsActive and IsExpired is true: at now == End it is active, not yet expired.
-        /// All-day items use End.Date here but Start's day in IsExpired.
+        /// All-day items use End.Date here and in IsExpired.
         /// </summary>
         public bool IsActive
         {
