@@ -1551,9 +1551,7 @@ namespace BibliotekaKlasa
 			csNumeric.Alignment      = DataGridViewContentAlignment.MiddleRight;
 			// "," and "." are the format's group and decimal placeholders, which the current
 			// culture's separators replace when formatting: 2 places give "#,##0.00".
-			string customFormat = "#,"
-				+ "##0."
-				+ new string('0',decimalPlaces);
+			string customFormat = "#,##0." + new string('0',decimalPlaces);
 			csNumeric.Format  = customFormat;
 			// The Tag marks the style for export code that checks EpH_ExportToAnyTagState.
 			csNumeric.Tag = (object) EpH_ExportToAnyTagState.CustomDecimalFormat;
