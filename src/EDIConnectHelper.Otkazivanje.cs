@@ -440,10 +440,10 @@ namespace BibliotekaKlasa
 
 
             #region NEOTKAZANA FAKTURA(SLANJE)
-            var activityId = "";
+            var greskaKomunikacije = "";
 
             // stavi activity
-            this.ZapocniKomunikaciju((Int64)podaci.fk_dokument, (Int32)podaci.fk_st_666, (Int32)podaci.fk_st_667, izvrsenaRadnja, podaci.pk_guid, ref activityId, (podaci.fk_st_706.HasValue?podaci.fk_st_706.Value:7592), "");
+            this.ZapocniKomunikaciju((Int64)podaci.fk_dokument, (Int32)podaci.fk_st_666, (Int32)podaci.fk_st_667, izvrsenaRadnja, podaci.pk_guid, ref greskaKomunikacije, (podaci.fk_st_706.HasValue?podaci.fk_st_706.Value:7592), "");
 
             // izvorni ili stornirani
             string IDext = "";
@@ -657,8 +657,8 @@ namespace BibliotekaKlasa
                 return 0;
             }
 
-            var activityId = "";
-            ZapocniKomunikaciju((Int64)podaci.fk_dokument, (Int32)podaci.fk_st_666, (Int32)podaci.fk_st_667, izvrsenaRadnja, podaci.pk_guid, ref activityId, (podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 7592), "");
+            var greskaKomunikacije = "";
+            ZapocniKomunikaciju((Int64)podaci.fk_dokument, (Int32)podaci.fk_st_666, (Int32)podaci.fk_st_667, izvrsenaRadnja, podaci.pk_guid, ref greskaKomunikacije, (podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 7592), "");
 
             // izvorni ili stornirani
             string IDext = "";

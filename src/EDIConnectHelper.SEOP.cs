@@ -151,10 +151,10 @@ namespace BibliotekaKlasa
                 return error;
             }
 
-            string ID_ext = "";
+            string greskaKomunikacije = "";
             // Registers the communication before the request is sent. 9233 is used when fk_st_706
             // has no value.
-            ZapocniKomunikaciju(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_667.Value, loggingLogicCode, podaci.pk_guid, ref ID_ext, podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 9233, "", is_HO_Upload);
+            ZapocniKomunikaciju(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_667.Value, loggingLogicCode, podaci.pk_guid, ref greskaKomunikacije, podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 9233, "", is_HO_Upload);
             #endregion
 
             // slanje
@@ -390,8 +390,8 @@ namespace BibliotekaKlasa
                 return error;
             }
 
-            string ID_ext = "";
-            ZapocniKomunikaciju(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_667.Value, loggingLogicCode, podaci.pk_guid, ref ID_ext, podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 9233, "", is_HO_Upload);
+            string greskaKomunikacije = "";
+            ZapocniKomunikaciju(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_667.Value, loggingLogicCode, podaci.pk_guid, ref greskaKomunikacije, podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 9233, "", is_HO_Upload);
             #endregion
 
             // slanje

@@ -133,10 +133,10 @@ namespace BibliotekaKlasa
                 return true;
             }
 
-            string login_Token =  "";
+            string greskaKomunikacije =  "";
             // The session is opened with the current document's ids even when the original is the
             // one being cancelled.
-            ZapocniKomunikaciju(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_667.Value, status_u_bazi, podaci.pk_guid, ref login_Token, podaci.fk_st_706 ?? 7592, "");
+            ZapocniKomunikaciju(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_667.Value, status_u_bazi, podaci.pk_guid, ref greskaKomunikacije, podaci.fk_st_706 ?? 7592, "");
 
             string jezgro_ext_ID = "";
             long? fk_header = null;
@@ -317,8 +317,8 @@ namespace BibliotekaKlasa
                 return 0;
             }
 
-            string login_Token = "";
-            ZapocniKomunikaciju(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_667.Value, status_u_bazi, podaci.pk_guid, ref login_Token, podaci.fk_st_706 ?? 7592, "");
+            string greskaKomunikacije = "";
+            ZapocniKomunikaciju(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_667.Value, status_u_bazi, podaci.pk_guid, ref greskaKomunikacije, podaci.fk_st_706 ?? 7592, "");
 
             string jezgro_ext_ID = "";
             long? fk_header = null;
@@ -537,8 +537,8 @@ namespace BibliotekaKlasa
                 return true;
             }
 
-            string login_Token = "";
-            ZapocniKomunikaciju(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_667.Value, status_u_bazi, podaci.pk_guid, ref login_Token, podaci.fk_st_706 ?? 7592, "");
+            string greskaKomunikacije = "";
+            ZapocniKomunikaciju(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_667.Value, status_u_bazi, podaci.pk_guid, ref greskaKomunikacije, podaci.fk_st_706 ?? 7592, "");
 
             string jezgro_ext_ID = "";
             long? fk_header = null;

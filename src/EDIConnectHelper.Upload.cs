@@ -136,10 +136,10 @@ namespace BibliotekaKlasa
                 return errorMsg;
             }
 
-            string invoice_guid = "";
+            string greskaKomunikacije = "";
             // The exchange is opened before the POST, so the status update at the end records the
             // outcome against it.
-            ZapocniKomunikaciju(podaci.fk_dokument.Value, (int)podaci.fk_st_666, (int)podaci.fk_st_667, logCallee, podaci.pk_guid, ref invoice_guid, podaci.fk_st_706 == null ? 7592 : (int)podaci.fk_st_706);
+            ZapocniKomunikaciju(podaci.fk_dokument.Value, (int)podaci.fk_st_666, (int)podaci.fk_st_667, logCallee, podaci.pk_guid, ref greskaKomunikacije, podaci.fk_st_706 == null ? 7592 : (int)podaci.fk_st_706);
 
             try
             {
