@@ -25,7 +25,7 @@ namespace BibliotekaKlasa
             string errorMsg = "";
             string poruka = "";
 
-            string logCallee = "HubieExportedEDI";
+            string status_u_bazi = "HubieExportedEDI";
 
             // The three keys are cast to non-nullable values further down, so they must be
             // present. This check shows or throws but does not log, and any other reporting mode
@@ -58,7 +58,7 @@ namespace BibliotekaKlasa
             if ((podaci.fk_st_706 == 9416 && podaci.storno == StornoStatus.Storniran) || (podaci.fk_st_706 != 9416 && podaci.storno != StornoStatus.NijeStorniran))
             {
                 errorMsg = "Ne možete slati storno dokument kao fakturu!";
-                Loguj(podaci.fk_dokument, podaci.fk_st_666, 6120, logCallee, errorMsg, "error", podaci.pk_guid, podaci.IDext, podaci.fk_st_706);
+                Loguj(podaci.fk_dokument, podaci.fk_st_666, 6120, status_u_bazi, errorMsg, "error", podaci.pk_guid, podaci.IDext, podaci.fk_st_706);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -83,7 +83,7 @@ namespace BibliotekaKlasa
                         errorMsg = "Dokument je već storniran!";
                         break;
                 };
-                Loguj(podaci.fk_dokument, podaci.fk_st_666, 6120, logCallee, errorMsg, "error", podaci.pk_guid, podaci.IDext, podaci.fk_st_706);
+                Loguj(podaci.fk_dokument, podaci.fk_st_666, 6120, status_u_bazi, errorMsg, "error", podaci.pk_guid, podaci.IDext, podaci.fk_st_706);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -104,7 +104,7 @@ namespace BibliotekaKlasa
             if (errorMsg != "")
             {
                 errorMsg = "Greška prilikom generisanja PDF priloga uz fakturu! " + errorMsg;
-                Loguj(podaci.fk_dokument.Value, (int)podaci.fk_st_666, 6120, logCallee, errorMsg, "error", podaci.pk_guid, "", podaci.fk_st_706);
+                Loguj(podaci.fk_dokument.Value, (int)podaci.fk_st_666, 6120, status_u_bazi, errorMsg, "error", podaci.pk_guid, "", podaci.fk_st_706);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -124,7 +124,7 @@ namespace BibliotekaKlasa
             {
                 if (errorMsg == "") errorMsg = "Nema podataka za slanje!";
                 // This log entry uses param.Fk_Guid, not podaci.pk_guid as the earlier entries do.
-                Loguj(podaci.fk_dokument.Value, (int)podaci.fk_st_666, 6120, logCallee, errorMsg, "error", param.Fk_Guid, "", podaci.fk_st_706);
+                Loguj(podaci.fk_dokument.Value, (int)podaci.fk_st_666, 6120, status_u_bazi, errorMsg, "error", param.Fk_Guid, "", podaci.fk_st_706);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -139,7 +139,7 @@ namespace BibliotekaKlasa
             string greskaKomunikacije = "";
             // The exchange is opened before the POST, so the status update at the end records the
             // outcome against it.
-            ZapocniKomunikaciju(podaci.fk_dokument.Value, (int)podaci.fk_st_666, (int)podaci.fk_st_667, logCallee, podaci.pk_guid, ref greskaKomunikacije, podaci.fk_st_706 == null ? 7592 : (int)podaci.fk_st_706);
+            ZapocniKomunikaciju(podaci.fk_dokument.Value, (int)podaci.fk_st_666, (int)podaci.fk_st_667, status_u_bazi, podaci.pk_guid, ref greskaKomunikacije, podaci.fk_st_706 == null ? 7592 : (int)podaci.fk_st_706);
 
             try
             {
@@ -225,12 +225,12 @@ namespace BibliotekaKlasa
             // HubieServerErrorExport, 404 gives HubieErrorExport and 200 keeps HubieExportedEDI.
             if (statusCode == 0 || statusCode == 429 || statusCode == 413 || statusCode >= 500)
             {
-                logCallee = "HubieServerErrorExport";
+                status_u_bazi = "HubieServerErrorExport";
             }
 
             if ((statusCode >= 400 && statusCode < 500) && (statusCode != 429 && statusCode != 413))
             {
-                logCallee = "HubieErrorExport";
+                status_u_bazi = "HubieErrorExport";
             }
 
             // Only fk_st_706 can still be null here, because the first check already required the
@@ -241,7 +241,7 @@ namespace BibliotekaKlasa
 
             // Invoices record the full time of the attempt; the other upload methods record only
             // the date.
-            AzurirajEDIStatus(fk, x_fk_666, 6120, logCallee, DateTime.Now, fk_header, errorMsg, (int)fk_stt_706);
+            AzurirajEDIStatus(fk, x_fk_666, 6120, status_u_bazi, DateTime.Now, fk_header, errorMsg, (int)fk_stt_706);
             
             return errorMsg;
         }
@@ -260,7 +260,7 @@ namespace BibliotekaKlasa
 
             string poruka = "";
 
-            string logCallee = "HubieExportedEDI";
+            string status_u_bazi = "HubieExportedEDI";
 
             int statusCode = 0;
 
@@ -274,7 +274,7 @@ namespace BibliotekaKlasa
             if (ds == null || ds.Tables.Count == 0)
             {
                 if (errorMsg == "") errorMsg = "Nema podataka za slanje!";
-                Loguj(fk_evidencija, fk_666, 6120, logCallee, errorMsg, "error", null, "", 7592);
+                Loguj(fk_evidencija, fk_666, 6120, status_u_bazi, errorMsg, "error", null, "", 7592);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -286,12 +286,12 @@ namespace BibliotekaKlasa
                 return errorMsg;
             }
 
-            ZapocniKomunikaciju(fk_evidencija, fk_666, 6120, logCallee, null, ref errorMsg, 7592, verzija);
+            ZapocniKomunikaciju(fk_evidencija, fk_666, 6120, status_u_bazi, null, ref errorMsg, 7592, verzija);
             // Any text left in errorMsg at this point stops the send before anything is posted.
             // That includes a message left by the forming step that still returned data.
             if (errorMsg != "")
             {
-                Loguj(fk_evidencija, fk_666, 6120, logCallee, errorMsg, "error", null, "", 7592);
+                Loguj(fk_evidencija, fk_666, 6120, status_u_bazi, errorMsg, "error", null, "", 7592);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -358,16 +358,16 @@ namespace BibliotekaKlasa
             // as HubieErrorExport.
             if (statusCode == 0 || statusCode == 429 || statusCode >= 500)
             {
-                logCallee = "HubieServerErrorExport";
+                status_u_bazi = "HubieServerErrorExport";
             }
 
             if ((statusCode >= 400 && statusCode < 500) && statusCode != 429)
             {
-                logCallee = "HubieErrorExport";
+                status_u_bazi = "HubieErrorExport";
             }
 
             // Only the date is stored, not the time of the attempt.
-            AzurirajEDIStatus(fk_evidencija, fk_666, 6120, logCallee, DateTime.Now.Date, fk_header, errorMsg, 7592, verzija);
+            AzurirajEDIStatus(fk_evidencija, fk_666, 6120, status_u_bazi, DateTime.Now.Date, fk_header, errorMsg, 7592, verzija);
             return errorMsg;
         }
 
@@ -384,7 +384,7 @@ namespace BibliotekaKlasa
 
             string poruka = "";
 
-            string logCallee = "HubieExportedEDI";
+            string status_u_bazi = "HubieExportedEDI";
 
             int statusCode = 0;
 
@@ -398,7 +398,7 @@ namespace BibliotekaKlasa
             if (ds == null || ds.Tables.Count == 0)
             {
                 if (errorMsg == "") errorMsg = "Nema podataka za slanje!";
-                Loguj(fk_evidencija, fk_666, 6120, logCallee, errorMsg, "error", null, "", 7592);
+                Loguj(fk_evidencija, fk_666, 6120, status_u_bazi, errorMsg, "error", null, "", 7592);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -410,10 +410,10 @@ namespace BibliotekaKlasa
                 return errorMsg;
             }
 
-            ZapocniKomunikaciju(fk_evidencija, fk_666, 6120, logCallee, null, ref errorMsg, 7592);
+            ZapocniKomunikaciju(fk_evidencija, fk_666, 6120, status_u_bazi, null, ref errorMsg, 7592);
             if (errorMsg != "")
             {
-                Loguj(fk_evidencija, fk_666, 6120, logCallee, errorMsg, "error", null, "", 7592);
+                Loguj(fk_evidencija, fk_666, 6120, status_u_bazi, errorMsg, "error", null, "", 7592);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -475,15 +475,15 @@ namespace BibliotekaKlasa
 
             if (statusCode == 0 || statusCode == 429 || statusCode >= 500)
             {
-                logCallee = "HubieServerErrorExport";
+                status_u_bazi = "HubieServerErrorExport";
             }
 
             if ((statusCode >= 400 && statusCode < 500) && statusCode != 429)
             {
-                logCallee = "HubieErrorExport";
+                status_u_bazi = "HubieErrorExport";
             }
 
-            AzurirajEDIStatus(fk_evidencija, fk_666, 6120, logCallee, DateTime.Now.Date, fk_header, errorMsg, 7592);
+            AzurirajEDIStatus(fk_evidencija, fk_666, 6120, status_u_bazi, DateTime.Now.Date, fk_header, errorMsg, 7592);
             return errorMsg;
         }
 
@@ -500,7 +500,7 @@ namespace BibliotekaKlasa
 
             string poruka = "";
 
-            string logCallee = "HubieExportedEDI";
+            string status_u_bazi = "HubieExportedEDI";
 
             int statusCode = 0;
 
@@ -514,7 +514,7 @@ namespace BibliotekaKlasa
             if (ds == null || ds.Tables.Count == 0)
             {
                 if (errorMsg == "") errorMsg = "Nema podataka za slanje!";
-                Loguj(fk_evidencija, fk_666, 6120, logCallee, errorMsg, "error", null, "", fk_st_706);
+                Loguj(fk_evidencija, fk_666, 6120, status_u_bazi, errorMsg, "error", null, "", fk_st_706);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -526,10 +526,10 @@ namespace BibliotekaKlasa
                 return errorMsg;
             }
 
-            ZapocniKomunikaciju(fk_evidencija, fk_666, 6120, logCallee, null, ref errorMsg, fk_st_706);
+            ZapocniKomunikaciju(fk_evidencija, fk_666, 6120, status_u_bazi, null, ref errorMsg, fk_st_706);
             if (errorMsg != "")
             {
-                Loguj(fk_evidencija, fk_666, 6120, logCallee, errorMsg, "error", null, "", fk_st_706);
+                Loguj(fk_evidencija, fk_666, 6120, status_u_bazi, errorMsg, "error", null, "", fk_st_706);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -591,15 +591,15 @@ namespace BibliotekaKlasa
 
             if (statusCode == 0 || statusCode == 429 || statusCode >= 500)
             {
-                logCallee = "HubieServerErrorExport";
+                status_u_bazi = "HubieServerErrorExport";
             }
 
             if ((statusCode >= 400 && statusCode < 500) && statusCode != 429)
             {
-                logCallee = "HubieErrorExport";
+                status_u_bazi = "HubieErrorExport";
             }
 
-            AzurirajEDIStatus(fk_evidencija, fk_666, 6120, logCallee, DateTime.Now.Date, fk_header, errorMsg, fk_st_706);
+            AzurirajEDIStatus(fk_evidencija, fk_666, 6120, status_u_bazi, DateTime.Now.Date, fk_header, errorMsg, fk_st_706);
             return errorMsg;
         }
 
@@ -617,7 +617,7 @@ namespace BibliotekaKlasa
 
             string poruka = "";
 
-            string logCallee = "HubieExportedEDI";
+            string status_u_bazi = "HubieExportedEDI";
 
             int statusCode = 0;
 
@@ -628,7 +628,7 @@ namespace BibliotekaKlasa
             if (ds == null || ds.Tables.Count == 0)
             {
                 if (errorMsg == "") errorMsg = "Nema podataka za slanje!";
-                Loguj(fk_eDokumentOstalo, fk_666, 6120, logCallee, errorMsg, "error", null, "", fk_st_706);
+                Loguj(fk_eDokumentOstalo, fk_666, 6120, status_u_bazi, errorMsg, "error", null, "", fk_st_706);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -640,10 +640,10 @@ namespace BibliotekaKlasa
                 return errorMsg;
             }
 
-            ZapocniKomunikaciju(fk_eDokumentOstalo, fk_666, 6120, logCallee, null, ref errorMsg, fk_st_706);
+            ZapocniKomunikaciju(fk_eDokumentOstalo, fk_666, 6120, status_u_bazi, null, ref errorMsg, fk_st_706);
             if (errorMsg != "")
             {
-                Loguj(fk_eDokumentOstalo, fk_666, 6120, logCallee, errorMsg, "error", null, "", fk_st_706);
+                Loguj(fk_eDokumentOstalo, fk_666, 6120, status_u_bazi, errorMsg, "error", null, "", fk_st_706);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -705,16 +705,16 @@ namespace BibliotekaKlasa
 
             if (statusCode == 0 || statusCode == 429 || statusCode >= 500)
             {
-                logCallee = "HubieServerErrorExport";
+                status_u_bazi = "HubieServerErrorExport";
             }
 
             if ((statusCode >= 400 && statusCode < 500) && statusCode != 429)
             {
-                logCallee = "HubieErrorExport";
+                status_u_bazi = "HubieErrorExport";
             }
 
             // The empty string is passed as the version argument.
-            AzurirajEDIStatus(fk_eDokumentOstalo, fk_666, 6120, logCallee, DateTime.Now.Date, fk_header, errorMsg, fk_st_706, "");
+            AzurirajEDIStatus(fk_eDokumentOstalo, fk_666, 6120, status_u_bazi, DateTime.Now.Date, fk_header, errorMsg, fk_st_706, "");
             return errorMsg;
         }
 
