@@ -235,13 +235,13 @@ namespace BibliotekaKlasa
 
             // Only fk_st_706 can still be null here, because the first check already required the
             // other two. It falls back to 7592 as in the earlier calls.
-            long fk = podaci.fk_dokument == null ? 0 : (long)podaci.fk_dokument;
-            int x_fk_666 = podaci.fk_st_666 == null ? 0 : (int)podaci.fk_st_666;
-            int fk_stt_706 = podaci.fk_st_706 == null ? 7592 : (int)podaci.fk_st_706;
+            long fk_dokument = podaci.fk_dokument == null ? 0 : (long)podaci.fk_dokument;
+            int fk_666 = podaci.fk_st_666 == null ? 0 : (int)podaci.fk_st_666;
+            int fk_706 = podaci.fk_st_706 == null ? 7592 : (int)podaci.fk_st_706;
 
             // Invoices record the full time of the attempt; the other upload methods record only
             // the date.
-            AzurirajEDIStatus(fk, x_fk_666, 6120, status_u_bazi, DateTime.Now, fk_header, errorMsg, (int)fk_stt_706);
+            AzurirajEDIStatus(fk_dokument, fk_666, 6120, status_u_bazi, DateTime.Now, fk_header, errorMsg, fk_706);
             
             return errorMsg;
         }
