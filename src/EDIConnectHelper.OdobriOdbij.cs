@@ -525,8 +525,7 @@ namespace BibliotekaKlasa
                 {
                     // The body is a JSON-encoded string and is returned after one level of
                     // decoding.
-                    string retVal = JsonConvert.DeserializeObject<string>(response.Content);
-                    return retVal;
+                    return JsonConvert.DeserializeObject<string>(response.Content);
                 }
                 else
                 {

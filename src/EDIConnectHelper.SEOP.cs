@@ -168,9 +168,7 @@ namespace BibliotekaKlasa
 
                 request.AddHeader("Content-Type", "application/json");
 
-                var body = toJSON;
-
-                request.AddParameter("application/json", body, ParameterType.RequestBody);
+                request.AddParameter("application/json", toJSON, ParameterType.RequestBody);
                 IRestResponse response = rc.Execute(request);
 
                 // RestSharp reports 0 when no HTTP response arrived. The classification below
@@ -405,9 +403,7 @@ namespace BibliotekaKlasa
 
                 request.AddHeader("Content-Type", "application/json");
 
-                var body = toJSON;
-
-                request.AddParameter("application/json", body, ParameterType.RequestBody);
+                request.AddParameter("application/json", toJSON, ParameterType.RequestBody);
                 IRestResponse response = rc.Execute(request);
 
                 statuskod_odgovora = (int)response.StatusCode;

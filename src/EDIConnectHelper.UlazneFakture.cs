@@ -86,8 +86,7 @@ namespace BibliotekaKlasa
                     // The service wraps the result as a JSON string, so deserializing to String
                     // strips the quotes and escapes. Returning Content directly would include
                     // them.
-                    String result = Newtonsoft.Json.JsonConvert.DeserializeObject<String>(response.Content);
-                    return result;
+                    return Newtonsoft.Json.JsonConvert.DeserializeObject<String>(response.Content);
                 }
                 else
                 {
@@ -175,8 +174,7 @@ namespace BibliotekaKlasa
 
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
-                    String result = Newtonsoft.Json.JsonConvert.DeserializeObject<String>(response.Content);
-                    return result;
+                    return Newtonsoft.Json.JsonConvert.DeserializeObject<String>(response.Content);
                 }
                 else
                 {
@@ -214,8 +212,7 @@ namespace BibliotekaKlasa
 
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
-                    String result = Newtonsoft.Json.JsonConvert.DeserializeObject<String>(response.Content);
-                    return result;
+                    return Newtonsoft.Json.JsonConvert.DeserializeObject<String>(response.Content);
                 }
                 else
                 {

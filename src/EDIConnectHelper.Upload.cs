@@ -151,8 +151,7 @@ namespace BibliotekaKlasa
                 client.Timeout = int.MaxValue;
                 RestSharp.RestRequest request = new RestSharp.RestRequest(RestSharp.Method.POST);
                 request.AddHeader("Content-Type", "application/json");
-                string body = poruka;
-                request.AddParameter("application/json", body, RestSharp.ParameterType.RequestBody);
+                request.AddParameter("application/json", poruka, RestSharp.ParameterType.RequestBody);
                 RestSharp.IRestResponse response = client.Execute(request);
                 // RestSharp reports 0 here when the request failed without an HTTP reply.
                 statusCode = (int)response.StatusCode;
@@ -309,8 +308,7 @@ namespace BibliotekaKlasa
                 client.Timeout = int.MaxValue;
                 RestSharp.RestRequest request = new RestSharp.RestRequest(RestSharp.Method.POST);
                 request.AddHeader("Content-Type", "application/json");
-                string body = poruka;
-                request.AddParameter("application/json", body, RestSharp.ParameterType.RequestBody);
+                request.AddParameter("application/json", poruka, RestSharp.ParameterType.RequestBody);
                 RestSharp.IRestResponse response = client.Execute(request);
                 statusCode = (int)response.StatusCode;
                 // Here the body is parsed before the status is checked. A reply whose body is not
@@ -431,8 +429,7 @@ namespace BibliotekaKlasa
                 client.Timeout = int.MaxValue;
                 RestSharp.RestRequest request = new RestSharp.RestRequest(RestSharp.Method.POST);
                 request.AddHeader("Content-Type", "application/json");
-                string body = poruka;
-                request.AddParameter("application/json", body, RestSharp.ParameterType.RequestBody);
+                request.AddParameter("application/json", poruka, RestSharp.ParameterType.RequestBody);
                 RestSharp.IRestResponse response = client.Execute(request);
                 statusCode = (int)response.StatusCode;
                 ExportDataDto result = JsonConvert.DeserializeObject<ExportDataDto>(response.Content);
@@ -547,8 +544,7 @@ namespace BibliotekaKlasa
                 client.Timeout = int.MaxValue;
                 RestSharp.RestRequest request = new RestSharp.RestRequest(RestSharp.Method.POST);
                 request.AddHeader("Content-Type", "application/json");
-                string body = poruka;
-                request.AddParameter("application/json", body, RestSharp.ParameterType.RequestBody);
+                request.AddParameter("application/json", poruka, RestSharp.ParameterType.RequestBody);
                 RestSharp.IRestResponse response = client.Execute(request);
                 statusCode = (int)response.StatusCode;
                 ExportDataDto result = JsonConvert.DeserializeObject<ExportDataDto>(response.Content);
@@ -661,8 +657,7 @@ namespace BibliotekaKlasa
                 client.Timeout = int.MaxValue;
                 RestSharp.RestRequest request = new RestSharp.RestRequest(RestSharp.Method.POST);
                 request.AddHeader("Content-Type", "application/json");
-                string body = poruka;
-                request.AddParameter("application/json", body, RestSharp.ParameterType.RequestBody);
+                request.AddParameter("application/json", poruka, RestSharp.ParameterType.RequestBody);
                 RestSharp.IRestResponse response = client.Execute(request);
                 statusCode = (int)response.StatusCode;
                 ExportDataDto result = JsonConvert.DeserializeObject<ExportDataDto>(response.Content);
