@@ -442,13 +442,13 @@ namespace BibliotekaKlasa
                 param[0, 0] = "@Tabela";
                 param[0, 1] = "EDI";
                 param[1, 0] = "@fk_GUID";
-                param[1, 1] = fk_guid.HasValue ? (object)fk_guid.Value : (object)System.Convert.DBNull; ;
+                param[1, 1] = fk_guid.HasValue ? fk_guid.Value : System.Convert.DBNull;
                 param[2, 0] = "@ID";
-                param[2, 1] = Fk_id.HasValue ? (object)Fk_id.Value : (object)System.Convert.DBNull; ;
+                param[2, 1] = Fk_id.HasValue ? Fk_id.Value : System.Convert.DBNull;
                 param[3, 0] = "@Analitika";
-                param[3, 1] = fk_st_666.HasValue ? (object)fk_st_666.Value : (object)System.Convert.DBNull;
+                param[3, 1] = fk_st_666.HasValue ? fk_st_666.Value : System.Convert.DBNull;
                 param[4, 0] = "@DodatnaAnalitika";
-                param[4, 1] = fk_st_667.HasValue ? (object)fk_st_667.Value : (object)System.Convert.DBNull;
+                param[4, 1] = fk_st_667.HasValue ? fk_st_667.Value : System.Convert.DBNull;
                 param[5, 0] = "@Aktivnost";
                 param[5, 1] = Aktivnost;
                 param[6, 0] = "@Opis";
@@ -457,7 +457,7 @@ namespace BibliotekaKlasa
                 param[7, 1] = Severity;
                 param[8, 0] = "@DodatniPodatak1";
                 // An empty IDext is stored as NULL rather than as an empty string.
-                param[8, 1] = IDext == "" ? (object)System.Convert.DBNull : (object)IDext;
+                param[8, 1] = IDext == "" ? System.Convert.DBNull : IDext;
                 param[9, 0] = "@kor_id";
                 param[9, 1] = Europos.Init.AktivanKorisnik.ID;
                 param[10, 0] = "@DodatniPodatak2";
@@ -470,13 +470,13 @@ namespace BibliotekaKlasa
                     param[0, 0] = "@Tabela";
                     param[0, 1] = "EDI";
                     param[1, 0] = "@fk_GUID";
-                    param[1, 1] = fk_guid.HasValue ? (object)fk_guid.Value : (object)System.Convert.DBNull; ;
+                    param[1, 1] = fk_guid.HasValue ? fk_guid.Value : System.Convert.DBNull;
                     param[2, 0] = "@ID";
-                    param[2, 1] = Fk_id.HasValue ? (object)Fk_id.Value : (object)System.Convert.DBNull; ;
+                    param[2, 1] = Fk_id.HasValue ? Fk_id.Value : System.Convert.DBNull;
                     param[3, 0] = "@Analitika";
-                    param[3, 1] = fk_st_666.HasValue ? (object)fk_st_666.Value : (object)System.Convert.DBNull;
+                    param[3, 1] = fk_st_666.HasValue ? fk_st_666.Value : System.Convert.DBNull;
                     param[4, 0] = "@DodatnaAnalitika";
-                    param[4, 1] = fk_st_667.HasValue ? (object)fk_st_667.Value : (object)System.Convert.DBNull;
+                    param[4, 1] = fk_st_667.HasValue ? fk_st_667.Value : System.Convert.DBNull;
                     param[5, 0] = "@Aktivnost";
                     param[5, 1] = Aktivnost;
                     param[6, 0] = "@Opis";
@@ -484,7 +484,7 @@ namespace BibliotekaKlasa
                     param[7, 0] = "@DodatniPodatak";
                     param[7, 1] = Severity;
                     param[8, 0] = "@DodatniPodatak1";
-                    param[8, 1] = IDext == "" ? (object)System.Convert.DBNull : (object)IDext;
+                    param[8, 1] = IDext == "" ? System.Convert.DBNull : IDext;
                     param[9, 0] = "@kor_id";
                     param[9, 1] = Europos.Init.AktivanKorisnik.ID;
                 }
@@ -513,14 +513,14 @@ namespace BibliotekaKlasa
                     returnValue = cmd.Parameters.Add("RETURN_VALUE", SqlDbType.Int);
                     returnValue.Direction = ParameterDirection.ReturnValue;
                     cmd.Parameters.Add("@Tabela", SqlDbType.NVarChar).Value = "EDI";
-                    cmd.Parameters.Add("@fk_GUID", SqlDbType.UniqueIdentifier).Value = fk_guid.HasValue ? (object)fk_guid.Value : (object)System.Convert.DBNull; ;
-                    cmd.Parameters.Add("@ID", SqlDbType.BigInt).Value = Fk_id.HasValue ? (object)Fk_id.Value : (object)System.Convert.DBNull; ;
-                    cmd.Parameters.Add("@Analitika", SqlDbType.Int).Value = fk_st_666.HasValue ? (object)fk_st_666.Value : (object)System.Convert.DBNull;
-                    cmd.Parameters.Add("@DodatnaAnalitika", SqlDbType.Int).Value = fk_st_667.HasValue ? (object)fk_st_667.Value : (object)System.Convert.DBNull;
+                    cmd.Parameters.Add("@fk_GUID", SqlDbType.UniqueIdentifier).Value = fk_guid.HasValue ? fk_guid.Value : System.Convert.DBNull;
+                    cmd.Parameters.Add("@ID", SqlDbType.BigInt).Value = Fk_id.HasValue ? Fk_id.Value : System.Convert.DBNull;
+                    cmd.Parameters.Add("@Analitika", SqlDbType.Int).Value = fk_st_666.HasValue ? fk_st_666.Value : System.Convert.DBNull;
+                    cmd.Parameters.Add("@DodatnaAnalitika", SqlDbType.Int).Value = fk_st_667.HasValue ? fk_st_667.Value : System.Convert.DBNull;
                     cmd.Parameters.Add("@Aktivnost", SqlDbType.NVarChar).Value = Aktivnost;
                     cmd.Parameters.Add("@Opis", SqlDbType.NVarChar).Value = Opis;
                     cmd.Parameters.Add("@DodatniPodatak", SqlDbType.NVarChar).Value = Severity;
-                    cmd.Parameters.Add("@DodatniPodatak1", SqlDbType.NVarChar).Value = IDext == "" ? (object)System.Convert.DBNull : (object)IDext;
+                    cmd.Parameters.Add("@DodatniPodatak1", SqlDbType.NVarChar).Value = IDext == "" ? System.Convert.DBNull : IDext;
                     cmd.Parameters.Add("@kor_id", SqlDbType.Int).Value = Europos.Init.AktivanKorisnik.ID;
                     // The parameter is added only when fk_st_706 has a value. Otherwise the
                     // procedure is called without it.
@@ -600,7 +600,7 @@ namespace BibliotekaKlasa
                 param[4, 0] = "@kor_id";
                 param[4, 1] = Europos.Init.AktivanKorisnik.ID;
                 param[5, 0] = "@fk_GUID";
-                param[5, 1] = fk_guid.HasValue ? (object)fk_guid.Value : (object)System.Convert.DBNull; ;
+                param[5, 1] = fk_guid.HasValue ? fk_guid.Value : System.Convert.DBNull;
                 param[6, 0] = "@fk_st_706";
                 param[6, 1] = fk_st_706;
                 param[7, 0] = "@podatak";
@@ -631,7 +631,7 @@ namespace BibliotekaKlasa
                     cmd.Parameters.Add("@fk_st_667", SqlDbType.Int).Value = fk_st_667;
                     cmd.Parameters.Add("@Fk_Id", SqlDbType.BigInt ).Value = Fk_id;
                     cmd.Parameters.Add("@kor_id", SqlDbType.Int).Value = Europos.Init.AktivanKorisnik.ID;
-                    cmd.Parameters.Add("@fk_GUID", SqlDbType.UniqueIdentifier).Value = fk_guid.HasValue ? (object)fk_guid.Value : (object)System.Convert.DBNull; ;
+                    cmd.Parameters.Add("@fk_GUID", SqlDbType.UniqueIdentifier).Value = fk_guid.HasValue ? fk_guid.Value : System.Convert.DBNull;
                     cmd.Parameters.Add("@fk_st_706", SqlDbType.Int).Value = fk_st_706;
                     cmd.Parameters.Add("@podatak", SqlDbType.NVarChar).Value = podatak;
                 
