@@ -79,12 +79,12 @@ namespace BibliotekaKlasa
                     daPoslednjaSinhronizacija.Columns.Add("DatumPoslednjeSinh_Ulaz", typeof(DateTime));
                     daPoslednjaSinhronizacija.Columns.Add("PorukaNesinhronizovano_Ulaz", typeof(string));
 
-                    DataTable daDaniZaSinhrozniazicju = new DataTable() { TableName = "ZaSinhronizaciju" };
-                    daDaniZaSinhrozniazicju.Columns.Add("oznaci", typeof(bool));
-                    daDaniZaSinhrozniazicju.Columns.Add("dan", typeof(DateTime));
-                    daDaniZaSinhrozniazicju.Columns.Add("ponavljanja_OUT", typeof(int));
-                    daDaniZaSinhrozniazicju.Columns.Add("ponavljanja_IN", typeof(int));
-                    daDaniZaSinhrozniazicju.Columns.Add("SubscribeKey", typeof(string));
+                    DataTable daDaniZaSinhronizaciju = new DataTable() { TableName = "ZaSinhronizaciju" };
+                    daDaniZaSinhronizaciju.Columns.Add("oznaci", typeof(bool));
+                    daDaniZaSinhronizaciju.Columns.Add("dan", typeof(DateTime));
+                    daDaniZaSinhronizaciju.Columns.Add("ponavljanja_OUT", typeof(int));
+                    daDaniZaSinhronizaciju.Columns.Add("ponavljanja_IN", typeof(int));
+                    daDaniZaSinhronizaciju.Columns.Add("SubscribeKey", typeof(string));
 
                     //IZDVAJANJE POSLEDNJIH SINHRONIZACIJA ULAZNE I IZLAZNE FAKTURE
                     var daPoslednjaSinh_Izlaz = (from p in sinhDani where p.synced_OUT > 0 orderby p.day descending select p.day).FirstOrDefault();
@@ -100,7 +100,7 @@ namespace BibliotekaKlasa
                         if (sviDani == true || d.synced_OUT <= 0 || d.synced_IN <= 0)
                         {
                             //ISCRTAV LISTU SINH. DANA
-                            DataRow redak = daDaniZaSinhrozniazicju.NewRow();
+                            DataRow redak = daDaniZaSinhronizaciju.NewRow();
                             // Every listed day starts checked, so by default the dialog syncs all
                             // of them.
                             redak["oznaci"] = true; //Treba da imaju cekiranje
@@ -108,7 +108,7 @@ namespace BibliotekaKlasa
                             redak["ponavljanja_OUT"] = d.synced_OUT;
                             redak["ponavljanja_IN"] = d.synced_IN;
                             redak["SubscribeKey"] = d.subscribe_key;
-                            daDaniZaSinhrozniazicju.Rows.Add(redak);
+                            daDaniZaSinhronizaciju.Rows.Add(redak);
 
                             //DA LI POSTOJE NESINHRONIZOVANI DANI PRE DATUMA POSLEDNJE SINHRONIZACIJE
                             if (d.synced_OUT <= 0 && d.day < daPoslednjaSinh_Izlaz) nijeOUT = true;
@@ -120,16 +120,16 @@ namespace BibliotekaKlasa
                     if (nijeIN) poruka_Ulaz = "Postoje nesinhronizovani ulazi pre poslednjeg dana sinhronizacije.";
 
                     //KREIRANJE REDA PORUKE I DATUMA POSLEDNJE SINHRONIZACIJE ULAZA I IZALAZA
-                    DataRow tmp = daPoslednjaSinhronizacija.NewRow();
-                    tmp["DatumPoslednjeSinh_Izlaz"] = daPoslednjaSinh_Izlaz; tmp["PorukaNesinhronizovano_Izlaz"] = poruka_Izlaz;
-                    tmp["DatumPoslednjeSinh_Ulaz"] = daPoslednjaSinh_Ulaz; tmp["PorukaNesinhronizovano_Ulaz"] = poruka_Ulaz;
-                    daPoslednjaSinhronizacija.Rows.Add(tmp);
+                    DataRow redakPoslednjaSinh = daPoslednjaSinhronizacija.NewRow();
+                    redakPoslednjaSinh["DatumPoslednjeSinh_Izlaz"] = daPoslednjaSinh_Izlaz; redakPoslednjaSinh["PorukaNesinhronizovano_Izlaz"] = poruka_Izlaz;
+                    redakPoslednjaSinh["DatumPoslednjeSinh_Ulaz"] = daPoslednjaSinh_Ulaz; redakPoslednjaSinh["PorukaNesinhronizovano_Ulaz"] = poruka_Ulaz;
+                    daPoslednjaSinhronizacija.Rows.Add(redakPoslednjaSinh);
 
                     //GENERISANJE DATASETA ZA DIJALOG
                     ds.Tables.Add(daPoslednjaSinhronizacija);
                     // Callers read the tables by position or by name: PoslednjaSinhronizacija is
                     // first and ZaSinhronizaciju is second.
-                    ds.Tables.Add(daDaniZaSinhrozniazicju);
+                    ds.Tables.Add(daDaniZaSinhronizaciju);
                 }
                 else
                 {

@@ -164,8 +164,8 @@ namespace BibliotekaKlasa
                     // below turns that into an error result.
                     if (response.Content != "")
                     {
-                        string starbuckAPIResponse = JsonConvert.DeserializeObject<string>(response.Content);
-                        statusRecieve = JsonConvert.DeserializeObject<InvoiceStatusDto>(starbuckAPIResponse);
+                        string JSON_response = JsonConvert.DeserializeObject<string>(response.Content);
+                        statusRecieve = JsonConvert.DeserializeObject<InvoiceStatusDto>(JSON_response);
                     }
                     else
                     {
