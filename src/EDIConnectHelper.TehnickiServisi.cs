@@ -41,8 +41,8 @@ namespace BibliotekaKlasa
                 komanda.Parameters.Add("@kor_id", SqlDbType.Int).Value = Europos.Init.AktivanKorisnik.ID;
                 komanda.Parameters.Add("@fk_eDokument", SqlDbType.BigInt).Value = fk_eDokument;
                 komanda.Parameters.Add("@DaliSamoSelect", SqlDbType.Int).Value = 2;
-                System.Data.SqlClient.SqlDataAdapter adaptero = new System.Data.SqlClient.SqlDataAdapter(komanda);
-                adaptero.Fill(dat);
+                System.Data.SqlClient.SqlDataAdapter adapter = new System.Data.SqlClient.SqlDataAdapter(komanda);
+                adapter.Fill(dat);
                 // At least five result sets are expected. With fewer, the rename throws and the
                 // method returns null with greska set.
                 dat.Tables[0].TableName = "Zaglavlje";
@@ -78,8 +78,8 @@ namespace BibliotekaKlasa
                 komanda.Parameters.Add("@Jezik_Id", SqlDbType.Int).Value = Europos.Init.AktivanJezik.ID;
                 komanda.Parameters.Add("@kor_id", SqlDbType.Int).Value = Europos.Init.AktivanKorisnik.ID;
                 komanda.Parameters.Add("@fk_evidencija", SqlDbType.BigInt).Value = fk_evidencija;
-                System.Data.SqlClient.SqlDataAdapter adaptero = new System.Data.SqlClient.SqlDataAdapter(komanda);
-                adaptero.Fill(dat);
+                System.Data.SqlClient.SqlDataAdapter adapter = new System.Data.SqlClient.SqlDataAdapter(komanda);
+                adapter.Fill(dat);
                 // Tables are not renamed here. The JSON layout comes from SpakujPodatkeZaSlanjeZE,
                 // which receives the same verzija that chose the procedure.
                 Jparam = SpakujPodatkeZaSlanjeZE(dat, verzija);
@@ -106,8 +106,8 @@ namespace BibliotekaKlasa
                 komanda.Parameters.Add("@Jezik_Id", SqlDbType.Int).Value = Europos.Init.AktivanJezik.ID;
                 // Unlike the other procedures in this file, no user id is passed.
                 komanda.Parameters.Add("@fk_evidencija", SqlDbType.BigInt).Value = fk_evidencija;
-                System.Data.SqlClient.SqlDataAdapter adaptero = new System.Data.SqlClient.SqlDataAdapter(komanda);
-                adaptero.Fill(dat);
+                System.Data.SqlClient.SqlDataAdapter adapter = new System.Data.SqlClient.SqlDataAdapter(komanda);
+                adapter.Fill(dat);
                 dat.Tables[0].TableName = "Zaglavlje";
                 dat.Tables[1].TableName = "OsnovniPodaci";
                 dat.Tables[2].TableName = "Stavke";
@@ -171,8 +171,8 @@ namespace BibliotekaKlasa
                     komanda.Parameters.Add("@nazivReporta", SqlDbType.NVarChar).Value = DBNull.Value;
                     komanda.Parameters.Add("@fk_st_666_EDISistemRazmene", SqlDbType.Int).Value = fk_st666.HasValue ? fk_st666.Value : Convert.DBNull;
                     komanda.Parameters.Add("@DaliSamoSelect", SqlDbType.Int).Value = 2;
-                    System.Data.SqlClient.SqlDataAdapter adaptero = new System.Data.SqlClient.SqlDataAdapter(komanda);
-                    adaptero.Fill(dat);
+                    System.Data.SqlClient.SqlDataAdapter adapter = new System.Data.SqlClient.SqlDataAdapter(komanda);
+                    adapter.Fill(dat);
                 }
                 catch (Exception ex)
                 {
@@ -284,8 +284,8 @@ namespace BibliotekaKlasa
                     // applies rather than an explicit NULL as in the HO branch.
                     if (fk_oj.HasValue)
                         komanda.Parameters.Add("@fk_OJ", SqlDbType.Int).Value = fk_oj.Value;
-                    System.Data.SqlClient.SqlDataAdapter adaptero = new System.Data.SqlClient.SqlDataAdapter(komanda);
-                    adaptero.Fill(dat);
+                    System.Data.SqlClient.SqlDataAdapter adapter = new System.Data.SqlClient.SqlDataAdapter(komanda);
+                    adapter.Fill(dat);
                 }
                 catch (Exception ex)
                 {
@@ -362,8 +362,8 @@ namespace BibliotekaKlasa
                     komanda.Parameters.Add("@nazivReporta", SqlDbType.NVarChar).Value = DBNull.Value;
                     komanda.Parameters.Add("@fk_st_666_EDISistemRazmene", SqlDbType.Int).Value = fk_st666.HasValue ? fk_st666.Value : Convert.DBNull;
                     komanda.Parameters.Add("@DaliSamoSelect", SqlDbType.Int).Value = 0;
-                    System.Data.SqlClient.SqlDataAdapter adaptero = new System.Data.SqlClient.SqlDataAdapter(komanda);
-                    adaptero.Fill(dat);
+                    System.Data.SqlClient.SqlDataAdapter adapter = new System.Data.SqlClient.SqlDataAdapter(komanda);
+                    adapter.Fill(dat);
                 }
                 catch (Exception ex)
                 {

@@ -867,12 +867,12 @@ namespace BibliotekaKlasa
                                     }
                                 }
                                 //@RETURN_VALUE 
-                                SqlParameter ret_va = null;
+                                SqlParameter returnValue = null;
                                 if (call.XCheckReturnValue)
                                 {
-                                    ret_va = new SqlParameter("@RETURN_VALUE", SqlDbType.BigInt);
-                                    ret_va.Direction = ParameterDirection.ReturnValue;
-                                    command.Parameters.Add(ret_va);
+                                    returnValue = new SqlParameter("@RETURN_VALUE", SqlDbType.BigInt);
+                                    returnValue.Direction = ParameterDirection.ReturnValue;
+                                    command.Parameters.Add(returnValue);
                                 }
                                 command.ExecuteNonQuery();
                                 //OUTPUT PARAMETARI
@@ -899,7 +899,7 @@ namespace BibliotekaKlasa
                                     // including the procedures that already succeeded. Calls after
                                     // this one are never run. The message is text 4102 followed by
                                     // the code, e.g. " : 5" for a return of 5.
-                                    int sp_ret = (int)ret_va.Value;
+                                    int sp_ret = (int)returnValue.Value;
                                     if (sp_ret != 0)
                                     {
                                         errorMessage = $"{Class1.EpH_GetTekstPoruke(4102)} : {sp_ret}";
