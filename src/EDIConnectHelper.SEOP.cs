@@ -50,7 +50,7 @@ namespace BibliotekaKlasa
                 }
             }
 
-            string loggingLogicCode = "HubieExportedEDI";
+            string status_u_bazi = "HubieExportedEDI";
 
             #region Provere pre slanja
             // Every later podaci.fk_dokument, fk_st_666 and fk_st_667 .Value relies on this check,
@@ -76,7 +76,7 @@ namespace BibliotekaKlasa
             if (podaci.storno != StornoStatus.NijeStorniran)
             {
                 error = "Ne možete slati storno dokument!";
-                Loguj(podaci.fk_dokument, podaci.fk_st_666, 6120, loggingLogicCode, error, "error", podaci.pk_guid, podaci.IDext, podaci.fk_st_706, is_HO_Upload);
+                Loguj(podaci.fk_dokument, podaci.fk_st_666, 6120, status_u_bazi, error, "error", podaci.pk_guid, podaci.IDext, podaci.fk_st_706, is_HO_Upload);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -99,7 +99,7 @@ namespace BibliotekaKlasa
                         error = "Dokument je storniran!";
                         break;
                 }
-                Loguj(podaci.fk_dokument, podaci.fk_st_666, 6120, loggingLogicCode, error, "error", podaci.pk_guid, podaci.IDext, podaci.fk_st_706, is_HO_Upload);
+                Loguj(podaci.fk_dokument, podaci.fk_st_666, 6120, status_u_bazi, error, "error", podaci.pk_guid, podaci.IDext, podaci.fk_st_706, is_HO_Upload);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -119,7 +119,7 @@ namespace BibliotekaKlasa
             if (error != "")
             {
                 error = "Greška prilikom generisanja PDF priloga uz dokument! " + error;
-                Loguj(podaci.fk_dokument.Value, podaci.fk_st_666.Value, 6120, loggingLogicCode, error, "error", podaci.pk_guid, "", podaci.fk_st_706, is_HO_Upload);
+                Loguj(podaci.fk_dokument.Value, podaci.fk_st_666.Value, 6120, status_u_bazi, error, "error", podaci.pk_guid, "", podaci.fk_st_706, is_HO_Upload);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -139,7 +139,7 @@ namespace BibliotekaKlasa
                 // A message already set by FormirajParametre is kept rather than replaced.
                 if (error == "")
                     error = "Nema podataka za slanje!";
-                Loguj(podaci.fk_dokument.Value, podaci.fk_st_666.Value, 6120, loggingLogicCode, error, "error", param.Fk_Guid, "", podaci.fk_st_706);
+                Loguj(podaci.fk_dokument.Value, podaci.fk_st_666.Value, 6120, status_u_bazi, error, "error", param.Fk_Guid, "", podaci.fk_st_706);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -154,7 +154,7 @@ namespace BibliotekaKlasa
             string greskaKomunikacije = "";
             // Registers the communication before the request is sent. 9233 is used when fk_st_706
             // has no value.
-            ZapocniKomunikaciju(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_667.Value, loggingLogicCode, podaci.pk_guid, ref greskaKomunikacije, podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 9233, "", is_HO_Upload);
+            ZapocniKomunikaciju(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_667.Value, status_u_bazi, podaci.pk_guid, ref greskaKomunikacije, podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 9233, "", is_HO_Upload);
             #endregion
 
             // slanje
@@ -205,7 +205,7 @@ namespace BibliotekaKlasa
                     {
                         if (response.StatusDescription == error)
                             error = "Greška prilikom slanja: " + error;
-                        Loguj(podaci.fk_dokument.Value, podaci.fk_st_666.Value, 6120, loggingLogicCode, error, "error", podaci.pk_guid, "", podaci.fk_st_706);
+                        Loguj(podaci.fk_dokument.Value, podaci.fk_st_666.Value, 6120, status_u_bazi, error, "error", podaci.pk_guid, "", podaci.fk_st_706);
                     }
                     else
                     {
@@ -231,13 +231,13 @@ namespace BibliotekaKlasa
                 }
             }
 
-            // loggingLogicCode stays "HubieExportedEDI" only for codes outside both ranges, such
+            // status_u_bazi stays "HubieExportedEDI" only for codes outside both ranges, such
             // as 200. Examples: 0, 413, 429 and 503 map to "HubieServerErrorExport".
             if (statuskod_odgovora == 0 || statuskod_odgovora == 429 || statuskod_odgovora == 413 || statuskod_odgovora >= 500)
             {
                 // problemi na serveru u EDI komunikaciji ili prekoraceni limiti 
                 // default javljanje
-                loggingLogicCode = "HubieServerErrorExport";
+                status_u_bazi = "HubieServerErrorExport";
             }
 
             // Examples: 400 and 404 map to "HubieErrorExport", while 413 and 429 are excluded
@@ -246,11 +246,11 @@ namespace BibliotekaKlasa
             {
                 // problemi u poslatom dokumentu, zato ne javljamo iako nije uspesno saljeno
                 // javljamo u korisnicko obavestenje
-                loggingLogicCode = "HubieErrorExport";
+                status_u_bazi = "HubieErrorExport";
             }
 
             // azuriranje statusa
-            AzurirajEDIStatus(podaci.fk_dokument == null ? 0 : podaci.fk_dokument.Value, podaci.fk_st_666 == null ? 0 : podaci.fk_st_666.Value, 6120, loggingLogicCode, DateTime.Now, null, error, podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 9233, "", is_HO_Upload, statuskod_odgovora, toJSON);
+            AzurirajEDIStatus(podaci.fk_dokument == null ? 0 : podaci.fk_dokument.Value, podaci.fk_st_666 == null ? 0 : podaci.fk_st_666.Value, 6120, status_u_bazi, DateTime.Now, null, error, podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 9233, "", is_HO_Upload, statuskod_odgovora, toJSON);
 
             // Every path that passes the pre-send checks updates the EDI status, whether the send
             // worked or not. An empty string means the send succeeded.
@@ -269,7 +269,7 @@ namespace BibliotekaKlasa
             int statuskod_odgovora = 0;
             string error = "";
             string toJSON = "";
-            string loggingLogicCode = "Request change";
+            string status_u_bazi = "Request change";
 
             bool is_HO_Upload = false;
             // Unlike UploadRequest, there is no BO_Upload parameter: any non-head-office
@@ -301,7 +301,7 @@ namespace BibliotekaKlasa
             if (app_data.type == App_Response_Type.Storno && podaci.storno != StornoStatus.Storniran)
             {
                 error = "Ne možete slati storniranje za dokument koji nije storniran!";
-                Loguj(podaci.fk_dokument, podaci.fk_st_666, podaci.fk_st_667, loggingLogicCode, error, "error", podaci.pk_guid, podaci.IDext, podaci.fk_st_706, is_HO_Upload);
+                Loguj(podaci.fk_dokument, podaci.fk_st_666, podaci.fk_st_667, status_u_bazi, error, "error", podaci.pk_guid, podaci.IDext, podaci.fk_st_706, is_HO_Upload);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -316,7 +316,7 @@ namespace BibliotekaKlasa
             if (app_data.type != App_Response_Type.Storno && podaci.storno != StornoStatus.NijeStorniran)
             {
                 error = "Ne možete menjati status storniranom dokumentu (izuzev da ga stornirate i na SEOP-u)!";
-                Loguj(podaci.fk_dokument, podaci.fk_st_666, podaci.fk_st_667, loggingLogicCode, error, "error", podaci.pk_guid, podaci.IDext, podaci.fk_st_706, is_HO_Upload);
+                Loguj(podaci.fk_dokument, podaci.fk_st_666, podaci.fk_st_667, status_u_bazi, error, "error", podaci.pk_guid, podaci.IDext, podaci.fk_st_706, is_HO_Upload);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -338,7 +338,7 @@ namespace BibliotekaKlasa
                         error = "Dokument nije za EDI razmenu!";
                         break;
                 }
-                Loguj(podaci.fk_dokument, podaci.fk_st_666, podaci.fk_st_667, loggingLogicCode, error, "error", podaci.pk_guid, podaci.IDext, podaci.fk_st_706, is_HO_Upload);
+                Loguj(podaci.fk_dokument, podaci.fk_st_666, podaci.fk_st_667, status_u_bazi, error, "error", podaci.pk_guid, podaci.IDext, podaci.fk_st_706, is_HO_Upload);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -357,7 +357,7 @@ namespace BibliotekaKlasa
             {
                 if (error == "")
                     error = "Sa BO se zahtevi moraju slati preko HO toolbox-a koji nije podešen! Kontaktirajte podršku!";
-                Loguj(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_667, loggingLogicCode, error, "error", param.Fk_Guid, "", podaci.fk_st_706);
+                Loguj(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_667, status_u_bazi, error, "error", param.Fk_Guid, "", podaci.fk_st_706);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -376,7 +376,7 @@ namespace BibliotekaKlasa
             {
                 if (error == "")
                     error = "Nema podataka za slanje!";
-                Loguj(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_667, loggingLogicCode, error, "error", param.Fk_Guid, "", podaci.fk_st_706, is_HO_Upload);
+                Loguj(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_667, status_u_bazi, error, "error", param.Fk_Guid, "", podaci.fk_st_706, is_HO_Upload);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -389,7 +389,7 @@ namespace BibliotekaKlasa
             }
 
             string greskaKomunikacije = "";
-            ZapocniKomunikaciju(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_667.Value, loggingLogicCode, podaci.pk_guid, ref greskaKomunikacije, podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 9233, "", is_HO_Upload);
+            ZapocniKomunikaciju(podaci.fk_dokument.Value, podaci.fk_st_666.Value, podaci.fk_st_667.Value, status_u_bazi, podaci.pk_guid, ref greskaKomunikacije, podaci.fk_st_706.HasValue ? podaci.fk_st_706.Value : 9233, "", is_HO_Upload);
             #endregion
 
             // slanje
