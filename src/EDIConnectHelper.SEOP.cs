@@ -33,7 +33,6 @@ namespace BibliotekaKlasa
             // dialog, whatever dizanjeGreske is.
             bool omoguciLoggovanje429 = EpH_StaticneStavkeKonfiguracija.EpH_GetStaticnaStavkaKonfiguracijaInt(9409) > 0;
             // 9409: omogućiti lošiji network performance za 429
-            bool ImaPdfPriloga = false;
             // This is true only when the call is not a BO upload, this installation is not head
             // office, and setting 8966 is a non-empty string. When true, the Crystal PDF step is
             // skipped and the flag is passed on to the logging, parameter and status calls.

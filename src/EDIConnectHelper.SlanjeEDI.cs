@@ -189,8 +189,8 @@ namespace BibliotekaKlasa
                     komanda.CommandTimeout = 2147483646;
                     if (konekcija.State != System.Data.ConnectionState.Open) konekcija.Open();
 
-                    SqlParameter pokazivac = komanda.Parameters.Add("RETURN_VALUE", SqlDbType.Int);
-                    pokazivac.Direction = System.Data.ParameterDirection.ReturnValue;
+                    SqlParameter povratnaVrednost = komanda.Parameters.Add("RETURN_VALUE", SqlDbType.Int);
+                    povratnaVrednost.Direction = System.Data.ParameterDirection.ReturnValue;
                     komanda.Parameters.Add("@Sifra_preduzeca", SqlDbType.Int).Value = Init.AktivnoPreduzece.Sifra;
                     komanda.Parameters.Add("@Jezik_id", SqlDbType.Int).Value = Init.AktivanJezik.ID;
                     komanda.Parameters.Add("@kor_id", SqlDbType.Int).Value = Init.AktivanKorisnik.ID;

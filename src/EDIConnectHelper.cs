@@ -199,16 +199,16 @@ namespace BibliotekaKlasa
             // The date is built by hand as year-MM-dd, independent of the current culture's date
             // format, with the time of day dropped. Month 3 and day 5 become "03" and "05". The
             // year is not padded.
-            string godina_od = datum_od.Year + "-" + datum_od.Month.ToString().PadLeft(2, '0') + "-" + datum_od.Day.ToString().PadLeft(2, '0');
-            string godina_do = datum_do.Year + "-" + datum_do.Month.ToString().PadLeft(2, '0') + "-" + datum_do.Day.ToString().PadLeft(2, '0');
+            string datum_od_tekst = datum_od.Year + "-" + datum_od.Month.ToString().PadLeft(2, '0') + "-" + datum_od.Day.ToString().PadLeft(2, '0');
+            string datum_do_tekst = datum_do.Year + "-" + datum_do.Month.ToString().PadLeft(2, '0') + "-" + datum_do.Day.ToString().PadLeft(2, '0');
 
 
 
             // The start entry is written before the request, and exactly one closing entry with
             // the same activity text follows, so the two can be paired in the log.
-            Loguj(null, null, null, "Slanje podataka o saobracaju preko EDI Connect-a za period od " + godina_od + " do " + godina_do, "Započet proces", "info", null, "", null);
+            Loguj(null, null, null, "Slanje podataka o saobracaju preko EDI Connect-a za period od " + datum_od_tekst + " do " + datum_do_tekst, "Započet proces", "info", null, "", null);
 
-            var client = new RestClient(PutanjaAPI + "/api/Global/SendTrafficData?user_id=" + AktivanKorisnik.GetAktivniKorisnik.Id.ToString() + "&date_from=" + godina_od + "&date_to=" + godina_do);
+            var client = new RestClient(PutanjaAPI + "/api/Global/SendTrafficData?user_id=" + AktivanKorisnik.GetAktivniKorisnik.Id.ToString() + "&date_from=" + datum_od_tekst + "&date_to=" + datum_do_tekst);
             client.Timeout = Int32.MaxValue;
             var request = new RestRequest(Method.POST);
             IRestResponse response = client.Execute(request);
@@ -224,9 +224,9 @@ namespace BibliotekaKlasa
                 greska = response.StatusDescription + "\n" + ((response.ErrorMessage != null && response.ErrorMessage.Length > 0) ? (response.ErrorMessage + "\n") : "") + response.Content;
             }
             if (greska != "")
-                Loguj(null, null, null, "Slanje podataka o saobracaju preko EDI Connect-a za period od " + godina_od + " do " + godina_do, greska, "error", null, "", null);
+                Loguj(null, null, null, "Slanje podataka o saobracaju preko EDI Connect-a za period od " + datum_od_tekst + " do " + datum_do_tekst, greska, "error", null, "", null);
             else
-                Loguj(null, null, null, "Slanje podataka o saobracaju preko EDI Connect-a za period od " + godina_od + " do " + godina_do, "Završen proces", "info", null, "", null);
+                Loguj(null, null, null, "Slanje podataka o saobracaju preko EDI Connect-a za period od " + datum_od_tekst + " do " + datum_do_tekst, "Završen proces", "info", null, "", null);
 
             return greska;
         }
