@@ -167,7 +167,7 @@ namespace BibliotekaKlasa
         /// </summary>
         public long ObrisiFakturuEFZahtev(PodaciDokumentaEDI podaci, ref string error, TipDizanjaGreske dizanjeGreske)
         {
-            var activity_id = 0l;
+            var activity_id = 0L;
             var izvrsenaRadnja = "Delete";
             error = "";
 
@@ -589,7 +589,7 @@ namespace BibliotekaKlasa
         /// </summary>
         public long OtkaziFakturuEFZahtev(PodaciDokumentaEDI podaci)
         {
-            var activity_id = 0l;
+            var activity_id = 0L;
             var izvrsenaRadnja = "HubieStorno";
             var greska = "";
 
