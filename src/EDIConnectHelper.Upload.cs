@@ -25,7 +25,7 @@ namespace BibliotekaKlasa
             string errorMsg = "";
             string poruka = "";
 
-            string logCallee = "HubieExportedEDI";
+            string status_u_bazi = "HubieExportedEDI";
 
             // The three keys are cast to non-nullable values further down, so they must be
             // present. This check shows or throws but does not log, and any other reporting mode
@@ -58,7 +58,7 @@ namespace BibliotekaKlasa
             if ((podaci.fk_st_706 == 9416 && podaci.storno == StornoStatus.Storniran) || (podaci.fk_st_706 != 9416 && podaci.storno != StornoStatus.NijeStorniran))
             {
                 errorMsg = "Ne možete slati storno dokument kao fakturu!";
-                Loguj(podaci.fk_dokument, podaci.fk_st_666, 6120, logCallee, errorMsg, "error", podaci.pk_guid, podaci.IDext, podaci.fk_st_706);
+                Loguj(podaci.fk_dokument, podaci.fk_st_666, 6120, status_u_bazi, errorMsg, "error", podaci.pk_guid, podaci.IDext, podaci.fk_st_706);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -83,7 +83,7 @@ namespace BibliotekaKlasa
                         errorMsg = "Dokument je već storniran!";
                         break;
                 };
-                Loguj(podaci.fk_dokument, podaci.fk_st_666, 6120, logCallee, errorMsg, "error", podaci.pk_guid, podaci.IDext, podaci.fk_st_706);
+                Loguj(podaci.fk_dokument, podaci.fk_st_666, 6120, status_u_bazi, errorMsg, "error", podaci.pk_guid, podaci.IDext, podaci.fk_st_706);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -104,7 +104,7 @@ namespace BibliotekaKlasa
             if (errorMsg != "")
             {
                 errorMsg = "Greška prilikom generisanja PDF priloga uz fakturu! " + errorMsg;
-                Loguj(podaci.fk_dokument.Value, (int)podaci.fk_st_666, 6120, logCallee, errorMsg, "error", podaci.pk_guid, "", podaci.fk_st_706);
+                Loguj(podaci.fk_dokument.Value, (int)podaci.fk_st_666, 6120, status_u_bazi, errorMsg, "error", podaci.pk_guid, "", podaci.fk_st_706);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -124,7 +124,7 @@ namespace BibliotekaKlasa
             {
                 if (errorMsg == "") errorMsg = "Nema podataka za slanje!";
                 // This log entry uses param.Fk_Guid, not podaci.pk_guid as the earlier entries do.
-                Loguj(podaci.fk_dokument.Value, (int)podaci.fk_st_666, 6120, logCallee, errorMsg, "error", param.Fk_Guid, "", podaci.fk_st_706);
+                Loguj(podaci.fk_dokument.Value, (int)podaci.fk_st_666, 6120, status_u_bazi, errorMsg, "error", param.Fk_Guid, "", podaci.fk_st_706);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -136,10 +136,10 @@ namespace BibliotekaKlasa
                 return errorMsg;
             }
 
-            string invoice_guid = "";
+            string greskaKomunikacije = "";
             // The exchange is opened before the POST, so the status update at the end records the
             // outcome against it.
-            ZapocniKomunikaciju(podaci.fk_dokument.Value, (int)podaci.fk_st_666, (int)podaci.fk_st_667, logCallee, podaci.pk_guid, ref invoice_guid, podaci.fk_st_706 == null ? 7592 : (int)podaci.fk_st_706);
+            ZapocniKomunikaciju(podaci.fk_dokument.Value, (int)podaci.fk_st_666, (int)podaci.fk_st_667, status_u_bazi, podaci.pk_guid, ref greskaKomunikacije, podaci.fk_st_706 == null ? 7592 : (int)podaci.fk_st_706);
 
             try
             {
@@ -151,8 +151,7 @@ namespace BibliotekaKlasa
                 client.Timeout = int.MaxValue;
                 RestSharp.RestRequest request = new RestSharp.RestRequest(RestSharp.Method.POST);
                 request.AddHeader("Content-Type", "application/json");
-                string body = poruka;
-                request.AddParameter("application/json", body, RestSharp.ParameterType.RequestBody);
+                request.AddParameter("application/json", poruka, RestSharp.ParameterType.RequestBody);
                 RestSharp.IRestResponse response = client.Execute(request);
                 // RestSharp reports 0 here when the request failed without an HTTP reply.
                 statusCode = (int)response.StatusCode;
@@ -225,23 +224,23 @@ namespace BibliotekaKlasa
             // HubieServerErrorExport, 404 gives HubieErrorExport and 200 keeps HubieExportedEDI.
             if (statusCode == 0 || statusCode == 429 || statusCode == 413 || statusCode >= 500)
             {
-                logCallee = "HubieServerErrorExport";
+                status_u_bazi = "HubieServerErrorExport";
             }
 
             if ((statusCode >= 400 && statusCode < 500) && (statusCode != 429 && statusCode != 413))
             {
-                logCallee = "HubieErrorExport";
+                status_u_bazi = "HubieErrorExport";
             }
 
             // Only fk_st_706 can still be null here, because the first check already required the
             // other two. It falls back to 7592 as in the earlier calls.
-            long fk = podaci.fk_dokument == null ? 0 : (long)podaci.fk_dokument;
-            int x_fk_666 = podaci.fk_st_666 == null ? 0 : (int)podaci.fk_st_666;
-            int fk_stt_706 = podaci.fk_st_706 == null ? 7592 : (int)podaci.fk_st_706;
+            long fk_dokument = podaci.fk_dokument == null ? 0 : (long)podaci.fk_dokument;
+            int fk_666 = podaci.fk_st_666 == null ? 0 : (int)podaci.fk_st_666;
+            int fk_706 = podaci.fk_st_706 == null ? 7592 : (int)podaci.fk_st_706;
 
             // Invoices record the full time of the attempt; the other upload methods record only
             // the date.
-            AzurirajEDIStatus(fk, x_fk_666, 6120, logCallee, DateTime.Now, fk_header, errorMsg, (int)fk_stt_706);
+            AzurirajEDIStatus(fk_dokument, fk_666, 6120, status_u_bazi, DateTime.Now, fk_header, errorMsg, fk_706);
             
             return errorMsg;
         }
@@ -260,7 +259,7 @@ namespace BibliotekaKlasa
 
             string poruka = "";
 
-            string logCallee = "HubieExportedEDI";
+            string status_u_bazi = "HubieExportedEDI";
 
             int statusCode = 0;
 
@@ -274,7 +273,7 @@ namespace BibliotekaKlasa
             if (ds == null || ds.Tables.Count == 0)
             {
                 if (errorMsg == "") errorMsg = "Nema podataka za slanje!";
-                Loguj(fk_evidencija, fk_666, 6120, logCallee, errorMsg, "error", null, "", 7592);
+                Loguj(fk_evidencija, fk_666, 6120, status_u_bazi, errorMsg, "error", null, "", 7592);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -286,12 +285,12 @@ namespace BibliotekaKlasa
                 return errorMsg;
             }
 
-            ZapocniKomunikaciju(fk_evidencija, fk_666, 6120, logCallee, null, ref errorMsg, 7592, verzija);
+            ZapocniKomunikaciju(fk_evidencija, fk_666, 6120, status_u_bazi, null, ref errorMsg, 7592, verzija);
             // Any text left in errorMsg at this point stops the send before anything is posted.
             // That includes a message left by the forming step that still returned data.
             if (errorMsg != "")
             {
-                Loguj(fk_evidencija, fk_666, 6120, logCallee, errorMsg, "error", null, "", 7592);
+                Loguj(fk_evidencija, fk_666, 6120, status_u_bazi, errorMsg, "error", null, "", 7592);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -309,8 +308,7 @@ namespace BibliotekaKlasa
                 client.Timeout = int.MaxValue;
                 RestSharp.RestRequest request = new RestSharp.RestRequest(RestSharp.Method.POST);
                 request.AddHeader("Content-Type", "application/json");
-                string body = poruka;
-                request.AddParameter("application/json", body, RestSharp.ParameterType.RequestBody);
+                request.AddParameter("application/json", poruka, RestSharp.ParameterType.RequestBody);
                 RestSharp.IRestResponse response = client.Execute(request);
                 statusCode = (int)response.StatusCode;
                 // Here the body is parsed before the status is checked. A reply whose body is not
@@ -358,16 +356,16 @@ namespace BibliotekaKlasa
             // as HubieErrorExport.
             if (statusCode == 0 || statusCode == 429 || statusCode >= 500)
             {
-                logCallee = "HubieServerErrorExport";
+                status_u_bazi = "HubieServerErrorExport";
             }
 
             if ((statusCode >= 400 && statusCode < 500) && statusCode != 429)
             {
-                logCallee = "HubieErrorExport";
+                status_u_bazi = "HubieErrorExport";
             }
 
             // Only the date is stored, not the time of the attempt.
-            AzurirajEDIStatus(fk_evidencija, fk_666, 6120, logCallee, DateTime.Now.Date, fk_header, errorMsg, 7592, verzija);
+            AzurirajEDIStatus(fk_evidencija, fk_666, 6120, status_u_bazi, DateTime.Now.Date, fk_header, errorMsg, 7592, verzija);
             return errorMsg;
         }
 
@@ -384,7 +382,7 @@ namespace BibliotekaKlasa
 
             string poruka = "";
 
-            string logCallee = "HubieExportedEDI";
+            string status_u_bazi = "HubieExportedEDI";
 
             int statusCode = 0;
 
@@ -398,7 +396,7 @@ namespace BibliotekaKlasa
             if (ds == null || ds.Tables.Count == 0)
             {
                 if (errorMsg == "") errorMsg = "Nema podataka za slanje!";
-                Loguj(fk_evidencija, fk_666, 6120, logCallee, errorMsg, "error", null, "", 7592);
+                Loguj(fk_evidencija, fk_666, 6120, status_u_bazi, errorMsg, "error", null, "", 7592);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -410,10 +408,10 @@ namespace BibliotekaKlasa
                 return errorMsg;
             }
 
-            ZapocniKomunikaciju(fk_evidencija, fk_666, 6120, logCallee, null, ref errorMsg, 7592);
+            ZapocniKomunikaciju(fk_evidencija, fk_666, 6120, status_u_bazi, null, ref errorMsg, 7592);
             if (errorMsg != "")
             {
-                Loguj(fk_evidencija, fk_666, 6120, logCallee, errorMsg, "error", null, "", 7592);
+                Loguj(fk_evidencija, fk_666, 6120, status_u_bazi, errorMsg, "error", null, "", 7592);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -431,8 +429,7 @@ namespace BibliotekaKlasa
                 client.Timeout = int.MaxValue;
                 RestSharp.RestRequest request = new RestSharp.RestRequest(RestSharp.Method.POST);
                 request.AddHeader("Content-Type", "application/json");
-                string body = poruka;
-                request.AddParameter("application/json", body, RestSharp.ParameterType.RequestBody);
+                request.AddParameter("application/json", poruka, RestSharp.ParameterType.RequestBody);
                 RestSharp.IRestResponse response = client.Execute(request);
                 statusCode = (int)response.StatusCode;
                 ExportDataDto result = JsonConvert.DeserializeObject<ExportDataDto>(response.Content);
@@ -475,15 +472,15 @@ namespace BibliotekaKlasa
 
             if (statusCode == 0 || statusCode == 429 || statusCode >= 500)
             {
-                logCallee = "HubieServerErrorExport";
+                status_u_bazi = "HubieServerErrorExport";
             }
 
             if ((statusCode >= 400 && statusCode < 500) && statusCode != 429)
             {
-                logCallee = "HubieErrorExport";
+                status_u_bazi = "HubieErrorExport";
             }
 
-            AzurirajEDIStatus(fk_evidencija, fk_666, 6120, logCallee, DateTime.Now.Date, fk_header, errorMsg, 7592);
+            AzurirajEDIStatus(fk_evidencija, fk_666, 6120, status_u_bazi, DateTime.Now.Date, fk_header, errorMsg, 7592);
             return errorMsg;
         }
 
@@ -500,7 +497,7 @@ namespace BibliotekaKlasa
 
             string poruka = "";
 
-            string logCallee = "HubieExportedEDI";
+            string status_u_bazi = "HubieExportedEDI";
 
             int statusCode = 0;
 
@@ -514,7 +511,7 @@ namespace BibliotekaKlasa
             if (ds == null || ds.Tables.Count == 0)
             {
                 if (errorMsg == "") errorMsg = "Nema podataka za slanje!";
-                Loguj(fk_evidencija, fk_666, 6120, logCallee, errorMsg, "error", null, "", fk_st_706);
+                Loguj(fk_evidencija, fk_666, 6120, status_u_bazi, errorMsg, "error", null, "", fk_st_706);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -526,10 +523,10 @@ namespace BibliotekaKlasa
                 return errorMsg;
             }
 
-            ZapocniKomunikaciju(fk_evidencija, fk_666, 6120, logCallee, null, ref errorMsg, fk_st_706);
+            ZapocniKomunikaciju(fk_evidencija, fk_666, 6120, status_u_bazi, null, ref errorMsg, fk_st_706);
             if (errorMsg != "")
             {
-                Loguj(fk_evidencija, fk_666, 6120, logCallee, errorMsg, "error", null, "", fk_st_706);
+                Loguj(fk_evidencija, fk_666, 6120, status_u_bazi, errorMsg, "error", null, "", fk_st_706);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -547,8 +544,7 @@ namespace BibliotekaKlasa
                 client.Timeout = int.MaxValue;
                 RestSharp.RestRequest request = new RestSharp.RestRequest(RestSharp.Method.POST);
                 request.AddHeader("Content-Type", "application/json");
-                string body = poruka;
-                request.AddParameter("application/json", body, RestSharp.ParameterType.RequestBody);
+                request.AddParameter("application/json", poruka, RestSharp.ParameterType.RequestBody);
                 RestSharp.IRestResponse response = client.Execute(request);
                 statusCode = (int)response.StatusCode;
                 ExportDataDto result = JsonConvert.DeserializeObject<ExportDataDto>(response.Content);
@@ -591,15 +587,15 @@ namespace BibliotekaKlasa
 
             if (statusCode == 0 || statusCode == 429 || statusCode >= 500)
             {
-                logCallee = "HubieServerErrorExport";
+                status_u_bazi = "HubieServerErrorExport";
             }
 
             if ((statusCode >= 400 && statusCode < 500) && statusCode != 429)
             {
-                logCallee = "HubieErrorExport";
+                status_u_bazi = "HubieErrorExport";
             }
 
-            AzurirajEDIStatus(fk_evidencija, fk_666, 6120, logCallee, DateTime.Now.Date, fk_header, errorMsg, fk_st_706);
+            AzurirajEDIStatus(fk_evidencija, fk_666, 6120, status_u_bazi, DateTime.Now.Date, fk_header, errorMsg, fk_st_706);
             return errorMsg;
         }
 
@@ -617,7 +613,7 @@ namespace BibliotekaKlasa
 
             string poruka = "";
 
-            string logCallee = "HubieExportedEDI";
+            string status_u_bazi = "HubieExportedEDI";
 
             int statusCode = 0;
 
@@ -628,7 +624,7 @@ namespace BibliotekaKlasa
             if (ds == null || ds.Tables.Count == 0)
             {
                 if (errorMsg == "") errorMsg = "Nema podataka za slanje!";
-                Loguj(fk_eDokumentOstalo, fk_666, 6120, logCallee, errorMsg, "error", null, "", fk_st_706);
+                Loguj(fk_eDokumentOstalo, fk_666, 6120, status_u_bazi, errorMsg, "error", null, "", fk_st_706);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -640,10 +636,10 @@ namespace BibliotekaKlasa
                 return errorMsg;
             }
 
-            ZapocniKomunikaciju(fk_eDokumentOstalo, fk_666, 6120, logCallee, null, ref errorMsg, fk_st_706);
+            ZapocniKomunikaciju(fk_eDokumentOstalo, fk_666, 6120, status_u_bazi, null, ref errorMsg, fk_st_706);
             if (errorMsg != "")
             {
-                Loguj(fk_eDokumentOstalo, fk_666, 6120, logCallee, errorMsg, "error", null, "", fk_st_706);
+                Loguj(fk_eDokumentOstalo, fk_666, 6120, status_u_bazi, errorMsg, "error", null, "", fk_st_706);
                 switch (dizanjeGreske)
                 {
                     case TipDizanjaGreske.HubieDialog:
@@ -661,8 +657,7 @@ namespace BibliotekaKlasa
                 client.Timeout = int.MaxValue;
                 RestSharp.RestRequest request = new RestSharp.RestRequest(RestSharp.Method.POST);
                 request.AddHeader("Content-Type", "application/json");
-                string body = poruka;
-                request.AddParameter("application/json", body, RestSharp.ParameterType.RequestBody);
+                request.AddParameter("application/json", poruka, RestSharp.ParameterType.RequestBody);
                 RestSharp.IRestResponse response = client.Execute(request);
                 statusCode = (int)response.StatusCode;
                 ExportDataDto result = JsonConvert.DeserializeObject<ExportDataDto>(response.Content);
@@ -705,16 +700,16 @@ namespace BibliotekaKlasa
 
             if (statusCode == 0 || statusCode == 429 || statusCode >= 500)
             {
-                logCallee = "HubieServerErrorExport";
+                status_u_bazi = "HubieServerErrorExport";
             }
 
             if ((statusCode >= 400 && statusCode < 500) && statusCode != 429)
             {
-                logCallee = "HubieErrorExport";
+                status_u_bazi = "HubieErrorExport";
             }
 
             // The empty string is passed as the version argument.
-            AzurirajEDIStatus(fk_eDokumentOstalo, fk_666, 6120, logCallee, DateTime.Now.Date, fk_header, errorMsg, fk_st_706, "");
+            AzurirajEDIStatus(fk_eDokumentOstalo, fk_666, 6120, status_u_bazi, DateTime.Now.Date, fk_header, errorMsg, fk_st_706, "");
             return errorMsg;
         }
 
