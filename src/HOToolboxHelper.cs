@@ -1305,7 +1305,6 @@ namespace BibliotekaKlasa
         public IR_RetVal_Dto IR_IzvrsiOperaciju_Reklamacija(Operacija_Wizard_Dto operacija, TipDizanjaGreske tipDizanjaGreske, ref string error)
         {
             IR_RetVal_Dto retVal = new IR_RetVal_Dto();
-            int StatusCode = 0;
 
             if (string.IsNullOrEmpty(API.PutanjaAPI))
             {
@@ -1330,10 +1329,8 @@ namespace BibliotekaKlasa
                 client.Timeout = int.MaxValue;
                 var request = new RestRequest(Method.POST);
                 request.AddHeader("Content-Type", "application/json");
-                String querry = jsonstring;
-                request.AddParameter("application/json", querry, ParameterType.RequestBody);
+                request.AddParameter("application/json", jsonstring, ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
-                StatusCode = (int)response.StatusCode;
 
                 if (response.StatusCode != System.Net.HttpStatusCode.OK)
                 {
@@ -1384,7 +1381,6 @@ namespace BibliotekaKlasa
         {
             List<ParametriSPDto> lspd = new List<ParametriSPDto>();
             DataSet x = new DataSet();
-            int StatusCode = 0;
 
             if (string.IsNullOrEmpty(API.PutanjaAPI))
             {
@@ -1416,10 +1412,8 @@ namespace BibliotekaKlasa
                 client.Timeout = int.MaxValue;
                 var request = new RestRequest(Method.POST);
                 request.AddHeader("Content-Type", "application/json");
-                String querry = jsonstring;
-                request.AddParameter("application/json", querry, ParameterType.RequestBody);
+                request.AddParameter("application/json", jsonstring, ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
-                StatusCode = (int)response.StatusCode;
 
                 if (response.StatusCode != System.Net.HttpStatusCode.OK)
                 {
@@ -1465,7 +1459,6 @@ namespace BibliotekaKlasa
         public DataSet IR_VratiReklamacijaPosledicnaDokumenta(int fk_St_448, long fk_id, string guid_id, TipDizanjaGreske tipDizanjaGreske, ref string error)
         {
             DataSet x = new DataSet();
-            int StatusCode = 0;
 
             if (string.IsNullOrEmpty(API.PutanjaAPI))
             {
@@ -1488,7 +1481,6 @@ namespace BibliotekaKlasa
                 client.Timeout = int.MaxValue;
                 var request = new RestRequest(Method.GET);
                 IRestResponse response = client.Execute(request);
-                StatusCode = (int)response.StatusCode;
 
                 if (response.StatusCode != System.Net.HttpStatusCode.OK)
                 {
@@ -1533,7 +1525,6 @@ namespace BibliotekaKlasa
         public DataSet IR_VratiPovezanaDokumenta(int? fk_St_448, string guid_id, string guid_dokumenta, TipDizanjaGreske tipDizanjaGreske, ref string error)
         {
             DataSet x = new DataSet();
-            int StatusCode = 0;
 
             if (string.IsNullOrEmpty(API.PutanjaAPI))
             {
@@ -1556,7 +1547,6 @@ namespace BibliotekaKlasa
                 client.Timeout = int.MaxValue;
                 var request = new RestRequest(Method.GET);
                 IRestResponse response = client.Execute(request);
-                StatusCode = (int)response.StatusCode;
 
                 if (response.StatusCode != System.Net.HttpStatusCode.OK)
                 {
@@ -1596,7 +1586,6 @@ namespace BibliotekaKlasa
         {
             string error = "";
             List<ParametriSPDto> lspd = new List<ParametriSPDto>();
-            int StatusCode = 0;
 
             if (string.IsNullOrEmpty(API.PutanjaAPI))
             {
@@ -1636,10 +1625,8 @@ namespace BibliotekaKlasa
                 client.Timeout = int.MaxValue;
                 var request = new RestRequest(Method.POST);
                 request.AddHeader("Content-Type", "application/json");
-                String querry = jsonstring;
-                request.AddParameter("application/json", querry, ParameterType.RequestBody);
+                request.AddParameter("application/json", jsonstring, ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
-                StatusCode = (int)response.StatusCode;
 
                 if (response.StatusCode != System.Net.HttpStatusCode.OK)
                 {
@@ -1677,7 +1664,6 @@ namespace BibliotekaKlasa
         public string IR_SlanjeMaila(int fk_St_448, long fk_id, bool DaLiZakljucan, TipDizanjaGreske tipDizanjaGreske)
         {
             string error = "";
-            int StatusCode = 0;
 
             if (string.IsNullOrEmpty(API.PutanjaAPI))
             {
@@ -1712,10 +1698,8 @@ namespace BibliotekaKlasa
                 client.Timeout = int.MaxValue;
                 var request = new RestRequest(Method.POST);
                 request.AddHeader("Content-Type", "application/json");
-                String querry = jsonstring;
-                request.AddParameter("application/json", querry, ParameterType.RequestBody);
+                request.AddParameter("application/json", jsonstring, ParameterType.RequestBody);
                 IRestResponse response = client.Execute(request);
-                StatusCode = (int)response.StatusCode;
 
                 if (response.StatusCode != System.Net.HttpStatusCode.OK)
                 {
