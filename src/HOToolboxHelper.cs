@@ -2274,18 +2274,18 @@ namespace BibliotekaKlasa
                         // 4. Izvučenje podataka ugovora iz baze
                         try
                         {
-                            SqlCommand cmdVratiSifreUgovora = new SqlCommand();
-                            cmdVratiSifreUgovora.CommandText = "sp_VratiParametreKonekcije";
-                            cmdVratiSifreUgovora.Connection = new SqlConnection(Albeno.Systems.Configurations.AppSettingsHelper.KonekcioniStringSaUserIDIPassword);
-                            cmdVratiSifreUgovora.CommandType = CommandType.StoredProcedure;
+                            SqlCommand cmdVratiParametreKonekcije = new SqlCommand();
+                            cmdVratiParametreKonekcije.CommandText = "sp_VratiParametreKonekcije";
+                            cmdVratiParametreKonekcije.Connection = new SqlConnection(Albeno.Systems.Configurations.AppSettingsHelper.KonekcioniStringSaUserIDIPassword);
+                            cmdVratiParametreKonekcije.CommandType = CommandType.StoredProcedure;
 
-                            cmdVratiSifreUgovora.Parameters.Add("@sifra_preduzeca", SqlDbType.Int).Value = Albeno.Init.AktivnoPreduzece.ID;
-                            cmdVratiSifreUgovora.Parameters.Add("@jezik_id", SqlDbType.Int).Value = Albeno.Init.AktivanJezik.ID;
-                            cmdVratiSifreUgovora.Parameters.Add("@fk_Konekcija", SqlDbType.Int).Value = idKonekcije;
-                            cmdVratiSifreUgovora.Parameters.Add("@fk_st_708", SqlDbType.Int).Value = 9689;
-                            cmdVratiSifreUgovora.Parameters.Add("@Sort", SqlDbType.Int).Value = 0;
+                            cmdVratiParametreKonekcije.Parameters.Add("@sifra_preduzeca", SqlDbType.Int).Value = Albeno.Init.AktivnoPreduzece.ID;
+                            cmdVratiParametreKonekcije.Parameters.Add("@jezik_id", SqlDbType.Int).Value = Albeno.Init.AktivanJezik.ID;
+                            cmdVratiParametreKonekcije.Parameters.Add("@fk_Konekcija", SqlDbType.Int).Value = idKonekcije;
+                            cmdVratiParametreKonekcije.Parameters.Add("@fk_st_708", SqlDbType.Int).Value = 9689;
+                            cmdVratiParametreKonekcije.Parameters.Add("@Sort", SqlDbType.Int).Value = 0;
 
-                            SqlDataAdapter da = new SqlDataAdapter(cmdVratiSifreUgovora);
+                            SqlDataAdapter da = new SqlDataAdapter(cmdVratiParametreKonekcije);
                             DataSet ds = new DataSet();
                             da.Fill(ds);
 
