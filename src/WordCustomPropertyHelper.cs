@@ -72,20 +72,20 @@ namespace BibliotekaKlasa
             {
                 if (Path.GetExtension(templateFilename) == ".pdf")
                 {
-                    object dummy = null;
+                    object tempFilename = null;
                     string pdfFilename = null;
                     
                     try
                     {
-                        dummy = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + ".pdf");
-                        System.IO.File.Copy(templateFilename, dummy.ToString(), true);
-                        System.IO.File.SetAttributes(dummy.ToString(), File.GetAttributes(dummy.ToString()) | FileAttributes.Archive);
+                        tempFilename = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + ".pdf");
+                        System.IO.File.Copy(templateFilename, tempFilename.ToString(), true);
+                        System.IO.File.SetAttributes(tempFilename.ToString(), File.GetAttributes(tempFilename.ToString()) | FileAttributes.Archive);
                         // The temp copy already ends in .pdf, so this yields the same path. The
                         // document is saved over the copy it was opened from, and the check below
                         // then skips the second delete.
-                        pdfFilename = Path.ChangeExtension(dummy.ToString(), "pdf");
+                        pdfFilename = Path.ChangeExtension(tempFilename.ToString(), "pdf");
                         // Modify mode is needed for Save to write the changes.
-                        PdfDocument document = PdfReader.Open(dummy.ToString(), PdfDocumentOpenMode.Modify);
+                        PdfDocument document = PdfReader.Open(tempFilename.ToString(), PdfDocumentOpenMode.Modify);
 
                         foreach (PdfPage page in document.Pages)
                         {
@@ -99,20 +99,20 @@ namespace BibliotekaKlasa
                         {
                             File.Delete(pdfFilename);
                         }
-                        if (!string.Equals(pdfFilename, dummy.ToString(), StringComparison.OrdinalIgnoreCase))
+                        if (!string.Equals(pdfFilename, tempFilename.ToString(), StringComparison.OrdinalIgnoreCase))
                         {
-                            File.Delete(dummy.ToString());
+                            File.Delete(tempFilename.ToString());
                         }
                     }
                     catch (Exception ex)
                     {
                         result.ErrorMessage = ex.Message;
-                        if (dummy != null) File.Delete(dummy.ToString());
+                        if (tempFilename != null) File.Delete(tempFilename.ToString());
                     }
                 }
                 else if (Path.GetExtension(templateFilename) == ".dotx")
                 {
-                    object dummy = null;
+                    object tempFilename = null;
                     object pdfFilename = null;
 
                     try
@@ -125,11 +125,11 @@ namespace BibliotekaKlasa
                         {
                             // A GUID name keeps concurrent calls from sharing a temp file, and
                             // working on a copy means Word never opens templateFilename itself.
-                            dummy = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + ".dotx");
-                            pdfFilename = Path.ChangeExtension(dummy.ToString(), "pdf");
-                            System.IO.File.Copy(templateFilename, dummy.ToString(), true);
-                            System.IO.File.SetAttributes(dummy.ToString(), File.GetAttributes(dummy.ToString()) | FileAttributes.Archive);
-                            Microsoft.Office.Interop.Word.Document doc = wordApp.Documents.Open(ref dummy, ref missing, ref readOnly,
+                            tempFilename = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + ".dotx");
+                            pdfFilename = Path.ChangeExtension(tempFilename.ToString(), "pdf");
+                            System.IO.File.Copy(templateFilename, tempFilename.ToString(), true);
+                            System.IO.File.SetAttributes(tempFilename.ToString(), File.GetAttributes(tempFilename.ToString()) | FileAttributes.Archive);
+                            Microsoft.Office.Interop.Word.Document doc = wordApp.Documents.Open(ref tempFilename, ref missing, ref readOnly,
                                 ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing,
                                 ref missing, ref missing, ref missing, ref missing, ref missing, ref missing);
 
@@ -176,7 +176,7 @@ namespace BibliotekaKlasa
                         {
                             File.Delete(pdfFilename.ToString()); 
                         }
-                        File.Delete(dummy.ToString());
+                        File.Delete(tempFilename.ToString());
                     }
                     catch
                     { }
@@ -279,12 +279,12 @@ namespace BibliotekaKlasa
                 object readOnly = false;
                 // A GUID name in the temp folder keeps concurrent exports apart, and the export
                 // lands beside it: ...\{guid}.docx gives ...\{guid}.pdf. Both are deleted after Quit.
-                object dummy = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString() + ".docx");
-                object pdfFilename = System.IO.Path.ChangeExtension(dummy.ToString(), "pdf");
+                object tempFilename = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString() + ".docx");
+                object pdfFilename = System.IO.Path.ChangeExtension(tempFilename.ToString(), "pdf");
                 try
                 {
-                    System.IO.File.WriteAllBytes(dummy.ToString(), sqlResult.WordTempFile);
-                    Microsoft.Office.Interop.Word.Document doc = wordApp.Documents.Open(ref dummy, ref missing, ref readOnly,
+                    System.IO.File.WriteAllBytes(tempFilename.ToString(), sqlResult.WordTempFile);
+                    Microsoft.Office.Interop.Word.Document doc = wordApp.Documents.Open(ref tempFilename, ref missing, ref readOnly,
                         ref missing, ref missing, ref missing, ref missing, ref missing, ref missing, ref missing,
                         ref missing, ref missing, ref missing, ref missing, ref missing, ref missing);
 
@@ -336,7 +336,7 @@ namespace BibliotekaKlasa
                 try
                 {
                     System.IO.File.Delete(pdfFilename.ToString());
-                    System.IO.File.Delete(dummy.ToString());
+                    System.IO.File.Delete(tempFilename.ToString());
                 }
                 catch
                 { }
