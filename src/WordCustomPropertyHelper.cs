@@ -135,7 +135,7 @@ namespace BibliotekaKlasa
 
                             foreach (string key in customPropertyDictionary.Keys)
                             {
-                                string value = (string)customPropertyDictionary[key];
+                                string value = customPropertyDictionary[key];
                                 try
                                 {
                                     WordCustomPropertyHelper.SetDocumentProperty(doc, key, value);
@@ -290,7 +290,7 @@ namespace BibliotekaKlasa
 
                     foreach (string key in customPropertyDictionary.Keys)
                     {
-                        string value = (string)customPropertyDictionary[key];
+                        string value = customPropertyDictionary[key];
                         try
                         {
                             WordCustomPropertyHelper.SetDocumentProperty(doc, key, value);
