@@ -103,24 +103,21 @@ namespace BibliotekaKlasa.ECommerce
                     if (restResponse.ErrorMessage == "The operation has timed out")
                     {
                         ECommerceHelper.Response timeout = new ECommerceHelper.Response();
-                        Exception x = restResponse.ErrorException;
-                        timeout.exceptionMessage = x.Message;
+                        timeout.exceptionMessage = restResponse.ErrorException.Message;
                         timeout.httpStatusCode = HttpStatusCode.RequestTimeout;
                         return timeout;
                     }
                     else if (restResponse.ErrorMessage.StartsWith("The remote name could not be resolved:"))
                     {
                         ECommerceHelper.Response serviceUnavailable = new ECommerceHelper.Response();
-                        Exception x = restResponse.ErrorException;
-                        serviceUnavailable.exceptionMessage = x.Message;
+                        serviceUnavailable.exceptionMessage = restResponse.ErrorException.Message;
                         serviceUnavailable.httpStatusCode = HttpStatusCode.ServiceUnavailable;
                         return serviceUnavailable;
                     }
                     else if (restResponse.ErrorMessage.StartsWith("Unable to connect to the remote server"))
                     {
                         ECommerceHelper.Response serviceUnavailable = new ECommerceHelper.Response();
-                        Exception x = restResponse.ErrorException;
-                        serviceUnavailable.exceptionMessage = x.Message;
+                        serviceUnavailable.exceptionMessage = restResponse.ErrorException.Message;
                         serviceUnavailable.httpStatusCode = HttpStatusCode.ServiceUnavailable;
                         return serviceUnavailable;
                     }
@@ -309,24 +306,21 @@ namespace BibliotekaKlasa.ECommerce
                     if (restResponse.ErrorMessage == "The operation has timed out")
                     {
                         ECommerceHelper.Response timeout = new ECommerceHelper.Response();
-                        Exception x = restResponse.ErrorException;
-                        timeout.exceptionMessage = x.Message;
+                        timeout.exceptionMessage = restResponse.ErrorException.Message;
                         timeout.httpStatusCode = HttpStatusCode.RequestTimeout;
                         return timeout;
                     }
                     else if (restResponse.ErrorMessage.StartsWith("The remote name could not be resolved:"))
                     {
                         ECommerceHelper.Response serviceUnavailable = new ECommerceHelper.Response();
-                        Exception x = restResponse.ErrorException;
-                        serviceUnavailable.exceptionMessage = x.Message;
+                        serviceUnavailable.exceptionMessage = restResponse.ErrorException.Message;
                         serviceUnavailable.httpStatusCode = HttpStatusCode.ServiceUnavailable;
                         return serviceUnavailable;
                     }
                     else if (restResponse.ErrorMessage.StartsWith("Unable to connect to the remote server"))
                     {
                         ECommerceHelper.Response serviceUnavailable = new ECommerceHelper.Response();
-                        Exception x = restResponse.ErrorException;
-                        serviceUnavailable.exceptionMessage = x.Message;
+                        serviceUnavailable.exceptionMessage = restResponse.ErrorException.Message;
                         serviceUnavailable.httpStatusCode = HttpStatusCode.ServiceUnavailable;
                         return serviceUnavailable;
                     }
@@ -453,24 +447,21 @@ namespace BibliotekaKlasa.ECommerce
                     if (restResponse.ErrorMessage == "The operation has timed out")
                     {
                         RecalculateDeliveryCostResponse timeout = new RecalculateDeliveryCostResponse();
-                        Exception x = restResponse.ErrorException;
-                        timeout.ErrorMessage = x.Message;
+                        timeout.ErrorMessage = restResponse.ErrorException.Message;
                         timeout.StatusCode = HttpStatusCode.RequestTimeout;
                         return timeout;
                     }
                     else if (restResponse.ErrorMessage.StartsWith("The remote name could not be resolved:"))
                     {
                         RecalculateDeliveryCostResponse serviceUnavailable = new RecalculateDeliveryCostResponse();
-                        Exception x = restResponse.ErrorException;
-                        serviceUnavailable.ErrorMessage = x.Message;
+                        serviceUnavailable.ErrorMessage = restResponse.ErrorException.Message;
                         serviceUnavailable.StatusCode = HttpStatusCode.ServiceUnavailable;
                         return serviceUnavailable;
                     }
                     else if (restResponse.ErrorMessage.StartsWith("Unable to connect to the remote server"))
                     {
                         RecalculateDeliveryCostResponse serviceUnavailable = new RecalculateDeliveryCostResponse();
-                        Exception x = restResponse.ErrorException;
-                        serviceUnavailable.ErrorMessage = x.Message;
+                        serviceUnavailable.ErrorMessage = restResponse.ErrorException.Message;
                         serviceUnavailable.StatusCode = HttpStatusCode.ServiceUnavailable;
                         return serviceUnavailable;
                     }
