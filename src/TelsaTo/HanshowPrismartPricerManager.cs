@@ -173,7 +173,7 @@ namespace BibliotekaKlasa.TelsaTo
             restClientParametarData.callbackUrl = string.Empty; // Po specifikaciji: uvek callbackUrl: ""
 
             List<RequestArticlesDataHanshowPriSmart> lstArtikli = new List<RequestArticlesDataHanshowPriSmart>();
-            RequestArticlesDataHanshowPriSmart dataSet;
+            RequestArticlesDataHanshowPriSmart artikal;
             // The texts are formatted in de-DE style, with a dot for thousands and a comma for
             // decimals. For example, 1234.5 becomes "1.234,50".
             var hrCulture = System.Globalization.CultureInfo.CreateSpecificCulture("de-DE");
@@ -182,31 +182,31 @@ namespace BibliotekaKlasa.TelsaTo
             {
                 foreach (DataRow rw in xTabela.Rows)
                 {
-                    dataSet = new RequestArticlesDataHanshowPriSmart();
-                    dataSet.IIS_COMMAND = "COMPLETE_UPDATE";
+                    artikal = new RequestArticlesDataHanshowPriSmart();
+                    artikal.IIS_COMMAND = "COMPLETE_UPDATE";
                     
                     // Postavi SKU u zavisnosti od modela
                     if (ModelId == 1)
                     {
-                        dataSet.sku = rw["Sifra"].ToString();
+                        artikal.sku = rw["Sifra"].ToString();
                     }
                     else if (ModelId == 2)
                     {
-                        dataSet.sku = rw["Barkod"].ToString();
+                        artikal.sku = rw["Barkod"].ToString();
                     }
                     else
                     {
-                        dataSet.sku = rw["Fk_Artikal"].ToString();
+                        artikal.sku = rw["Fk_Artikal"].ToString();
                     }
                     
-                    dataSet.ean = rw["Barkod"].ToString();
-                    dataSet.itemShortName = rw["Naziv"].ToString();
-                    dataSet.itemName = rw["DodatniPodatakSTRING3"].ToString();//dopuna naziva
-                    dataSet.freshItemCode = rw["Sifra"].ToString();
-                    dataSet.rsrvTxt14 = rw["DodatniPodatakSTRING1"].ToString();//barkodovi za artikle koja dele cenu
-                    dataSet.unit = rw["JME"].ToString(); // prodajna jedinica mere - kg, kom, m3 itd
-                    dataSet.rsrvTxt5 = rw["Stat_JME"].ToString(); // statistička jedinica mere 
-                    dataSet.rsrvDec5 = 0.0M; // cena dobavljača bez poreza
+                    artikal.ean = rw["Barkod"].ToString();
+                    artikal.itemShortName = rw["Naziv"].ToString();
+                    artikal.itemName = rw["DodatniPodatakSTRING3"].ToString();//dopuna naziva
+                    artikal.freshItemCode = rw["Sifra"].ToString();
+                    artikal.rsrvTxt14 = rw["DodatniPodatakSTRING1"].ToString();//barkodovi za artikle koja dele cenu
+                    artikal.unit = rw["JME"].ToString(); // prodajna jedinica mere - kg, kom, m3 itd
+                    artikal.rsrvTxt5 = rw["Stat_JME"].ToString(); // statistička jedinica mere 
+                    artikal.rsrvDec5 = 0.0M; // cena dobavljača bez poreza
 
                     decimal dCena_Akcija = 0.0M, dCena = 0.0M , dCena_Uvecana = 0.0M, dCena_Akcija_Loyalty = 0.0M, dDodatniPodatakNUMERIC3 = 0.0M, dMarzaProcenat = 0.0M;
                     
@@ -216,30 +216,30 @@ namespace BibliotekaKlasa.TelsaTo
                     catch { dCena = 0.0M; }
                     // The amount is rounded half away from zero, so 1.005 becomes 1.01. rsrvTxt6
                     // formats the unrounded value.
-                    dataSet.price1 = decimal.Round(dCena, 2, MidpointRounding.AwayFromZero);
-                    dataSet.price1Description = "cena cenovnik";
-                    dataSet.rsrvTxt6 = dCena.ToString("N2", hrCulture);
+                    artikal.price1 = decimal.Round(dCena, 2, MidpointRounding.AwayFromZero);
+                    artikal.price1Description = "cena cenovnik";
+                    artikal.rsrvTxt6 = dCena.ToString("N2", hrCulture);
                     
                     // Akcijska cena za ceo asortiman (price2)
                     try { dCena_Akcija = (decimal)rw["Cena_Akcija"]; }
                     catch { dCena_Akcija = 0.0M; }
                     if (dCena_Akcija > 0)
                     {
-                        dataSet.price2 = decimal.Round(dCena_Akcija, 2, MidpointRounding.AwayFromZero);
-                        dataSet.price2Description = "akcijska cena";
-                        dataSet.rsrvTxt7 = dCena_Akcija.ToString("N2", hrCulture);
+                        artikal.price2 = decimal.Round(dCena_Akcija, 2, MidpointRounding.AwayFromZero);
+                        artikal.price2Description = "akcijska cena";
+                        artikal.rsrvTxt7 = dCena_Akcija.ToString("N2", hrCulture);
                         // This is the discount in whole percent against the list price. For
                         // example, 10.00 and 7.49 give 100 - 74.9 = 25.1, which becomes 25. A
                         // promotional price above the list price gives a negative value, and a
                         // list price of 0 gives 0.
-                        dataSet.rsrvInt4 = dCena != 0 ? (int)decimal.Round(100 - (dCena_Akcija * 100 / dCena), 0, MidpointRounding.AwayFromZero) : 0;
+                        artikal.rsrvInt4 = dCena != 0 ? (int)decimal.Round(100 - (dCena_Akcija * 100 / dCena), 0, MidpointRounding.AwayFromZero) : 0;
                     }
                     else
                     {
-                        dataSet.price2 = 0.0M;
-                        dataSet.price2Description = string.Empty;
-                        dataSet.rsrvTxt7 = string.Empty;
-                        dataSet.rsrvInt4 = 0;
+                        artikal.price2 = 0.0M;
+                        artikal.price2Description = string.Empty;
+                        artikal.rsrvTxt7 = string.Empty;
+                        artikal.rsrvInt4 = 0;
                     }
                     
                     // Akcijska cena Loyalty za ceo asortiman (price3)
@@ -247,18 +247,18 @@ namespace BibliotekaKlasa.TelsaTo
                     catch { dCena_Akcija_Loyalty = 0.0M; }
                     if (dCena_Akcija_Loyalty > 0)
                     {
-                        dataSet.price3 = decimal.Round(dCena_Akcija_Loyalty, 2, MidpointRounding.AwayFromZero);
-                        dataSet.price3Description = "loyalty cena";
-                        dataSet.rsrvTxt8 = dCena_Akcija_Loyalty.ToString("N2", hrCulture);
-                        dataSet.rsrvInt5 = dCena != 0 ? (int)decimal.Round(100 - (dCena_Akcija_Loyalty * 100 / dCena), 0, MidpointRounding.AwayFromZero) : 0;
+                        artikal.price3 = decimal.Round(dCena_Akcija_Loyalty, 2, MidpointRounding.AwayFromZero);
+                        artikal.price3Description = "loyalty cena";
+                        artikal.rsrvTxt8 = dCena_Akcija_Loyalty.ToString("N2", hrCulture);
+                        artikal.rsrvInt5 = dCena != 0 ? (int)decimal.Round(100 - (dCena_Akcija_Loyalty * 100 / dCena), 0, MidpointRounding.AwayFromZero) : 0;
                     }
                     else
                     {
-                        dataSet.price3 = 0.0M;
+                        artikal.price3 = 0.0M;
                         // This chained assignment clears both the loyalty description and its
                         // text.
-                        dataSet.rsrvTxt8 = dataSet.price3Description = string.Empty;
-                        dataSet.rsrvInt5 = 0;
+                        artikal.rsrvTxt8 = artikal.price3Description = string.Empty;
+                        artikal.rsrvInt5 = 0;
                     }
 
                     // Uvecana cena bez poreza
@@ -268,24 +268,24 @@ namespace BibliotekaKlasa.TelsaTo
                     {
                         // Convert.ToInt32 rounds half to even, so 2.5 becomes 2 and 3.5 becomes 4.
                         // A value beyond the int range throws and is not caught here.
-                        dataSet.rsrvInt2 = Convert.ToInt32(dDodatniPodatakNUMERIC3);
+                        artikal.rsrvInt2 = Convert.ToInt32(dDodatniPodatakNUMERIC3);
                     }
                     else
                     {
-                        dataSet.rsrvInt2 = 0;
+                        artikal.rsrvInt2 = 0;
                     }
 
                     // Uvećana cena / Preračunata cena po cenovniku sa CC (price4)
                     try { dCena_Uvecana = (decimal)rw["Cena_Precrtana"]; }
                     catch { dCena_Uvecana = 0.0M; }
-                    dataSet.price4 = decimal.Round(dCena_Uvecana, 2, MidpointRounding.AwayFromZero);
-                    dataSet.price4Description = dCena_Uvecana > 0 ? "cena precrtana" : "";
-                    dataSet.rsrvTxt9 = dCena_Uvecana > 0 ? dCena_Uvecana.ToString("N2", hrCulture) : "";
+                    artikal.price4 = decimal.Round(dCena_Uvecana, 2, MidpointRounding.AwayFromZero);
+                    artikal.price4Description = dCena_Uvecana > 0 ? "cena precrtana" : "";
+                    artikal.rsrvTxt9 = dCena_Uvecana > 0 ? dCena_Uvecana.ToString("N2", hrCulture) : "";
 
                     // This is not guarded like the price columns. A DBNull or non-numeric
                     // Fk_Artikal throws, which stops the conversion of the whole table and sends
                     // nothing.
-                    dataSet.rsrvInt1 = Convert.ToInt32(rw["Fk_Artikal"]);
+                    artikal.rsrvInt1 = Convert.ToInt32(rw["Fk_Artikal"]);
 
                     // Datum promene cene - DatumPAC
                     DateTime dDate;
@@ -293,7 +293,7 @@ namespace BibliotekaKlasa.TelsaTo
                     // date.
                     try { dDate = Convert.ToDateTime(rw["DatumPAC"]); }
                     catch { dDate = DateTime.Now; }
-                    dataSet.rsrvTxt1 = dDate.ToString("dd.MM.yyyy");
+                    artikal.rsrvTxt1 = dDate.ToString("dd.MM.yyyy");
 
                     // Akcijski period
                     
@@ -302,42 +302,42 @@ namespace BibliotekaKlasa.TelsaTo
                     {
                         // Only DBNull is checked here. A value that cannot be converted to a date
                         // throws and stops the conversion.
-                        dataSet.rsrvTxt2 = Convert.ToDateTime(rw["DatumOD_Akcija"]).ToString("dd.MM.yyyy");
+                        artikal.rsrvTxt2 = Convert.ToDateTime(rw["DatumOD_Akcija"]).ToString("dd.MM.yyyy");
                     }
                     else
                     {
-                        dataSet.rsrvTxt2 = "";
+                        artikal.rsrvTxt2 = "";
                     }
                     
                     if (!rw.IsNull("DatumDO_Akcija"))
                     {
-                        dataSet.rsrvTxt15 = Convert.ToDateTime(rw["DatumDO_Akcija"]).ToString("dd.MM.yyyy");
+                        artikal.rsrvTxt15 = Convert.ToDateTime(rw["DatumDO_Akcija"]).ToString("dd.MM.yyyy");
                     }
                     else
                     {
-                        dataSet.rsrvTxt15 = "";
+                        artikal.rsrvTxt15 = "";
                     }
                     
                     // Akcija Loyalty
                     if (!rw.IsNull("DatumOD_Akcija_Loyalty"))
                     {
-                        dataSet.rsrvTxt3 = Convert.ToDateTime(rw["DatumOD_Akcija_Loyalty"]).ToString("dd.MM.yyyy");
+                        artikal.rsrvTxt3 = Convert.ToDateTime(rw["DatumOD_Akcija_Loyalty"]).ToString("dd.MM.yyyy");
                     }
                     else
                     {
-                        dataSet.rsrvTxt3 = "";
+                        artikal.rsrvTxt3 = "";
                     }
                     
                     if (!rw.IsNull("DatumDO_Akcija_Loyalty"))
                     {
-                        dataSet.rsrvTxt16 = Convert.ToDateTime(rw["DatumDO_Akcija_Loyalty"]).ToString("dd.MM.yyyy");
+                        artikal.rsrvTxt16 = Convert.ToDateTime(rw["DatumDO_Akcija_Loyalty"]).ToString("dd.MM.yyyy");
                     }
                     else
                     {
-                        dataSet.rsrvTxt16 = "";
+                        artikal.rsrvTxt16 = "";
                     }
 
-                    dataSet.rsrvTxt17 = FormatHelper.ToDecimalString(rw["DodatniPodatakSTRING2"].ToString()); //VreoceneAkcije
+                    artikal.rsrvTxt17 = FormatHelper.ToDecimalString(rw["DodatniPodatakSTRING2"].ToString()); //VreoceneAkcije
 
                     //IZRAČUNATE cene za daje jedinice mere (jer je label za kompariranje)
                     decimal dKolicinaZaPodelu = 0.0M;
@@ -347,30 +347,30 @@ namespace BibliotekaKlasa.TelsaTo
                     // DodatniPodatakNUMERIC1 times each price. For example, a factor of 2 and a
                     // price of 3.20 give 6.40. A product of zero or below leaves 0 and an empty
                     // text. The texts format the unrounded product.
-                    dataSet.rsrvDec1 = dKolicinaZaPodelu * dCena > 0 ? decimal.Round(dKolicinaZaPodelu * dCena, 2, MidpointRounding.AwayFromZero) : 0.0M;
-                    dataSet.rsrvTxt10 = (dKolicinaZaPodelu * dCena > 0) ? (dKolicinaZaPodelu * dCena).ToString("N2", hrCulture) : "";
-                    dataSet.rsrvDec2 = dKolicinaZaPodelu * dCena_Akcija > 0 ? decimal.Round(dKolicinaZaPodelu * dCena_Akcija, 2, MidpointRounding.AwayFromZero) : 0.0M;
-                    dataSet.rsrvTxt11 = (dKolicinaZaPodelu * dCena_Akcija > 0) ? (dKolicinaZaPodelu * dCena_Akcija).ToString("N2", hrCulture) : "";
-                    dataSet.rsrvDec3 = dKolicinaZaPodelu * dCena_Akcija_Loyalty > 0 ? decimal.Round(dKolicinaZaPodelu * dCena_Akcija_Loyalty, 2, MidpointRounding.AwayFromZero) : 0.0M;
-                    dataSet.rsrvTxt12 = (dKolicinaZaPodelu * dCena_Akcija_Loyalty > 0) ? (dKolicinaZaPodelu * dCena_Akcija_Loyalty).ToString("N2", hrCulture) : "";
-                    dataSet.rsrvDec4 = dKolicinaZaPodelu * dCena_Uvecana > 0 ? decimal.Round((dKolicinaZaPodelu * dCena_Uvecana), 2, MidpointRounding.AwayFromZero) : 0.0M;
-                    dataSet.rsrvTxt13 = (dKolicinaZaPodelu * dCena_Uvecana > 0) ? (dKolicinaZaPodelu * dCena_Uvecana).ToString("N2", hrCulture) : "";
+                    artikal.rsrvDec1 = dKolicinaZaPodelu * dCena > 0 ? decimal.Round(dKolicinaZaPodelu * dCena, 2, MidpointRounding.AwayFromZero) : 0.0M;
+                    artikal.rsrvTxt10 = (dKolicinaZaPodelu * dCena > 0) ? (dKolicinaZaPodelu * dCena).ToString("N2", hrCulture) : "";
+                    artikal.rsrvDec2 = dKolicinaZaPodelu * dCena_Akcija > 0 ? decimal.Round(dKolicinaZaPodelu * dCena_Akcija, 2, MidpointRounding.AwayFromZero) : 0.0M;
+                    artikal.rsrvTxt11 = (dKolicinaZaPodelu * dCena_Akcija > 0) ? (dKolicinaZaPodelu * dCena_Akcija).ToString("N2", hrCulture) : "";
+                    artikal.rsrvDec3 = dKolicinaZaPodelu * dCena_Akcija_Loyalty > 0 ? decimal.Round(dKolicinaZaPodelu * dCena_Akcija_Loyalty, 2, MidpointRounding.AwayFromZero) : 0.0M;
+                    artikal.rsrvTxt12 = (dKolicinaZaPodelu * dCena_Akcija_Loyalty > 0) ? (dKolicinaZaPodelu * dCena_Akcija_Loyalty).ToString("N2", hrCulture) : "";
+                    artikal.rsrvDec4 = dKolicinaZaPodelu * dCena_Uvecana > 0 ? decimal.Round((dKolicinaZaPodelu * dCena_Uvecana), 2, MidpointRounding.AwayFromZero) : 0.0M;
+                    artikal.rsrvTxt13 = (dKolicinaZaPodelu * dCena_Uvecana > 0) ? (dKolicinaZaPodelu * dCena_Uvecana).ToString("N2", hrCulture) : "";
 
                     //ostale info
                     try { dMarzaProcenat = (decimal)rw["DodatniPodatakNUMERIC2"]; }
                     catch { dMarzaProcenat = 0.0M; }
                     if (dMarzaProcenat > 0)
                     {
-                        dataSet.rsrvInt3 = Convert.ToInt32(dMarzaProcenat);
+                        artikal.rsrvInt3 = Convert.ToInt32(dMarzaProcenat);
                     }
                     else
                     {
-                        dataSet.rsrvInt3 = 0;
+                        artikal.rsrvInt3 = 0;
                     }
-                    dataSet.customerStoreCode = customerStoreCode;
-                    dataSet.storeCode = storeCode;
+                    artikal.customerStoreCode = customerStoreCode;
+                    artikal.storeCode = storeCode;
                     
-                    lstArtikli.Add(dataSet);
+                    lstArtikli.Add(artikal);
                 }
             }
             restClientParametarData.items = lstArtikli;
