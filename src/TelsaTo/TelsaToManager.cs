@@ -55,12 +55,12 @@ namespace BibliotekaKlasa.TelsaTo
         {
             string txtError = string.Empty;
 
-            string allegroStatus =
+            string status =
             Pricer.ProveraStatusaPoRequestu(PricerRequestId, ref txtError);
 
             // The returned status travels in the PricerRequestId slot, and 99 is set even when
             // txtError was filled.
-            return new PricerManagerReceived(txtError, allegroStatus, 99);
+            return new PricerManagerReceived(txtError, status, 99);
 
         }
 
