@@ -42,7 +42,7 @@ namespace BibliotekaKlasa.TelsaTo
             RequestArticles listaEP = this.GetListaTelsaToSlog(PricerRequest.Podaci, storeCode, PricerRequest.ModelId, mappingCode);
 
             // serialize the request body to a JSON string
-            string jAsonString = Newtonsoft.Json.JsonConvert.SerializeObject(
+            string jsonString = Newtonsoft.Json.JsonConvert.SerializeObject(
                                     listaEP,
                                     new Newtonsoft.Json.JsonSerializerSettings
                                     {
@@ -53,7 +53,7 @@ namespace BibliotekaKlasa.TelsaTo
             // This id is made locally and is not passed to the service, so it only tags the
             // result.
             string requestId = Guid.NewGuid().ToString();
-            SolumResult result = this.aimrequest.Request(new RequestParametersArticles(jAsonString));
+            SolumResult result = this.aimrequest.Request(new RequestParametersArticles(jsonString));
             
             int krajnjiRezultat = 2;
             // Only a status from 1 to 299 counts as success; 0 or 300 and above keeps 2.
