@@ -1064,10 +1064,8 @@ namespace BibliotekaKlasa
 				if (e.RowIndex == -1) {
 					if (dgv != null) {
 						
-						// headerForeColors holds the gradient background colours and
-						// headerBackColor the text colour, whatever their names say.
-						Color[] headerForeColors  = EpAplUtilities.ASP_COLORTABLE.EpH_DGV_HeaderBackColor;
-						Color headerBackColor = EpAplUtilities.ASP_COLORTABLE.EpH_DGV_HeaderForeColor;
+						Color[] headerBackColors  = EpAplUtilities.ASP_COLORTABLE.EpH_DGV_HeaderBackColor;
+						Color headerForeColor = EpAplUtilities.ASP_COLORTABLE.EpH_DGV_HeaderForeColor;
 						// The levels are the group headers that span this column. With none, the
 						// column is painted as a single-level header.
 						List<EpH_DGV_MultiHeader> levels = headers.GetColumnHeaders(e.ColumnIndex);
@@ -1076,12 +1074,12 @@ namespace BibliotekaKlasa
 
 							using (Pen p = dgv.GridColor.EpH_PenFromColor())
 							{
-								if (headerForeColors == null || headerForeColors.Count() < 3)
-									headerForeColors = new Color[] { ControlPaint.Light(EpAplUtilities.ASP_COLORTABLE.BandCollapsedBgColor1), ControlPaint.Light(EpAplUtilities.ASP_COLORTABLE.BandCollapsedBgColor2), EpAplUtilities.ASP_COLORTABLE.Background };
+								if (headerBackColors == null || headerBackColors.Count() < 3)
+									headerBackColors = new Color[] { ControlPaint.Light(EpAplUtilities.ASP_COLORTABLE.BandCollapsedBgColor1), ControlPaint.Light(EpAplUtilities.ASP_COLORTABLE.BandCollapsedBgColor2), EpAplUtilities.ASP_COLORTABLE.Background };
 								float[] colLGFactors = new float[] { 0f, 0.4f, 1f };
 								Rectangle columnHeaderRectangle = e.CellBounds;
 								Rectangle fullColumnHeaderRectangle = e.CellBounds;
-								using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle, headerForeColors, colLGFactors))
+								using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle, headerBackColors, colLGFactors))
 								{
 									e.Graphics.FillRectangle(headerBackBrush, columnHeaderRectangle);
 								}
@@ -1125,7 +1123,7 @@ namespace BibliotekaKlasa
 									// Each level is one HeaderRowHeight high at Level times that
 									// height. For example, height 20 at level 1 covers y 20 to 40.
 									var headerRectangle = new Rectangle(x_X, headers.EpH_DGV_HeaderRowHeight * item.Level, x_width, headers.EpH_DGV_HeaderRowHeight);
-									using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle, headerForeColors, colLGFactors))
+									using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle, headerBackColors, colLGFactors))
 									{
 										// 16px on the left are left unfilled for the
 										// collapse/expand box.
@@ -1143,11 +1141,11 @@ namespace BibliotekaKlasa
 									// ellipsis.
 									if (TextRenderer.MeasureText(item.Text, dgv.DefaultCellStyle.Font).Width < headerRectangle.Width)
 									{
-										TextRenderer.DrawText(e.Graphics, item.Text, dgv.DefaultCellStyle.Font, headerRectangle, headerBackColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.WordBreak);
+										TextRenderer.DrawText(e.Graphics, item.Text, dgv.DefaultCellStyle.Font, headerRectangle, headerForeColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.WordBreak);
 									}
 									else
 									{
-										TextRenderer.DrawText(e.Graphics, item.Text, dgv.DefaultCellStyle.Font, headerRectangle, headerBackColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.WordEllipsis);
+										TextRenderer.DrawText(e.Graphics, item.Text, dgv.DefaultCellStyle.Font, headerRectangle, headerForeColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.WordEllipsis);
 									}
 								}
 								// informatino row
@@ -1174,7 +1172,7 @@ namespace BibliotekaKlasa
 									e.Graphics.DrawImage(Resources.AspDownRed, sortingImage);
 									fullColumnHeaderRectangle.Width -= 14;
 								}
-								TextRenderer.DrawText(e.Graphics, dgv.Columns[e.ColumnIndex].HeaderText, dgv.DefaultCellStyle.Font, fullColumnHeaderRectangle, headerBackColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.WordBreak);
+								TextRenderer.DrawText(e.Graphics, dgv.Columns[e.ColumnIndex].HeaderText, dgv.DefaultCellStyle.Font, fullColumnHeaderRectangle, headerForeColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.WordBreak);
 							}
 
 							e.Handled = true;
@@ -1183,11 +1181,11 @@ namespace BibliotekaKlasa
 						{
 							if (dgv.Columns[e.ColumnIndex] as IEpDGV_TextBoxColumnHeader != null)
 							{
-								EpH_CustomPaintColumnHeader(dgv, e, headerForeColors,headerBackColor);
+								EpH_CustomPaintColumnHeader(dgv, e, headerBackColors,headerForeColor);
 							}
 							else
 							{
-								EpH_CustomPaintColumnHeader(dgv, e, headerForeColors, headerBackColor);
+								EpH_CustomPaintColumnHeader(dgv, e, headerBackColors, headerForeColor);
 							}
 							//  standard painting...
 						}
