@@ -1207,10 +1207,10 @@ namespace BibliotekaKlasa
 								if (columnHeaderBackColor == null || columnHeaderBackColor.Count() < 3)
 									columnHeaderBackColor = new Color[] { ControlPaint.Light(EpAplUtilities.ASP_COLORTABLE.BandCollapsedBgColor1), ControlPaint.Light(EpAplUtilities.ASP_COLORTABLE.BandCollapsedBgColor2), EpAplUtilities.ASP_COLORTABLE.Background };
 								float[] colLGFactors = new float[] { 0f, 0.4f, 1f };
-								Rectangle columnHeaderRectangle1 = e.CellBounds;
-								Rectangle columnHeaderRectangle2 = e.CellBounds;
-								using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle1, columnHeaderBackColor, colLGFactors)) {
-									e.Graphics.FillRectangle(headerBackBrush, columnHeaderRectangle1);
+								Rectangle columnHeaderRectangle = e.CellBounds;
+								Rectangle fullColumnHeaderRectangle = e.CellBounds;
+								using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle, columnHeaderBackColor, colLGFactors)) {
+									e.Graphics.FillRectangle(headerBackBrush, columnHeaderRectangle);
 								}
 								foreach (var item in levels) {
 									int columnHeaderWidth = 0;
@@ -1239,7 +1239,7 @@ namespace BibliotekaKlasa
 									}
 									x_X--;
 									var headerRectangle = new Rectangle(x_X, headers.EpH_DGV_HeaderRowHeight * item.Level, columnHeaderWidth, headers.EpH_DGV_HeaderRowHeight);
-									using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle1, columnHeaderBackColor, colLGFactors)) {
+									using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle, columnHeaderBackColor, colLGFactors)) {
 										var backHeaderRectangle = new Rectangle(headerRectangle.X + (item.CollapseExpandBox ? 16 : 0), headerRectangle.Y, headerRectangle.Width - (item.CollapseExpandBox ? 16 : 0), headerRectangle.Height);
 										e.Graphics.FillRectangle(headerBackBrush, backHeaderRectangle);
 									}
@@ -1256,37 +1256,37 @@ namespace BibliotekaKlasa
 									}
 								}
 								// informatino row
-								if (columnHeaderRectangle2.X > 0) {
-									columnHeaderRectangle2.X -= 1;
+								if (fullColumnHeaderRectangle.X > 0) {
+									fullColumnHeaderRectangle.X -= 1;
 								}
-								columnHeaderRectangle2.Y = levels.Count * headers.EpH_DGV_HeaderRowHeight;
-								columnHeaderRectangle2.Height = dgv.ColumnHeadersHeight - (levels.Count * headers.EpH_DGV_HeaderRowHeight) - 1;
-								e.Graphics.DrawRectangle(dgvGridColorPen, columnHeaderRectangle2);
+								fullColumnHeaderRectangle.Y = levels.Count * headers.EpH_DGV_HeaderRowHeight;
+								fullColumnHeaderRectangle.Height = dgv.ColumnHeadersHeight - (levels.Count * headers.EpH_DGV_HeaderRowHeight) - 1;
+								e.Graphics.DrawRectangle(dgvGridColorPen, fullColumnHeaderRectangle);
 
 								// Guards against the top-left header cell, whose ColumnIndex is
 								// -1.
 								if (e.ColumnIndex >= 0) {
-									var sortingImage = new Rectangle(columnHeaderRectangle2.Right - 14, columnHeaderRectangle2.Top + 2, 12, 12);
+									var sortingImage = new Rectangle(fullColumnHeaderRectangle.Right - 14, fullColumnHeaderRectangle.Top + 2, 12, 12);
 									if (dgv.Columns[e.ColumnIndex].HeaderCell.SortGlyphDirection == SortOrder.Ascending) {
 										e.Graphics.DrawImage(Resources.AspUpRed, sortingImage);
-										columnHeaderRectangle2.Width -= 14;
+										fullColumnHeaderRectangle.Width -= 14;
 									} else if (dgv.Columns[e.ColumnIndex].HeaderCell.SortGlyphDirection == SortOrder.Descending) {
 										e.Graphics.DrawImage(Resources.AspDownRed, sortingImage);
-										columnHeaderRectangle2.Width -= 14;
+										fullColumnHeaderRectangle.Width -= 14;
 									}
 								}
 
 
 								var currentCellBounds = dgv.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, true);
 								var headerWidth       = currentCellBounds.Width;
-								columnHeaderRectangle2.Width = headerWidth;
-								columnHeaderRectangle2.X = dgv.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, true).X;
+								fullColumnHeaderRectangle.Width = headerWidth;
+								fullColumnHeaderRectangle.X = dgv.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, true).X;
 								
 								if (e.ColumnIndex >= 0) {
 									TextRenderer.DrawText(e.Graphics,
 									                      dgv.Columns[e.ColumnIndex].HeaderText,
 									                      dgv.DefaultCellStyle.Font,
-									                      columnHeaderRectangle2,
+									                      fullColumnHeaderRectangle,
 									                      columnHeaderForeColor,
 									                      TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.WordBreak);
 								}
@@ -1383,11 +1383,11 @@ namespace BibliotekaKlasa
 								}
 
 								float[] colLGFactors = new float[] { 0f, 0.4f, 1f };
-								Rectangle headerHeaderRectangle = e.CellBounds;
+								Rectangle columnHeaderRectangle = e.CellBounds;
 								Rectangle actualRect            = e.CellBounds;
 								// PAINT BACKGROUND OF EACH COLUMN
-								using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(headerHeaderRectangle, headerBackColor, colLGFactors)) {
-									e.Graphics.FillRectangle(headerBackBrush, headerHeaderRectangle);
+								using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle, headerBackColor, colLGFactors)) {
+									e.Graphics.FillRectangle(headerBackBrush, columnHeaderRectangle);
 								}
 								
 								foreach (var item in levels)
@@ -1416,7 +1416,7 @@ namespace BibliotekaKlasa
 									}
 									x_X--;
 									var headerRectangle = new Rectangle(x_X, headers.EpH_DGV_HeaderRowHeight * item.Level, x_width, headers.EpH_DGV_HeaderRowHeight);
-									using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(headerHeaderRectangle, headerBackColor, colLGFactors)) {
+									using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle, headerBackColor, colLGFactors)) {
 										var backHeaderRectangle = new Rectangle(headerRectangle.X + (item.CollapseExpandBox ? 16 : 0), headerRectangle.Y, headerRectangle.Width - (item.CollapseExpandBox ? 16 : 0), headerRectangle.Height);
 										e.Graphics.FillRectangle(headerBackBrush, backHeaderRectangle);
 									}
