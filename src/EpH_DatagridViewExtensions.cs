@@ -1085,44 +1085,44 @@ namespace BibliotekaKlasa
 								}
 								foreach (var item in levels)
 								{
-									int x_width = 0;
-									bool x_set = false;
-									int x_X = 0;
+									int groupWidth = 0;
+									bool groupXSet = false;
+									int groupX = 0;
 									// cutOverflow false takes the full rectangle of a partly
 									// scrolled column. Scrolled-out columns have width 0 and add
 									// nothing.
 									var firstStaticColumnRect = dgv.GetCellDisplayRectangle(item.FirstColumn, -1, false);
 									if (firstStaticColumnRect.Width > 0)
 									{
-										if (!x_set)
+										if (!groupXSet)
 										{
-											x_X = firstStaticColumnRect.X;
-											x_set = true;
+											groupX = firstStaticColumnRect.X;
+											groupXSet = true;
 										}
 									}
 									// The group width is the sum of display widths: columns 80 and
 									// 60 wide with the second scrolled out give 80.
-									x_width += firstStaticColumnRect.Width;
+									groupWidth += firstStaticColumnRect.Width;
 									// izracunaj sirinu do poslednje kolone
 									foreach (var clm in item.COLLAPSE_FROM_TO_LIST)
 									{
 										var lastStaticColumnRect = dgv.GetCellDisplayRectangle(clm, -1, false);
 										if (lastStaticColumnRect.Width > 0)
 										{
-											if (!x_set)
+											if (!groupXSet)
 											{
-												x_X = lastStaticColumnRect.X;
-												x_set = true;
+												groupX = lastStaticColumnRect.X;
+												groupXSet = true;
 											}
 										}
-										x_width += lastStaticColumnRect.Width;
+										groupWidth += lastStaticColumnRect.Width;
 									}
 									// One pixel to the left so the group frame overlaps the
 									// previous border.
-									x_X--;
+									groupX--;
 									// Each level is one HeaderRowHeight high at Level times that
 									// height. For example, height 20 at level 1 covers y 20 to 40.
-									var headerRectangle = new Rectangle(x_X, headers.EpH_DGV_HeaderRowHeight * item.Level, x_width, headers.EpH_DGV_HeaderRowHeight);
+									var headerRectangle = new Rectangle(groupX, headers.EpH_DGV_HeaderRowHeight * item.Level, groupWidth, headers.EpH_DGV_HeaderRowHeight);
 									using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle, headerBackColors, colLGFactors))
 									{
 										// 16px on the left are left unfilled for the
@@ -1214,15 +1214,15 @@ namespace BibliotekaKlasa
 								}
 								foreach (var item in levels) {
 									int columnHeaderWidth = 0;
-									bool x_set = false;
-									int x_X = 0;
+									bool groupXSet = false;
+									int groupX = 0;
 									// cutOverflow true here, so a partly scrolled column adds only
 									// its visible width.
 									var firstStaticColumnRect = dgv.GetCellDisplayRectangle(item.FirstColumn, -1, true);
 									if (firstStaticColumnRect.Width > 0) {
-										if (!x_set) {
-											x_X = firstStaticColumnRect.X;
-											x_set = true;
+										if (!groupXSet) {
+											groupX = firstStaticColumnRect.X;
+											groupXSet = true;
 										}
 									}
 									columnHeaderWidth += firstStaticColumnRect.Width;
@@ -1230,15 +1230,15 @@ namespace BibliotekaKlasa
 									foreach (var clm in item.COLLAPSE_FROM_TO_LIST) {
 										var lastStaticColumnRect = dgv.GetCellDisplayRectangle(clm, -1, true);
 										if (lastStaticColumnRect.Width > 0) {
-											if (!x_set) {
-												x_X = lastStaticColumnRect.X;
-												x_set = true;
+											if (!groupXSet) {
+												groupX = lastStaticColumnRect.X;
+												groupXSet = true;
 											}
 										}
 										columnHeaderWidth += lastStaticColumnRect.Width;
 									}
-									x_X--;
-									var headerRectangle = new Rectangle(x_X, headers.EpH_DGV_HeaderRowHeight * item.Level, columnHeaderWidth, headers.EpH_DGV_HeaderRowHeight);
+									groupX--;
+									var headerRectangle = new Rectangle(groupX, headers.EpH_DGV_HeaderRowHeight * item.Level, columnHeaderWidth, headers.EpH_DGV_HeaderRowHeight);
 									using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle, columnHeaderBackColor, colLGFactors)) {
 										var backHeaderRectangle = new Rectangle(headerRectangle.X + (item.CollapseExpandBox ? 16 : 0), headerRectangle.Y, headerRectangle.Width - (item.CollapseExpandBox ? 16 : 0), headerRectangle.Height);
 										e.Graphics.FillRectangle(headerBackBrush, backHeaderRectangle);
@@ -1392,30 +1392,30 @@ namespace BibliotekaKlasa
 								
 								foreach (var item in levels)
 								{
-									int x_width = 0;
-									bool x_set = false;
-									int x_X = 0;
+									int groupWidth = 0;
+									bool groupXSet = false;
+									int groupX = 0;
 									var firstStaticColumnRect = dgv.GetCellDisplayRectangle(item.FirstColumn, -1, false);
 									if (firstStaticColumnRect.Width > 0) {
-										if (!x_set) {
-											x_X = firstStaticColumnRect.X;
-											x_set = true;
+										if (!groupXSet) {
+											groupX = firstStaticColumnRect.X;
+											groupXSet = true;
 										}
 									}
-									x_width += firstStaticColumnRect.Width;
+									groupWidth += firstStaticColumnRect.Width;
 									// izracunaj sirinu do poslednje kolone
 									foreach (var clm in item.COLLAPSE_FROM_TO_LIST) {
 										var lastStaticColumnRect = dgv.GetCellDisplayRectangle(clm, -1, false);
 										if (lastStaticColumnRect.Width > 0) {
-											if (!x_set) {
-												x_X = lastStaticColumnRect.X;
-												x_set = true;
+											if (!groupXSet) {
+												groupX = lastStaticColumnRect.X;
+												groupXSet = true;
 											}
 										}
-										x_width += lastStaticColumnRect.Width;
+										groupWidth += lastStaticColumnRect.Width;
 									}
-									x_X--;
-									var headerRectangle = new Rectangle(x_X, headers.EpH_DGV_HeaderRowHeight * item.Level, x_width, headers.EpH_DGV_HeaderRowHeight);
+									groupX--;
+									var headerRectangle = new Rectangle(groupX, headers.EpH_DGV_HeaderRowHeight * item.Level, groupWidth, headers.EpH_DGV_HeaderRowHeight);
 									using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle, headerBackColor, colLGFactors)) {
 										var backHeaderRectangle = new Rectangle(headerRectangle.X + (item.CollapseExpandBox ? 16 : 0), headerRectangle.Y, headerRectangle.Width - (item.CollapseExpandBox ? 16 : 0), headerRectangle.Height);
 										e.Graphics.FillRectangle(headerBackBrush, backHeaderRectangle);
