@@ -1552,7 +1552,7 @@ namespace BibliotekaKlasa
 			string customFormat = "#,##0." + new string('0',decimalPlaces);
 			csNumeric.Format  = customFormat;
 			// The Tag marks the style for export code that checks EpH_ExportToAnyTagState.
-			csNumeric.Tag = (object) EpH_ExportToAnyTagState.CustomDecimalFormat;
+			csNumeric.Tag = EpH_ExportToAnyTagState.CustomDecimalFormat;
 			return csNumeric;
 		}
 		
@@ -1611,7 +1611,7 @@ namespace BibliotekaKlasa
 				fontSize = 20f;
 			}
 			csFont3Of9.Alignment     = DataGridViewContentAlignment.MiddleLeft;
-			csFont3Of9.Font          = new Font("3 of 9 Barcode", (float)fontSize);
+			csFont3Of9.Font          = new Font("3 of 9 Barcode", fontSize);
 			// The Tag marks barcode columns for export code.
 			csFont3Of9.Tag           = EpH_ExportToAnyTagState.Font3Of9;
 
@@ -2834,7 +2834,7 @@ namespace BibliotekaKlasa
 				try
 				{
 					// Pronađi ID trenutnog reda
-					DataRowView currentRow = (DataRowView)dv[rowIndex];
+					DataRowView currentRow = dv[rowIndex];
 					object currentID = currentRow[ID_DataPropertyName];
 
 					// Prođi kroz redove i ažuriraj prvi sa istim ID-jem
