@@ -891,11 +891,9 @@ namespace BibliotekaKlasa
 									e.Graphics.DrawLine(p, new Point(R.Left, R.Top), new Point(R.Right, R.Top));
 								}
 								e.Graphics.DrawLine(p, new Point(R.Left, R.Bottom - 1), new Point(R.Right, R.Bottom - 1));
-								int RTop    = R.Top;
-								int RBottom = R.Bottom;
 								// The left line sits one pixel left of the cell, over the previous
 								// header's right edge.
-								e.Graphics.DrawLine(p, new Point(R.Left - dicLeftMargin, RTop), new Point(R.Left - dicLeftMargin, R.Bottom - 1));
+								e.Graphics.DrawLine(p, new Point(R.Left - dicLeftMargin, R.Top), new Point(R.Left - dicLeftMargin, R.Bottom - 1));
 
 								var currentCellBounds = dgv.GetCellDisplayRectangle(e.ColumnIndex,e.RowIndex,true);
 								
@@ -950,9 +948,7 @@ namespace BibliotekaKlasa
 									e.Graphics.DrawLine(p, new Point(R.Left, R.Top), new Point(R.Right, R.Top));
 								}
 								e.Graphics.DrawLine(p, new Point(R.Left, R.Bottom - 1), new Point(R.Right, R.Bottom - 1));
-								int RTop = R.Top;
-								int RBottom = R.Bottom;
-								e.Graphics.DrawLine(p, new Point(R.Left - dicLeftMargin, RTop), new Point(R.Left - dicLeftMargin, R.Bottom - 1));
+								e.Graphics.DrawLine(p, new Point(R.Left - dicLeftMargin, R.Top), new Point(R.Left - dicLeftMargin, R.Bottom - 1));
 								
 								var sortingImage = new Rectangle(R.Right - 14, R.Top + 2, 12, 12);
 								if (dgv.Columns[e.ColumnIndex].HeaderCell.SortGlyphDirection == SortOrder.Ascending)
@@ -1030,9 +1026,7 @@ namespace BibliotekaKlasa
 									e.Graphics.DrawLine(p, new Point(R.Left, R.Top), new Point(R.Right, R.Top));
 								}
 								e.Graphics.DrawLine(p, new Point(R.Left, R.Bottom - 1), new Point(R.Right, R.Bottom - 1));
-								int RTop    = R.Top;
-								int RBottom = R.Bottom;
-								e.Graphics.DrawLine(p, new Point(R.Left - dicLeftMargin, RTop), new Point(R.Left - dicLeftMargin, R.Bottom - 1));
+								e.Graphics.DrawLine(p, new Point(R.Left - dicLeftMargin, R.Top), new Point(R.Left - dicLeftMargin, R.Bottom - 1));
                                 //crtanje desne linije, mada nekada i ne treba da se crta(kad je poslednja desna kolona)...
                                 var currentCellBounds = dgv.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, true);
 
@@ -1307,9 +1301,7 @@ namespace BibliotekaKlasa
 										e.Graphics.DrawLine(p, new Point(R.Left, R.Top), new Point(R.Right, R.Top));
 									}
 									e.Graphics.DrawLine(p, new Point(R.Left, R.Bottom - 1), new Point(R.Right, R.Bottom - 1));
-									int RTop    = R.Top;
-									int RBottom = R.Bottom;
-									e.Graphics.DrawLine(p, new Point(R.Left - dicLeftMargin, RTop), new Point(R.Left - dicLeftMargin, R.Bottom - 1));
+									e.Graphics.DrawLine(p, new Point(R.Left - dicLeftMargin, R.Top), new Point(R.Left - dicLeftMargin, R.Bottom - 1));
 
 
 									var currentCellBounds = dgv.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, true);
