@@ -44,14 +44,14 @@ namespace BibliotekaKlasa
         public EpH_GridKonfiguracija()
         {
             // After construction every string member is "" rather than null.
-            Anuiraj();
+            Anuliraj();
         }
 
 
         /// <summary>
         /// Anulira stanje klase
         /// </summary>
-        private void Anuiraj()
+        private void Anuliraj()
         {
             ID = 0;
             Sifra = "";

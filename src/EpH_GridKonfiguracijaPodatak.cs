@@ -124,7 +124,7 @@ namespace BibliotekaKlasa
         /// </summary>
         public EpH_GridKonfiguracijaPodatak()
         {
-            Anuiraj();
+            Anuliraj();
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace BibliotekaKlasa
         /// <summary>
         /// Anulira stanje klase.
         /// </summary>
-        private void Anuiraj()
+        private void Anuliraj()
         {
             ID = 0;
             Sifra = "";
