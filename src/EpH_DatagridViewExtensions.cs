@@ -1494,34 +1494,34 @@ namespace BibliotekaKlasa
 		}
 		
 		public static DataGridViewColumn EpH_GetColumnByDataPropertyName(this DataGridView dgv, string dataPropertyName) {
-			DataGridViewColumn x = null;
+			DataGridViewColumn column = null;
 			try {
 				// Matching is trimmed and case-insensitive, and the first column in collection
 				// order wins. With no match, First throws and the method returns null.
-				x = dgv.Columns.Cast<DataGridViewColumn>().Where(p => p.DataPropertyName.ToLower().Trim() == dataPropertyName.ToLower().Trim()).First();
+				column = dgv.Columns.Cast<DataGridViewColumn>().Where(p => p.DataPropertyName.ToLower().Trim() == dataPropertyName.ToLower().Trim()).First();
 			} catch {
 			}
-			return x;
+			return column;
 		}
 		
 		public static int EpH_GetDatagridViewVisibleColumnCount(this DataGridView grid) {
-			int x = 0;
+			int count = 0;
 			try {
-				x = grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible == true).Count();
+				count = grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible == true).Count();
 			} catch {
 			}
-			return x;
+			return count;
 		}
 		
 		public static DataGridViewColumn EpH_GetLastVisibleDatagridViewColumn(this DataGridView grid) {
-			DataGridViewColumn x = null;
+			DataGridViewColumn lastColumn = null;
 			try {
 				// "Last" means the highest DisplayIndex among visible columns, not the highest
 				// Index. It is null when none is visible.
-				x = grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible == true).OrderByDescending(c => c.DisplayIndex).FirstOrDefault();
+				lastColumn = grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible == true).OrderByDescending(c => c.DisplayIndex).FirstOrDefault();
 			} catch {
 			}
-			return x;
+			return lastColumn;
 		}
 		
 		public static DataGridViewCellStyle EpH_CellStyleNumeric(this DataGridViewCellStyle csNumeric, int decimalPlaces) {
