@@ -501,7 +501,7 @@ namespace BibliotekaKlasa
                 //Ispraznjena template lista
                 TEMPLATES = new EpH_DGV_TemplateList();
 
-                object[] parmeters = new object[]{
+                object[] parameters = new object[]{
                     AktivnoPreduzece.Sifra,
                     AktivanJezik.ID,
                     0,
@@ -513,7 +513,7 @@ namespace BibliotekaKlasa
                 {
 
                     DataSet ds = new BrokerPomocnaSO().IzvrsiStoredProceduru
-                    ("HUBIE", "sp_PageDataGridColumnsLayout", parmeters);
+                    ("HUBIE", "sp_PageDataGridColumnsLayout", parameters);
 
                     if (ds != null)
                     {
@@ -563,7 +563,6 @@ namespace BibliotekaKlasa
                 catch (Exception ex)
                 {
                     DbgLog("FillLayoutDGV --- EXCEPTION: " + ex.Message);
-                    string errMsg = ex.Message;
                 }
                 #endregion ---------EPKNEW LAYOUT
 
