@@ -477,13 +477,13 @@ namespace BibliotekaKlasa
 
 				// VerticalCenter is always added, so Top and Bottom alignments still render
 				// centred vertically.
-				TextFormatFlags flags2 = TextFormatFlags.VerticalCenter | flags | TextFormatFlags.WordBreak | TextFormatFlags.EndEllipsis;
+				TextFormatFlags textFlags = TextFormatFlags.VerticalCenter | flags | TextFormatFlags.WordBreak | TextFormatFlags.EndEllipsis;
 				// e.Value must not be null. DBNull prints as an empty string.
 				e.Graphics.EpH_DrawText(value: e.Value.ToString(),
 				                        fontForText: e.CellStyle.Font,
 				                        rectangle: e.CellBounds,
 				                        foreColor: EpAplUtilities.ASP_COLORTABLE.Text,
-				                        ewTF: flags2);
+				                        ewTF: textFlags);
 				e.Handled = true;
 			}
 		}
@@ -530,8 +530,8 @@ namespace BibliotekaKlasa
 				e.Graphics.DrawLine(dgv.GridColor.EpH_PenFromColor(),
 				                    e.CellBounds.Right - 1, e.CellBounds.Top, e.CellBounds.Right - 1, e.CellBounds.Bottom);
 
-				TextFormatFlags flags2 = TextFormatFlags.VerticalCenter | flags | TextFormatFlags.WordBreak | TextFormatFlags.EndEllipsis;
-				e.Graphics.EpH_DrawText(cellValue.ToString(), e.CellStyle.Font, e.CellBounds, foreColor, flags2);
+				TextFormatFlags textFlags = TextFormatFlags.VerticalCenter | flags | TextFormatFlags.WordBreak | TextFormatFlags.EndEllipsis;
+				e.Graphics.EpH_DrawText(cellValue.ToString(), e.CellStyle.Font, e.CellBounds, foreColor, textFlags);
 				e.Handled = true;
 			}
 		}
@@ -585,9 +585,9 @@ namespace BibliotekaKlasa
 				e.Graphics.DrawLine(dgv.GridColor.EpH_PenFromColor(),
 				                    e.CellBounds.Right - 1, e.CellBounds.Top, e.CellBounds.Right - 1, e.CellBounds.Bottom);
 
-				TextFormatFlags flags2 = TextFormatFlags.VerticalCenter | flags | TextFormatFlags.WordBreak | TextFormatFlags.EndEllipsis;
+				TextFormatFlags textFlags = TextFormatFlags.VerticalCenter | flags | TextFormatFlags.WordBreak | TextFormatFlags.EndEllipsis;
 				// The supplied value is drawn instead of the cell's content.
-				e.Graphics.EpH_DrawText(value.ToString(), e.CellStyle.Font, e.CellBounds, EpAplUtilities.ASP_COLORTABLE.Text, flags2);
+				e.Graphics.EpH_DrawText(value.ToString(), e.CellStyle.Font, e.CellBounds, EpAplUtilities.ASP_COLORTABLE.Text, textFlags);
 				e.Handled = true;
 			}
 		}
@@ -2595,11 +2595,11 @@ namespace BibliotekaKlasa
 					// The ID is taken as displayed in the grid (FormattedValue). It is compared,
 					// trimmed and upper-cased, with the text of each row's raw value, so " x1" and
 					// "X1" match. Every matching row is toggled independently of its current flag.
-					object ID  = dgv.Rows[rowIndex].Cells[dgv.EpH_GetColumnByDataPropertyName(ID_DataPropertyName).Name].FormattedValue;
+					object currentID = dgv.Rows[rowIndex].Cells[dgv.EpH_GetColumnByDataPropertyName(ID_DataPropertyName).Name].FormattedValue;
 					foreach (DataRowView row in dv)
 					{
-						object id2  = row[ID_DataPropertyName];
-						if ((id2 ?? "").ToString().Trim().ToUpper() == (ID ?? "").ToString().Trim().ToUpper())
+						object rowID = row[ID_DataPropertyName];
+						if ((rowID ?? "").ToString().Trim().ToUpper() == (currentID ?? "").ToString().Trim().ToUpper())
 						{
 							// Each matching row flips its own value, so rows of the same ID that
 							// started with different flags stay different.
@@ -2633,10 +2633,10 @@ namespace BibliotekaKlasa
 		{
 			EpH_SelectAll(dgv, oznaciDataPropertyName, row =>
 			{
-				object filterValue2 = row[filterDataPropertyName];
+				object rowFilterValue = row[filterDataPropertyName];
 				// null or DBNull in the filter column never matches, even when filterValue is
 				// false.
-				return filterValue2 != null && filterValue2 != DBNull.Value && AspExt.AspToBoolean(filterValue2) == filterValue;
+				return rowFilterValue != null && rowFilterValue != DBNull.Value && AspExt.AspToBoolean(rowFilterValue) == filterValue;
 			});
 		}
 		
@@ -2708,10 +2708,10 @@ namespace BibliotekaKlasa
 		{
 			EpH_UnselectAll(dgv, oznaciDataPropertyName, row =>
 			{
-				object filterValue2 = row[filterDataPropertyName];
+				object rowFilterValue = row[filterDataPropertyName];
 				// Empty filter values never match, so rows with no value in the filter column keep
 				// their flag.
-				return filterValue2 != null && filterValue2 != DBNull.Value && AspExt.AspToBoolean(filterValue2) == filterValue;
+				return rowFilterValue != null && rowFilterValue != DBNull.Value && AspExt.AspToBoolean(rowFilterValue) == filterValue;
 			});
 		}
 		
@@ -2785,9 +2785,9 @@ namespace BibliotekaKlasa
 		{
 			EpH_ToggleCurrent(dgv, rowIndex, oznaciDataPropertyName, ID_DataPropertyName, row =>
 			{
-				object filterValue2 = row[filterDataPropertyName];
+				object rowFilterValue = row[filterDataPropertyName];
 				// Rows whose filter column is empty are never toggled.
-				return filterValue2 != null && filterValue2 != DBNull.Value && AspExt.AspToBoolean(filterValue2) == filterValue;
+				return rowFilterValue != null && rowFilterValue != DBNull.Value && AspExt.AspToBoolean(rowFilterValue) == filterValue;
 			});
 		}
 		
