@@ -477,13 +477,13 @@ namespace BibliotekaKlasa
 
 				// VerticalCenter is always added, so Top and Bottom alignments still render
 				// centred vertically.
-				TextFormatFlags flags2 = TextFormatFlags.VerticalCenter | flags | TextFormatFlags.WordBreak | TextFormatFlags.EndEllipsis;
+				TextFormatFlags textFlags = TextFormatFlags.VerticalCenter | flags | TextFormatFlags.WordBreak | TextFormatFlags.EndEllipsis;
 				// e.Value must not be null. DBNull prints as an empty string.
 				e.Graphics.EpH_DrawText(value: e.Value.ToString(),
 				                        fontForText: e.CellStyle.Font,
 				                        rectangle: e.CellBounds,
 				                        foreColor: EpAplUtilities.ASP_COLORTABLE.Text,
-				                        ewTF: flags2);
+				                        ewTF: textFlags);
 				e.Handled = true;
 			}
 		}
@@ -530,8 +530,8 @@ namespace BibliotekaKlasa
 				e.Graphics.DrawLine(dgv.GridColor.EpH_PenFromColor(),
 				                    e.CellBounds.Right - 1, e.CellBounds.Top, e.CellBounds.Right - 1, e.CellBounds.Bottom);
 
-				TextFormatFlags flags2 = TextFormatFlags.VerticalCenter | flags | TextFormatFlags.WordBreak | TextFormatFlags.EndEllipsis;
-				e.Graphics.EpH_DrawText(cellValue.ToString(), e.CellStyle.Font, e.CellBounds, foreColor, flags2);
+				TextFormatFlags textFlags = TextFormatFlags.VerticalCenter | flags | TextFormatFlags.WordBreak | TextFormatFlags.EndEllipsis;
+				e.Graphics.EpH_DrawText(cellValue.ToString(), e.CellStyle.Font, e.CellBounds, foreColor, textFlags);
 				e.Handled = true;
 			}
 		}
@@ -585,9 +585,9 @@ namespace BibliotekaKlasa
 				e.Graphics.DrawLine(dgv.GridColor.EpH_PenFromColor(),
 				                    e.CellBounds.Right - 1, e.CellBounds.Top, e.CellBounds.Right - 1, e.CellBounds.Bottom);
 
-				TextFormatFlags flags2 = TextFormatFlags.VerticalCenter | flags | TextFormatFlags.WordBreak | TextFormatFlags.EndEllipsis;
+				TextFormatFlags textFlags = TextFormatFlags.VerticalCenter | flags | TextFormatFlags.WordBreak | TextFormatFlags.EndEllipsis;
 				// The supplied value is drawn instead of the cell's content.
-				e.Graphics.EpH_DrawText(value.ToString(), e.CellStyle.Font, e.CellBounds, EpAplUtilities.ASP_COLORTABLE.Text, flags2);
+				e.Graphics.EpH_DrawText(value.ToString(), e.CellStyle.Font, e.CellBounds, EpAplUtilities.ASP_COLORTABLE.Text, textFlags);
 				e.Handled = true;
 			}
 		}
@@ -891,11 +891,9 @@ namespace BibliotekaKlasa
 									e.Graphics.DrawLine(p, new Point(R.Left, R.Top), new Point(R.Right, R.Top));
 								}
 								e.Graphics.DrawLine(p, new Point(R.Left, R.Bottom - 1), new Point(R.Right, R.Bottom - 1));
-								int RTop    = R.Top;
-								int RBottom = R.Bottom;
 								// The left line sits one pixel left of the cell, over the previous
 								// header's right edge.
-								e.Graphics.DrawLine(p, new Point(R.Left - dicLeftMargin, RTop), new Point(R.Left - dicLeftMargin, R.Bottom - 1));
+								e.Graphics.DrawLine(p, new Point(R.Left - dicLeftMargin, R.Top), new Point(R.Left - dicLeftMargin, R.Bottom - 1));
 
 								var currentCellBounds = dgv.GetCellDisplayRectangle(e.ColumnIndex,e.RowIndex,true);
 								
@@ -950,9 +948,7 @@ namespace BibliotekaKlasa
 									e.Graphics.DrawLine(p, new Point(R.Left, R.Top), new Point(R.Right, R.Top));
 								}
 								e.Graphics.DrawLine(p, new Point(R.Left, R.Bottom - 1), new Point(R.Right, R.Bottom - 1));
-								int RTop = R.Top;
-								int RBottom = R.Bottom;
-								e.Graphics.DrawLine(p, new Point(R.Left - dicLeftMargin, RTop), new Point(R.Left - dicLeftMargin, R.Bottom - 1));
+								e.Graphics.DrawLine(p, new Point(R.Left - dicLeftMargin, R.Top), new Point(R.Left - dicLeftMargin, R.Bottom - 1));
 								
 								var sortingImage = new Rectangle(R.Right - 14, R.Top + 2, 12, 12);
 								if (dgv.Columns[e.ColumnIndex].HeaderCell.SortGlyphDirection == SortOrder.Ascending)
@@ -1030,9 +1026,7 @@ namespace BibliotekaKlasa
 									e.Graphics.DrawLine(p, new Point(R.Left, R.Top), new Point(R.Right, R.Top));
 								}
 								e.Graphics.DrawLine(p, new Point(R.Left, R.Bottom - 1), new Point(R.Right, R.Bottom - 1));
-								int RTop    = R.Top;
-								int RBottom = R.Bottom;
-								e.Graphics.DrawLine(p, new Point(R.Left - dicLeftMargin, RTop), new Point(R.Left - dicLeftMargin, R.Bottom - 1));
+								e.Graphics.DrawLine(p, new Point(R.Left - dicLeftMargin, R.Top), new Point(R.Left - dicLeftMargin, R.Bottom - 1));
                                 //crtanje desne linije, mada nekada i ne treba da se crta(kad je poslednja desna kolona)...
                                 var currentCellBounds = dgv.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, true);
 
@@ -1064,10 +1058,8 @@ namespace BibliotekaKlasa
 				if (e.RowIndex == -1) {
 					if (dgv != null) {
 						
-						// headerForeColors holds the gradient background colours and
-						// headerBackColor the text colour, whatever their names say.
-						Color[] headerForeColors  = EpAplUtilities.ASP_COLORTABLE.EpH_DGV_HeaderBackColor;
-						Color headerBackColor = EpAplUtilities.ASP_COLORTABLE.EpH_DGV_HeaderForeColor;
+						Color[] headerBackColors  = EpAplUtilities.ASP_COLORTABLE.EpH_DGV_HeaderBackColor;
+						Color headerForeColor = EpAplUtilities.ASP_COLORTABLE.EpH_DGV_HeaderForeColor;
 						// The levels are the group headers that span this column. With none, the
 						// column is painted as a single-level header.
 						List<EpH_DGV_MultiHeader> levels = headers.GetColumnHeaders(e.ColumnIndex);
@@ -1076,56 +1068,56 @@ namespace BibliotekaKlasa
 
 							using (Pen p = dgv.GridColor.EpH_PenFromColor())
 							{
-								if (headerForeColors == null || headerForeColors.Count() < 3)
-									headerForeColors = new Color[] { ControlPaint.Light(EpAplUtilities.ASP_COLORTABLE.BandCollapsedBgColor1), ControlPaint.Light(EpAplUtilities.ASP_COLORTABLE.BandCollapsedBgColor2), EpAplUtilities.ASP_COLORTABLE.Background };
+								if (headerBackColors == null || headerBackColors.Count() < 3)
+									headerBackColors = new Color[] { ControlPaint.Light(EpAplUtilities.ASP_COLORTABLE.BandCollapsedBgColor1), ControlPaint.Light(EpAplUtilities.ASP_COLORTABLE.BandCollapsedBgColor2), EpAplUtilities.ASP_COLORTABLE.Background };
 								float[] colLGFactors = new float[] { 0f, 0.4f, 1f };
 								Rectangle columnHeaderRectangle = e.CellBounds;
 								Rectangle fullColumnHeaderRectangle = e.CellBounds;
-								using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle, headerForeColors, colLGFactors))
+								using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle, headerBackColors, colLGFactors))
 								{
 									e.Graphics.FillRectangle(headerBackBrush, columnHeaderRectangle);
 								}
 								foreach (var item in levels)
 								{
-									int x_width = 0;
-									bool x_set = false;
-									int x_X = 0;
+									int groupWidth = 0;
+									bool groupXSet = false;
+									int groupX = 0;
 									// cutOverflow false takes the full rectangle of a partly
 									// scrolled column. Scrolled-out columns have width 0 and add
 									// nothing.
 									var firstStaticColumnRect = dgv.GetCellDisplayRectangle(item.FirstColumn, -1, false);
 									if (firstStaticColumnRect.Width > 0)
 									{
-										if (!x_set)
+										if (!groupXSet)
 										{
-											x_X = firstStaticColumnRect.X;
-											x_set = true;
+											groupX = firstStaticColumnRect.X;
+											groupXSet = true;
 										}
 									}
 									// The group width is the sum of display widths: columns 80 and
 									// 60 wide with the second scrolled out give 80.
-									x_width += firstStaticColumnRect.Width;
+									groupWidth += firstStaticColumnRect.Width;
 									// izracunaj sirinu do poslednje kolone
 									foreach (var clm in item.COLLAPSE_FROM_TO_LIST)
 									{
 										var lastStaticColumnRect = dgv.GetCellDisplayRectangle(clm, -1, false);
 										if (lastStaticColumnRect.Width > 0)
 										{
-											if (!x_set)
+											if (!groupXSet)
 											{
-												x_X = lastStaticColumnRect.X;
-												x_set = true;
+												groupX = lastStaticColumnRect.X;
+												groupXSet = true;
 											}
 										}
-										x_width += lastStaticColumnRect.Width;
+										groupWidth += lastStaticColumnRect.Width;
 									}
 									// One pixel to the left so the group frame overlaps the
 									// previous border.
-									x_X--;
+									groupX--;
 									// Each level is one HeaderRowHeight high at Level times that
 									// height. For example, height 20 at level 1 covers y 20 to 40.
-									var headerRectangle = new Rectangle(x_X, headers.EpH_DGV_HeaderRowHeight * item.Level, x_width, headers.EpH_DGV_HeaderRowHeight);
-									using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle, headerForeColors, colLGFactors))
+									var headerRectangle = new Rectangle(groupX, headers.EpH_DGV_HeaderRowHeight * item.Level, groupWidth, headers.EpH_DGV_HeaderRowHeight);
+									using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle, headerBackColors, colLGFactors))
 									{
 										// 16px on the left are left unfilled for the
 										// collapse/expand box.
@@ -1143,11 +1135,11 @@ namespace BibliotekaKlasa
 									// ellipsis.
 									if (TextRenderer.MeasureText(item.Text, dgv.DefaultCellStyle.Font).Width < headerRectangle.Width)
 									{
-										TextRenderer.DrawText(e.Graphics, item.Text, dgv.DefaultCellStyle.Font, headerRectangle, headerBackColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.WordBreak);
+										TextRenderer.DrawText(e.Graphics, item.Text, dgv.DefaultCellStyle.Font, headerRectangle, headerForeColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.WordBreak);
 									}
 									else
 									{
-										TextRenderer.DrawText(e.Graphics, item.Text, dgv.DefaultCellStyle.Font, headerRectangle, headerBackColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.WordEllipsis);
+										TextRenderer.DrawText(e.Graphics, item.Text, dgv.DefaultCellStyle.Font, headerRectangle, headerForeColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.WordEllipsis);
 									}
 								}
 								// informatino row
@@ -1174,7 +1166,7 @@ namespace BibliotekaKlasa
 									e.Graphics.DrawImage(Resources.AspDownRed, sortingImage);
 									fullColumnHeaderRectangle.Width -= 14;
 								}
-								TextRenderer.DrawText(e.Graphics, dgv.Columns[e.ColumnIndex].HeaderText, dgv.DefaultCellStyle.Font, fullColumnHeaderRectangle, headerBackColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.WordBreak);
+								TextRenderer.DrawText(e.Graphics, dgv.Columns[e.ColumnIndex].HeaderText, dgv.DefaultCellStyle.Font, fullColumnHeaderRectangle, headerForeColor, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.WordBreak);
 							}
 
 							e.Handled = true;
@@ -1183,11 +1175,11 @@ namespace BibliotekaKlasa
 						{
 							if (dgv.Columns[e.ColumnIndex] as IEpDGV_TextBoxColumnHeader != null)
 							{
-								EpH_CustomPaintColumnHeader(dgv, e, headerForeColors,headerBackColor);
+								EpH_CustomPaintColumnHeader(dgv, e, headerBackColors,headerForeColor);
 							}
 							else
 							{
-								EpH_CustomPaintColumnHeader(dgv, e, headerForeColors, headerBackColor);
+								EpH_CustomPaintColumnHeader(dgv, e, headerBackColors, headerForeColor);
 							}
 							//  standard painting...
 						}
@@ -1209,22 +1201,22 @@ namespace BibliotekaKlasa
 								if (columnHeaderBackColor == null || columnHeaderBackColor.Count() < 3)
 									columnHeaderBackColor = new Color[] { ControlPaint.Light(EpAplUtilities.ASP_COLORTABLE.BandCollapsedBgColor1), ControlPaint.Light(EpAplUtilities.ASP_COLORTABLE.BandCollapsedBgColor2), EpAplUtilities.ASP_COLORTABLE.Background };
 								float[] colLGFactors = new float[] { 0f, 0.4f, 1f };
-								Rectangle columnHeaderRectangle1 = e.CellBounds;
-								Rectangle columnHeaderRectangle2 = e.CellBounds;
-								using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle1, columnHeaderBackColor, colLGFactors)) {
-									e.Graphics.FillRectangle(headerBackBrush, columnHeaderRectangle1);
+								Rectangle columnHeaderRectangle = e.CellBounds;
+								Rectangle fullColumnHeaderRectangle = e.CellBounds;
+								using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle, columnHeaderBackColor, colLGFactors)) {
+									e.Graphics.FillRectangle(headerBackBrush, columnHeaderRectangle);
 								}
 								foreach (var item in levels) {
 									int columnHeaderWidth = 0;
-									bool x_set = false;
-									int x_X = 0;
+									bool groupXSet = false;
+									int groupX = 0;
 									// cutOverflow true here, so a partly scrolled column adds only
 									// its visible width.
 									var firstStaticColumnRect = dgv.GetCellDisplayRectangle(item.FirstColumn, -1, true);
 									if (firstStaticColumnRect.Width > 0) {
-										if (!x_set) {
-											x_X = firstStaticColumnRect.X;
-											x_set = true;
+										if (!groupXSet) {
+											groupX = firstStaticColumnRect.X;
+											groupXSet = true;
 										}
 									}
 									columnHeaderWidth += firstStaticColumnRect.Width;
@@ -1232,16 +1224,16 @@ namespace BibliotekaKlasa
 									foreach (var clm in item.COLLAPSE_FROM_TO_LIST) {
 										var lastStaticColumnRect = dgv.GetCellDisplayRectangle(clm, -1, true);
 										if (lastStaticColumnRect.Width > 0) {
-											if (!x_set) {
-												x_X = lastStaticColumnRect.X;
-												x_set = true;
+											if (!groupXSet) {
+												groupX = lastStaticColumnRect.X;
+												groupXSet = true;
 											}
 										}
 										columnHeaderWidth += lastStaticColumnRect.Width;
 									}
-									x_X--;
-									var headerRectangle = new Rectangle(x_X, headers.EpH_DGV_HeaderRowHeight * item.Level, columnHeaderWidth, headers.EpH_DGV_HeaderRowHeight);
-									using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle1, columnHeaderBackColor, colLGFactors)) {
+									groupX--;
+									var headerRectangle = new Rectangle(groupX, headers.EpH_DGV_HeaderRowHeight * item.Level, columnHeaderWidth, headers.EpH_DGV_HeaderRowHeight);
+									using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle, columnHeaderBackColor, colLGFactors)) {
 										var backHeaderRectangle = new Rectangle(headerRectangle.X + (item.CollapseExpandBox ? 16 : 0), headerRectangle.Y, headerRectangle.Width - (item.CollapseExpandBox ? 16 : 0), headerRectangle.Height);
 										e.Graphics.FillRectangle(headerBackBrush, backHeaderRectangle);
 									}
@@ -1258,37 +1250,37 @@ namespace BibliotekaKlasa
 									}
 								}
 								// informatino row
-								if (columnHeaderRectangle2.X > 0) {
-									columnHeaderRectangle2.X -= 1;
+								if (fullColumnHeaderRectangle.X > 0) {
+									fullColumnHeaderRectangle.X -= 1;
 								}
-								columnHeaderRectangle2.Y = levels.Count * headers.EpH_DGV_HeaderRowHeight;
-								columnHeaderRectangle2.Height = dgv.ColumnHeadersHeight - (levels.Count * headers.EpH_DGV_HeaderRowHeight) - 1;
-								e.Graphics.DrawRectangle(dgvGridColorPen, columnHeaderRectangle2);
+								fullColumnHeaderRectangle.Y = levels.Count * headers.EpH_DGV_HeaderRowHeight;
+								fullColumnHeaderRectangle.Height = dgv.ColumnHeadersHeight - (levels.Count * headers.EpH_DGV_HeaderRowHeight) - 1;
+								e.Graphics.DrawRectangle(dgvGridColorPen, fullColumnHeaderRectangle);
 
 								// Guards against the top-left header cell, whose ColumnIndex is
 								// -1.
 								if (e.ColumnIndex >= 0) {
-									var sortingImage = new Rectangle(columnHeaderRectangle2.Right - 14, columnHeaderRectangle2.Top + 2, 12, 12);
+									var sortingImage = new Rectangle(fullColumnHeaderRectangle.Right - 14, fullColumnHeaderRectangle.Top + 2, 12, 12);
 									if (dgv.Columns[e.ColumnIndex].HeaderCell.SortGlyphDirection == SortOrder.Ascending) {
 										e.Graphics.DrawImage(Resources.AspUpRed, sortingImage);
-										columnHeaderRectangle2.Width -= 14;
+										fullColumnHeaderRectangle.Width -= 14;
 									} else if (dgv.Columns[e.ColumnIndex].HeaderCell.SortGlyphDirection == SortOrder.Descending) {
 										e.Graphics.DrawImage(Resources.AspDownRed, sortingImage);
-										columnHeaderRectangle2.Width -= 14;
+										fullColumnHeaderRectangle.Width -= 14;
 									}
 								}
 
 
 								var currentCellBounds = dgv.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, true);
 								var headerWidth       = currentCellBounds.Width;
-								columnHeaderRectangle2.Width = headerWidth;
-								columnHeaderRectangle2.X = dgv.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, true).X;
+								fullColumnHeaderRectangle.Width = headerWidth;
+								fullColumnHeaderRectangle.X = dgv.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, true).X;
 								
 								if (e.ColumnIndex >= 0) {
 									TextRenderer.DrawText(e.Graphics,
 									                      dgv.Columns[e.ColumnIndex].HeaderText,
 									                      dgv.DefaultCellStyle.Font,
-									                      columnHeaderRectangle2,
+									                      fullColumnHeaderRectangle,
 									                      columnHeaderForeColor,
 									                      TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.WordBreak);
 								}
@@ -1309,9 +1301,7 @@ namespace BibliotekaKlasa
 										e.Graphics.DrawLine(p, new Point(R.Left, R.Top), new Point(R.Right, R.Top));
 									}
 									e.Graphics.DrawLine(p, new Point(R.Left, R.Bottom - 1), new Point(R.Right, R.Bottom - 1));
-									int RTop    = R.Top;
-									int RBottom = R.Bottom;
-									e.Graphics.DrawLine(p, new Point(R.Left - dicLeftMargin, RTop), new Point(R.Left - dicLeftMargin, R.Bottom - 1));
+									e.Graphics.DrawLine(p, new Point(R.Left - dicLeftMargin, R.Top), new Point(R.Left - dicLeftMargin, R.Bottom - 1));
 
 
 									var currentCellBounds = dgv.GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, true);
@@ -1385,40 +1375,40 @@ namespace BibliotekaKlasa
 								}
 
 								float[] colLGFactors = new float[] { 0f, 0.4f, 1f };
-								Rectangle headerHeaderRectangle = e.CellBounds;
+								Rectangle columnHeaderRectangle = e.CellBounds;
 								Rectangle actualRect            = e.CellBounds;
 								// PAINT BACKGROUND OF EACH COLUMN
-								using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(headerHeaderRectangle, headerBackColor, colLGFactors)) {
-									e.Graphics.FillRectangle(headerBackBrush, headerHeaderRectangle);
+								using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle, headerBackColor, colLGFactors)) {
+									e.Graphics.FillRectangle(headerBackBrush, columnHeaderRectangle);
 								}
 								
 								foreach (var item in levels)
 								{
-									int x_width = 0;
-									bool x_set = false;
-									int x_X = 0;
+									int groupWidth = 0;
+									bool groupXSet = false;
+									int groupX = 0;
 									var firstStaticColumnRect = dgv.GetCellDisplayRectangle(item.FirstColumn, -1, false);
 									if (firstStaticColumnRect.Width > 0) {
-										if (!x_set) {
-											x_X = firstStaticColumnRect.X;
-											x_set = true;
+										if (!groupXSet) {
+											groupX = firstStaticColumnRect.X;
+											groupXSet = true;
 										}
 									}
-									x_width += firstStaticColumnRect.Width;
+									groupWidth += firstStaticColumnRect.Width;
 									// izracunaj sirinu do poslednje kolone
 									foreach (var clm in item.COLLAPSE_FROM_TO_LIST) {
 										var lastStaticColumnRect = dgv.GetCellDisplayRectangle(clm, -1, false);
 										if (lastStaticColumnRect.Width > 0) {
-											if (!x_set) {
-												x_X = lastStaticColumnRect.X;
-												x_set = true;
+											if (!groupXSet) {
+												groupX = lastStaticColumnRect.X;
+												groupXSet = true;
 											}
 										}
-										x_width += lastStaticColumnRect.Width;
+										groupWidth += lastStaticColumnRect.Width;
 									}
-									x_X--;
-									var headerRectangle = new Rectangle(x_X, headers.EpH_DGV_HeaderRowHeight * item.Level, x_width, headers.EpH_DGV_HeaderRowHeight);
-									using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(headerHeaderRectangle, headerBackColor, colLGFactors)) {
+									groupX--;
+									var headerRectangle = new Rectangle(groupX, headers.EpH_DGV_HeaderRowHeight * item.Level, groupWidth, headers.EpH_DGV_HeaderRowHeight);
+									using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle, headerBackColor, colLGFactors)) {
 										var backHeaderRectangle = new Rectangle(headerRectangle.X + (item.CollapseExpandBox ? 16 : 0), headerRectangle.Y, headerRectangle.Width - (item.CollapseExpandBox ? 16 : 0), headerRectangle.Height);
 										e.Graphics.FillRectangle(headerBackBrush, backHeaderRectangle);
 									}
@@ -1504,34 +1494,34 @@ namespace BibliotekaKlasa
 		}
 		
 		public static DataGridViewColumn EpH_GetColumnByDataPropertyName(this DataGridView dgv, string dataPropertyName) {
-			DataGridViewColumn x = null;
+			DataGridViewColumn column = null;
 			try {
 				// Matching is trimmed and case-insensitive, and the first column in collection
 				// order wins. With no match, First throws and the method returns null.
-				x = dgv.Columns.Cast<DataGridViewColumn>().Where(p => p.DataPropertyName.ToLower().Trim() == dataPropertyName.ToLower().Trim()).First();
+				column = dgv.Columns.Cast<DataGridViewColumn>().Where(p => p.DataPropertyName.ToLower().Trim() == dataPropertyName.ToLower().Trim()).First();
 			} catch {
 			}
-			return x;
+			return column;
 		}
 		
 		public static int EpH_GetDatagridViewVisibleColumnCount(this DataGridView grid) {
-			int x = 0;
+			int count = 0;
 			try {
-				x = grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible == true).Count();
+				count = grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible == true).Count();
 			} catch {
 			}
-			return x;
+			return count;
 		}
 		
 		public static DataGridViewColumn EpH_GetLastVisibleDatagridViewColumn(this DataGridView grid) {
-			DataGridViewColumn x = null;
+			DataGridViewColumn lastColumn = null;
 			try {
 				// "Last" means the highest DisplayIndex among visible columns, not the highest
 				// Index. It is null when none is visible.
-				x = grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible == true).OrderByDescending(c => c.DisplayIndex).FirstOrDefault();
+				lastColumn = grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible == true).OrderByDescending(c => c.DisplayIndex).FirstOrDefault();
 			} catch {
 			}
-			return x;
+			return lastColumn;
 		}
 		
 		public static DataGridViewCellStyle EpH_CellStyleNumeric(this DataGridViewCellStyle csNumeric, int decimalPlaces) {
@@ -1554,7 +1544,7 @@ namespace BibliotekaKlasa
 			string customFormat = "#,##0." + new string('0',decimalPlaces);
 			csNumeric.Format  = customFormat;
 			// The Tag marks the style for export code that checks EpH_ExportToAnyTagState.
-			csNumeric.Tag = (object) EpH_ExportToAnyTagState.CustomDecimalFormat;
+			csNumeric.Tag = EpH_ExportToAnyTagState.CustomDecimalFormat;
 			return csNumeric;
 		}
 		
@@ -1613,7 +1603,7 @@ namespace BibliotekaKlasa
 				fontSize = 20f;
 			}
 			csFont3Of9.Alignment     = DataGridViewContentAlignment.MiddleLeft;
-			csFont3Of9.Font          = new Font("3 of 9 Barcode", (float)fontSize);
+			csFont3Of9.Font          = new Font("3 of 9 Barcode", fontSize);
 			// The Tag marks barcode columns for export code.
 			csFont3Of9.Tag           = EpH_ExportToAnyTagState.Font3Of9;
 
@@ -2605,11 +2595,11 @@ namespace BibliotekaKlasa
 					// The ID is taken as displayed in the grid (FormattedValue). It is compared,
 					// trimmed and upper-cased, with the text of each row's raw value, so " x1" and
 					// "X1" match. Every matching row is toggled independently of its current flag.
-					object ID  = dgv.Rows[rowIndex].Cells[dgv.EpH_GetColumnByDataPropertyName(ID_DataPropertyName).Name].FormattedValue;
+					object currentID = dgv.Rows[rowIndex].Cells[dgv.EpH_GetColumnByDataPropertyName(ID_DataPropertyName).Name].FormattedValue;
 					foreach (DataRowView row in dv)
 					{
-						object id2  = row[ID_DataPropertyName];
-						if ((id2 ?? "").ToString().Trim().ToUpper() == (ID ?? "").ToString().Trim().ToUpper())
+						object rowID = row[ID_DataPropertyName];
+						if ((rowID ?? "").ToString().Trim().ToUpper() == (currentID ?? "").ToString().Trim().ToUpper())
 						{
 							// Each matching row flips its own value, so rows of the same ID that
 							// started with different flags stay different.
@@ -2643,10 +2633,10 @@ namespace BibliotekaKlasa
 		{
 			EpH_SelectAll(dgv, oznaciDataPropertyName, row =>
 			{
-				object filterValue2 = row[filterDataPropertyName];
+				object rowFilterValue = row[filterDataPropertyName];
 				// null or DBNull in the filter column never matches, even when filterValue is
 				// false.
-				return filterValue2 != null && filterValue2 != DBNull.Value && AspExt.AspToBoolean(filterValue2) == filterValue;
+				return rowFilterValue != null && rowFilterValue != DBNull.Value && AspExt.AspToBoolean(rowFilterValue) == filterValue;
 			});
 		}
 		
@@ -2718,10 +2708,10 @@ namespace BibliotekaKlasa
 		{
 			EpH_UnselectAll(dgv, oznaciDataPropertyName, row =>
 			{
-				object filterValue2 = row[filterDataPropertyName];
+				object rowFilterValue = row[filterDataPropertyName];
 				// Empty filter values never match, so rows with no value in the filter column keep
 				// their flag.
-				return filterValue2 != null && filterValue2 != DBNull.Value && AspExt.AspToBoolean(filterValue2) == filterValue;
+				return rowFilterValue != null && rowFilterValue != DBNull.Value && AspExt.AspToBoolean(rowFilterValue) == filterValue;
 			});
 		}
 		
@@ -2795,9 +2785,9 @@ namespace BibliotekaKlasa
 		{
 			EpH_ToggleCurrent(dgv, rowIndex, oznaciDataPropertyName, ID_DataPropertyName, row =>
 			{
-				object filterValue2 = row[filterDataPropertyName];
+				object rowFilterValue = row[filterDataPropertyName];
 				// Rows whose filter column is empty are never toggled.
-				return filterValue2 != null && filterValue2 != DBNull.Value && AspExt.AspToBoolean(filterValue2) == filterValue;
+				return rowFilterValue != null && rowFilterValue != DBNull.Value && AspExt.AspToBoolean(rowFilterValue) == filterValue;
 			});
 		}
 		
@@ -2836,7 +2826,7 @@ namespace BibliotekaKlasa
 				try
 				{
 					// Pronađi ID trenutnog reda
-					DataRowView currentRow = (DataRowView)dv[rowIndex];
+					DataRowView currentRow = dv[rowIndex];
 					object currentID = currentRow[ID_DataPropertyName];
 
 					// Prođi kroz redove i ažuriraj prvi sa istim ID-jem
