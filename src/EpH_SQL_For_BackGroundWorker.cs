@@ -110,8 +110,6 @@ namespace BibliotekaKlasa
                     imeBaze = "Hubie";
                 }
 
-                var baza = imeBaze;
-
                 try
                 {
                     // The array must have exactly two columns, with the name in column 0 and the
@@ -123,7 +121,7 @@ namespace BibliotekaKlasa
                     // to 16 arrive as InfoMessage events instead of a SqlException. The handler
                     // below keeps such an error, and it is raised after Fill into the catch block.
                     cn.ConnectionString =
-                        AppSettingsHelper.FormirajKonekcioniStringZaBazu(baza);
+                        AppSettingsHelper.FormirajKonekcioniStringZaBazu(imeBaze);
 
                     // obavezno za BGW progress
                     cn.FireInfoMessageEventOnUserErrors = true;
@@ -159,10 +157,9 @@ namespace BibliotekaKlasa
                         // prvi info message = total count
                         if (ukupnoInfoMsg == 0)
                         {
-                            // The separator here must stay equal to INFO_MSG_PREFIX. For example,
-                            // "~^1500" splits into "" and "1500", so the total is 1500 and the
-                            // interval is 150 ms.
-                            var message_data = args.Message.Split(new[] { "~^" }, StringSplitOptions.None);
+                            // For example, "~^1500" splits into "" and "1500", so the total is
+                            // 1500 and the interval is 150 ms.
+                            var message_data = args.Message.Split(new[] { INFO_MSG_PREFIX }, StringSplitOptions.None);
 
                             if (message_data.Length >= 2)
                             {
@@ -349,15 +346,13 @@ namespace BibliotekaKlasa
                     imeBaze = "Hubie";
                 }
 
-                var baza = imeBaze;
-
                 try
                 {
                     // The array must have exactly two columns. Row count is Length / 2.
                     int param_length = parameters.Length / 2;
 
                     cn.ConnectionString =
-                        AppSettingsHelper.FormirajKonekcioniStringZaBazu(baza);
+                        AppSettingsHelper.FormirajKonekcioniStringZaBazu(imeBaze);
 
                     // obavezno za BGW progress
                     cn.FireInfoMessageEventOnUserErrors = true;
@@ -388,7 +383,7 @@ namespace BibliotekaKlasa
                         // prvi info message = total count
                         if (ukupnoInfoMsg == 0)
                         {
-                            var message_data = args.Message.Split(new[] { "~^" }, StringSplitOptions.None);
+                            var message_data = args.Message.Split(new[] { INFO_MSG_PREFIX }, StringSplitOptions.None);
 
                             if (message_data.Length >= 2)
                             {
@@ -571,14 +566,12 @@ namespace BibliotekaKlasa
                         imeBaze = "Hubie";
                     }
 
-                    var baza = imeBaze;
-
                     try
                     {
                         // Name in column 0, value in column 1. Row count is Length / 2.
                         int param_length = parameters.Length / 2;
 
-                        cn.ConnectionString = AppSettingsHelper.FormirajKonekcioniStringZaBazu(baza);
+                        cn.ConnectionString = AppSettingsHelper.FormirajKonekcioniStringZaBazu(imeBaze);
 
                         // Assigned to the caller's variable before Fill, and disposed when this
                         // block ends.
@@ -731,14 +724,12 @@ namespace BibliotekaKlasa
                         imeBaze = "Hubie";
                     }
 
-                    var baza = imeBaze;
-
                     try
                     {
                         // Name in column 0, value in column 1. Row count is Length / 2.
                         int param_length = parameters.Length / 2;
 
-                        cn.ConnectionString = AppSettingsHelper.FormirajKonekcioniStringZaBazu(baza);
+                        cn.ConnectionString = AppSettingsHelper.FormirajKonekcioniStringZaBazu(imeBaze);
 
                         using (SqlCommand cmd = new SqlCommand(StoredProcedure, cn))
                         {
@@ -880,14 +871,12 @@ namespace BibliotekaKlasa
                         imeBaze = "Hubie";
                     }
 
-                    var baza = imeBaze;
-
                     try
                     {
                         // Name in column 0, value in column 1. Row count is Length / 2.
                         int param_length = parameters.Length / 2;
 
-                        cn.ConnectionString = AppSettingsHelper.FormirajKonekcioniStringZaBazu(baza);
+                        cn.ConnectionString = AppSettingsHelper.FormirajKonekcioniStringZaBazu(imeBaze);
 
                         using (SqlCommand cmd = new SqlCommand(StoredProcedure, cn))
                         {
@@ -1056,12 +1045,12 @@ namespace BibliotekaKlasa
             // DBNull has no listed type, so it maps to NVarChar.
             SqlDbType param_type = vratiVrednostParametra(vrednost);
 
-            SqlParameter xOutParam = new SqlParameter();
+            SqlParameter parametar = new SqlParameter();
             // DBNull gets size -1, meaning max length, so any NVarChar parameter on the server
             // side accepts it.
             if (vrednost == Convert.DBNull)
             {
-                xOutParam = new SqlParameter(naziv.ToString(), param_type, -1)
+                parametar = new SqlParameter(naziv.ToString(), param_type, -1)
                 {
                     TypeName = vratiNazivTipa(vrednost),
                     Value = vrednost
@@ -1071,7 +1060,7 @@ namespace BibliotekaKlasa
             {
                 // Non-null values keep the size inferred from the value. Decimal precision and
                 // scale are left unset here.
-                xOutParam = new SqlParameter(naziv.ToString(), param_type)
+                parametar = new SqlParameter(naziv.ToString(), param_type)
                 {
                     TypeName = vratiNazivTipa(vrednost),
                     Value = vrednost
@@ -1080,7 +1069,7 @@ namespace BibliotekaKlasa
 
             // The name comes from naziv.ToString(), so a null name throws and ends up in the
             // caller's catch.
-            return xOutParam;
+            return parametar;
         }
     }
 }
