@@ -496,16 +496,16 @@ namespace BibliotekaKlasa
             // ne prikazivati toast ako MainForm nije spreman ili je disposed
             if (_mainForm == null || _mainForm.IsDisposed || !_mainForm.IsHandleCreated) return;
 
-            string nazivForme = "epKontroleNew";
+            string prostorImenaForme = "epKontroleNew";
             string nazivKlase = "EpH_ToastNotifikacija";
-            string fullNamespace = nazivForme.Trim() + "." + nazivKlase.Trim();
+            string fullNamespace = prostorImenaForme.Trim() + "." + nazivKlase.Trim();
 
             // prosledi indeks forme da se ne preklapa sa prethodnom
             object[] parameteriFreeForm = new object[] { notif, _openToastCount };
 
             try
             {
-                var forma = FormFactory.KreirajFormu(nazivForme, fullNamespace, parameteriFreeForm) as System.Windows.Forms.Form;
+                var forma = FormFactory.KreirajFormu(prostorImenaForme, fullNamespace, parameteriFreeForm) as System.Windows.Forms.Form;
                 if (forma == null) return;
 
                 // broj otvorenih toast-ova
@@ -561,18 +561,18 @@ namespace BibliotekaKlasa
                         cmd.Parameters.Add("@kor_id", SqlDbType.Int).Value = AktivanKorisnik.ID;
                         cmd.Parameters.Add("@zaDatumVreme", SqlDbType.DateTime).Value = System.DBNull.Value;
 
-                        DataSet dsNajuzi = new DataSet();
+                        DataSet dsZakazano = new DataSet();
 
                         using (SqlDataAdapter da = new SqlDataAdapter(cmd))
                         {
-                            da.Fill(dsNajuzi);
+                            da.Fill(dsZakazano);
                         }
 
-                        if (dsNajuzi.Tables.Count > 0 && dsNajuzi.Tables[0].Rows.Count > 0)
+                        if (dsZakazano.Tables.Count > 0 && dsZakazano.Tables[0].Rows.Count > 0)
                         {
                             // Only the first row of the first table is read. Column 0 is the
                             // open-calendar flag and column 1 is the toast message.
-                            DataRow dr = dsNajuzi.Tables[0].Rows[0];
+                            DataRow dr = dsZakazano.Tables[0].Rows[0];
 
                             notif = new EpH_Notifikacija
                             {
