@@ -68,14 +68,14 @@ namespace BibliotekaKlasa
         /// </summary>
         private string Get_Naslov_Zadatka()
         {
-            string a = "";
+            string naslov = "";
             if (Id > 0)
             {
-                a = Class1.EpH_GetTekstLekseme(151) + ": " + Broj.ToString() + ", " +
+                naslov = Class1.EpH_GetTekstLekseme(151) + ": " + Broj.ToString() + ", " +
                     Class1.EpH_GetTekstLekseme(2067) + ": " + (DatumEvidencije.HasValue ? DatumEvidencije.Value.ToString("dd.MM.yyyy") : "  .  .  ") + ", " +
                     Class1.EpH_GetTekstLekseme(26) + ": " + Naziv.ToString();
             }
-            return a;
+            return naslov;
         }
 
         public bool DaliDefault { get { return _DaliDefault; } set { _DaliDefault = value; } }

@@ -93,18 +93,18 @@ namespace BibliotekaKlasa
 				string tipForme = f.NamespaceForme.Trim() + "." + nazivForme.Trim();
 				// The form is disposed when the using block ends, so RETURN_VALUE and DialogResult
 				// are read before that. The result is always [RETURN_VALUE, DialogResult].
-				using (var odustajanjeForma = Albeno.Factory.FormFactory.KreirajFormu(f.NamespaceForme, tipForme, parametri) as BaznaFormaApstract)
+				using (var forma = Albeno.Factory.FormFactory.KreirajFormu(f.NamespaceForme, tipForme, parametri) as BaznaFormaApstract)
 				{
-					if (odustajanjeForma != null)
+					if (forma != null)
 					{
 						// If the form's start precondition is not met, this returns null without
 						// showing any message here.
-						if (odustajanjeForma.IspunjenPreduslovZaStartovanje)
+						if (forma.IspunjenPreduslovZaStartovanje)
 						{
-							odustajanjeForma.Owner = owner;
-							odustajanjeForma.ShowDialog(owner);
-							return new object[]{ odustajanjeForma.RETURN_VALUE,
-												 odustajanjeForma.DialogResult};
+							forma.Owner = owner;
+							forma.ShowDialog(owner);
+							return new object[]{ forma.RETURN_VALUE,
+												 forma.DialogResult};
 						}
 						return null;
 					}
