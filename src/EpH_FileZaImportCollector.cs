@@ -221,17 +221,16 @@ namespace BibliotekaKlasa
                 // Only direct subfolders are scanned. The case-insensitive sort makes the result
                 // order independent of the order in which the file system lists folders.
                 Array.Sort(svasubfolderi, StringComparer.OrdinalIgnoreCase);
-                DirectoryInfo diSaMapiranje;
 
-                foreach (var saMapiranje in svasubfolderi)
+                foreach (var putanjaPodfoldera in svasubfolderi)
                 {
-                    podfolder = saMapiranje;
-                    diSaMapiranje = new DirectoryInfo(podfolder);
+                    podfolder = putanjaPodfoldera;
+                    diPodfolder = new DirectoryInfo(podfolder);
 
                     // Every subfolder gets an item even when its file is missing. Such an item has
                     // Postoji false and carries the expected path.
                     putanjaFajla = VratiPutanjuExcelFajla(podfolder, nazivFajlaPoFolderu, out postoji);
-                    result.Add(new EpH_FileZaImport(putanjaFajla, Path.GetFileName(putanjaFajla), podfolder, diSaMapiranje.Name, false, postoji));
+                    result.Add(new EpH_FileZaImport(putanjaFajla, Path.GetFileName(putanjaFajla), podfolder, diPodfolder.Name, false, postoji));
                 }
             }
             catch
@@ -308,17 +307,17 @@ namespace BibliotekaKlasa
             // both exist.
             for (int i = 0; i < kandidati.Count; i++)
             {
-                string tmp = Path.Combine(folder, kandidati[i]);
+                string putanjaKandidata = Path.Combine(folder, kandidati[i]);
 
                 // File.Exists returns false instead of throwing for invalid paths or missing
                 // permission, so such a candidate just counts as absent.
-                bool existsFile = File.Exists(tmp);
-                DBG("  kandidat: '" + tmp + "' -> File.Exists=" + existsFile);
+                bool existsFile = File.Exists(putanjaKandidata);
+                DBG("  kandidat: '" + putanjaKandidata + "' -> File.Exists=" + existsFile);
 
                 if (existsFile)
                 {
                     postoji = true;
-                    return tmp;
+                    return putanjaKandidata;
                 }
             }
 
