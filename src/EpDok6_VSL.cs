@@ -134,7 +134,7 @@ namespace BibliotekaKlasa
                         {
                             // Distinct compares strings, so " 5" and "05" both reach here as 5.
                             // This check keeps each number once, in order of first appearance.
-                            if (lista.Cast<Int16>().Where(b => b == broj).Count() < 1)
+                            if (lista.Where(b => b == broj).Count() < 1)
                             {
                                 lista.Add(broj);
                             }

@@ -412,7 +412,7 @@ namespace BibliotekaKlasa
                 // DodatniPodaciZadatka subclass.
                 default:
                     {
-                        string textLekseme = EpH_EnumExtensions.EpH_GetTextLekseme((Enum)tip);
+                        string textLekseme = EpH_EnumExtensions.EpH_GetTextLekseme(tip);
                         throw new NotSupportedException($"Nije podrzan tip zadatka: {textLekseme}");
                     }
             }
