@@ -1018,15 +1018,15 @@ namespace BibliotekaKlasa
                     }
                     else
                     {
-                        string ss = System.Convert.ToString(e.UserState);
+                        string poruka = System.Convert.ToString(e.UserState);
                         try
                         {
                             // UserState is expected as "current" + delimiter + "total". For
                             // example, "3~^12" gives 3 of 12, or 25. With fewer than two parts the
                             // index throws, the catch swallows it, and the percentage stays 0.
-                            string[] angleArray = ss.ToString().Split(new[] { xDefaultProgressMessageDelimiter }, StringSplitOptions.None);
-                            iC = angleArray[1].AspToInt64();
-                            iLast = angleArray[0].AspToInt64();
+                            string[] delovi = poruka.Split(new[] { xDefaultProgressMessageDelimiter }, StringSplitOptions.None);
+                            iC = delovi[1].AspToInt64();
+                            iLast = delovi[0].AspToInt64();
                             if (iC == iLast)
                             {
                                 if (iLast > 0) pC = 100.0;
