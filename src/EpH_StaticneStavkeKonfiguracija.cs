@@ -15,7 +15,7 @@ namespace BibliotekaKlasa
     {
         public static List<IEpH_CustomPodatak> EpH_GetKonfiguracijaStaticneStavke(int fk_staticneStavke)
         {
-            List<IEpH_CustomPodatak> p = new List<IEpH_CustomPodatak>();
+            List<IEpH_CustomPodatak> parametri = new List<IEpH_CustomPodatak>();
             // Any failure here (connection, procedure, a missing result table, a bad row) is
             // swallowed. The caller gets an empty list, or only the rows added before the failure.
             try
@@ -49,7 +49,7 @@ namespace BibliotekaKlasa
                             {
                                 // Each row must have columns id and parametar1. The parametar1
                                 // text becomes the parameter's Naziv.
-                                p.Add(new EpH_ParametarKonfiguracijeSS(AspExt.AspToInt32(row["id"]), row["parametar1"].ToString(), fk_staticneStavke));
+                                parametri.Add(new EpH_ParametarKonfiguracijeSS(AspExt.AspToInt32(row["id"]), row["parametar1"].ToString(), fk_staticneStavke));
                             }
                         }
                     }
@@ -58,7 +58,7 @@ namespace BibliotekaKlasa
             catch
             {
             }
-            return p;
+            return parametri;
         }
 
         public static int EpH_GetStaticnaStavkaKonfiguracijaInt(int fk_staticneStavke)
