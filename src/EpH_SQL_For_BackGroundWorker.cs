@@ -944,7 +944,7 @@ namespace BibliotekaKlasa
         // It won't work for 'Object', etc. You'd have to add extra cases
         // to get it to work for 'Object' etc.
         /////////////////////////////////////////////////////////////////
-        private static SqlDbType vratiVrednostParametra(object o)
+        private static SqlDbType vratiTipParametra(object o)
         {
             // Maps by exact runtime type, so types not listed here, such as byte or DBNull, fall
             // through to NVarChar. A boxed nullable value arrives as its underlying
@@ -1043,7 +1043,7 @@ namespace BibliotekaKlasa
             }
 
             // DBNull has no listed type, so it maps to NVarChar.
-            SqlDbType param_type = vratiVrednostParametra(vrednost);
+            SqlDbType param_type = vratiTipParametra(vrednost);
 
             SqlParameter parametar = new SqlParameter();
             // DBNull gets size -1, meaning max length, so any NVarChar parameter on the server

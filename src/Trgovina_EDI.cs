@@ -1043,7 +1043,7 @@ namespace BibliotekaKlasa
         /// Maps the runtime type of a value to a SQL type. Any type not listed, including DBNull,
         /// falls back to NVarChar.
         /// </summary>
-        private static SqlDbType vratiVrednostParametra(object o)
+        private static SqlDbType vratiTipParametra(object o)
         {
             if (o.GetType() == typeof(int))
             {
@@ -1135,7 +1135,7 @@ namespace BibliotekaKlasa
             }
             // Null has to become DBNull before this call, because the type lookup calls GetType
             // and would throw on null.
-            SqlDbType tipParametra = vratiVrednostParametra(vrednost);
+            SqlDbType tipParametra = vratiTipParametra(vrednost);
             SqlParameter param = new SqlParameter();
             if (vrednost == DBNull.Value)
             {
