@@ -47,7 +47,7 @@ namespace BibliotekaKlasa.TelsaTo
         {
             // All rows go in one request, with no size limit and no empty check. Exceptions are
             // not caught here and reach the caller.
-            ReguestArticlesHanshowPriSmart manipuland = GetListaTelsaToSlog(PricerRequest.Podaci, storeCode, PricerRequest.ModelId);
+            ReguestArticlesHanshowPriSmart zahtev = GetListaTelsaToSlog(PricerRequest.Podaci, storeCode, PricerRequest.ModelId);
             // Ignore leaves out members that hold their default value. Zero prices, such as price2
             // when there is no promotion, and zero rsrvInt fields are not sent. Empty strings are
             // still written, because the default for a string is null.
@@ -56,7 +56,7 @@ namespace BibliotekaKlasa.TelsaTo
                 DefaultValueHandling = DefaultValueHandling.Ignore,
                 DateFormatHandling = DateFormatHandling.IsoDateFormat
             };
-            string json = JsonConvert.SerializeObject(manipuland, settings);
+            string json = JsonConvert.SerializeObject(zahtev, settings);
             // This identifier is generated locally and is not returned by the service. It is also
             // returned when the request fails.
             string uniqueIdentifier = Guid.NewGuid().ToString();
@@ -77,8 +77,8 @@ namespace BibliotekaKlasa.TelsaTo
         {
             const int batchSize = 10000;
 
-            ReguestArticlesHanshowPriSmart manipulandFull = GetListaTelsaToSlog(PricerRequest.Podaci, storeCode, PricerRequest.ModelId);
-            if (manipulandFull == null || manipulandFull.items == null || manipulandFull.items.Count == 0)
+            ReguestArticlesHanshowPriSmart zahtev = GetListaTelsaToSlog(PricerRequest.Podaci, storeCode, PricerRequest.ModelId);
+            if (zahtev == null || zahtev.items == null || zahtev.items.Count == 0)
             {
                 // An empty or missing table sends no request but still reports success (99).
                 return new PricerManagerReceived("Nema podataka za slanje.", string.Empty, 99);
@@ -86,13 +86,13 @@ namespace BibliotekaKlasa.TelsaTo
 
             // Items are grouped by their position divided by 10,000. For example, 25,000 items
             // become packages of 10,000, 10,000 and 5,000, in their original order.
-            var batches = manipulandFull.items
+            var batches = zahtev.items
                 .Select((item, index) => new { item, index })
                 .GroupBy(x => x.index / batchSize)
                 .Select(g => g.Select(x => x.item).ToList())
                 .ToList();
 
-            int totalItems = manipulandFull.items.Count;
+            int totalItems = zahtev.items.Count;
             int successCount = 0;
             int errorCount = 0;
             StringBuilder errorMessages = new StringBuilder();
@@ -113,10 +113,10 @@ namespace BibliotekaKlasa.TelsaTo
                     // replaced here on each pass and hold only the last package once the loop
                     // ends. The customer and store codes set during conversion stay the same for
                     // all packages.
-                    manipulandFull.items = batches[i];
-                    manipulandFull.batchNo = Guid.NewGuid().ToString();
+                    zahtev.items = batches[i];
+                    zahtev.batchNo = Guid.NewGuid().ToString();
                     
-                    string json = JsonConvert.SerializeObject(manipulandFull, settings);
+                    string json = JsonConvert.SerializeObject(zahtev, settings);
                     var result = request.Request(new RequestParametersHanshowPriSmart(json));
 
                     if (result.StatusCode == HttpHanshowPriSmartStatusCode.Success)

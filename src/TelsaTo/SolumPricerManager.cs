@@ -9,7 +9,7 @@ namespace BibliotekaKlasa.TelsaTo
     {
         private const string clearBuffer = "";
 
-        private ISolumRequest aimrequest;
+        private ISolumRequest solumRequest;
 
         private string storeCode;
         private string mappingCode;
@@ -22,7 +22,7 @@ namespace BibliotekaKlasa.TelsaTo
         {
             RestfulWebServiceManager service = new RestfulWebServiceManager();
 
-            this.aimrequest = service.Create(new ApiConfiguration
+            this.solumRequest = service.Create(new ApiConfiguration
             {
                 PrimaryUrl = KojiElement.zBaseURL,
                 ServiceModelTag = KojiElement.Model,
@@ -53,7 +53,7 @@ namespace BibliotekaKlasa.TelsaTo
             // This id is made locally and is not passed to the service, so it only tags the
             // result.
             string requestId = Guid.NewGuid().ToString();
-            SolumResult result = this.aimrequest.Request(new RequestParametersArticles(jsonString));
+            SolumResult result = this.solumRequest.Request(new RequestParametersArticles(jsonString));
             
             int krajnjiRezultat = 2;
             // Only a status from 1 to 299 counts as success; 0 or 300 and above keeps 2.
