@@ -492,8 +492,8 @@ namespace BibliotekaKlasa
 		                                               DataGridViewCellPaintingEventArgs e,
 		                                               string columnName,
 		                                               Color backColor, Color foreColor) {
-			Color backColorX = e.RowIndex % 2 == 0 ? ControlPaint.LightLight(backColor) : ControlPaint.Light(backColor);
-			SolidBrush cellBackground = new SolidBrush(e.RowIndex == dgv.CurrentRow.Index ? e.CellStyle.SelectionBackColor : backColorX);
+			Color cellBackColor = e.RowIndex % 2 == 0 ? ControlPaint.LightLight(backColor) : ControlPaint.Light(backColor);
+			SolidBrush cellBackground = new SolidBrush(e.RowIndex == dgv.CurrentRow.Index ? e.CellStyle.SelectionBackColor : cellBackColor);
 			if (dgv.Columns[e.ColumnIndex].Name == columnName) {
 				// alignment
 				TextFormatFlags flags = TextFormatFlags.Default;
@@ -1207,7 +1207,7 @@ namespace BibliotekaKlasa
 									e.Graphics.FillRectangle(headerBackBrush, columnHeaderRectangle);
 								}
 								foreach (var item in levels) {
-									int columnHeaderWidth = 0;
+									int groupWidth = 0;
 									bool groupXSet = false;
 									int groupX = 0;
 									// cutOverflow true here, so a partly scrolled column adds only
@@ -1219,7 +1219,7 @@ namespace BibliotekaKlasa
 											groupXSet = true;
 										}
 									}
-									columnHeaderWidth += firstStaticColumnRect.Width;
+									groupWidth += firstStaticColumnRect.Width;
 									// izracunaj sirinu do poslednje kolone
 									foreach (var clm in item.COLLAPSE_FROM_TO_LIST) {
 										var lastStaticColumnRect = dgv.GetCellDisplayRectangle(clm, -1, true);
@@ -1229,10 +1229,10 @@ namespace BibliotekaKlasa
 												groupXSet = true;
 											}
 										}
-										columnHeaderWidth += lastStaticColumnRect.Width;
+										groupWidth += lastStaticColumnRect.Width;
 									}
 									groupX--;
-									var headerRectangle = new Rectangle(groupX, headers.EpH_DGV_HeaderRowHeight * item.Level, columnHeaderWidth, headers.EpH_DGV_HeaderRowHeight);
+									var headerRectangle = new Rectangle(groupX, headers.EpH_DGV_HeaderRowHeight * item.Level, groupWidth, headers.EpH_DGV_HeaderRowHeight);
 									using (var headerBackBrush = EpH_GraphicsUtil.EpH_GetLGB(columnHeaderRectangle, columnHeaderBackColor, colLGFactors)) {
 										var backHeaderRectangle = new Rectangle(headerRectangle.X + (item.CollapseExpandBox ? 16 : 0), headerRectangle.Y, headerRectangle.Width - (item.CollapseExpandBox ? 16 : 0), headerRectangle.Height);
 										e.Graphics.FillRectangle(headerBackBrush, backHeaderRectangle);
