@@ -365,7 +365,7 @@ namespace BibliotekaKlasa
         /// <returns>Vraća DataSet</returns>
         public DataSet G_GetDatasetExecText(int? fk_orgjed, string command_text, string baza, TipDizanjaGreske tipDizanjaGreske, ref string error)
         {
-            DataSet x = new DataSet();
+            DataSet ds = new DataSet();
             if (string.IsNullOrEmpty(API.PutanjaAPI))
             {
                 error = "Putanja servisa nije inicijalizovana!";
@@ -402,7 +402,7 @@ namespace BibliotekaKlasa
                     }
                 }
                 else
-                    x = jsonToDataSet(response.Content);
+                    ds = jsonToDataSet(response.Content);
             }
             catch (Exception ex)
             {
@@ -416,7 +416,7 @@ namespace BibliotekaKlasa
                         throw new Exception(error);
                 }
             }
-            return x;
+            return ds;
         }
 
         /// <summary>
@@ -451,7 +451,7 @@ namespace BibliotekaKlasa
         public DataSet G_ExecDataAdapterProcedure(int? fk_orgjed, string naziv_procedure, object[,] filteri,string baza, TipDizanjaGreske tipDizanjaGreske, ref string error)
         {
             List<ParametriSPDto> lspd = new List<ParametriSPDto>();
-            DataSet x = new DataSet();
+            DataSet ds = new DataSet();
 
             if (string.IsNullOrEmpty(API.PutanjaAPI))
             {
@@ -497,7 +497,7 @@ namespace BibliotekaKlasa
                     }
                 }
                 else
-                    x = jsonToDataSet(response.Content);
+                    ds = jsonToDataSet(response.Content);
             }
             catch (Exception ex)
             {
@@ -511,7 +511,7 @@ namespace BibliotekaKlasa
                         throw new Exception(error);
                 }
             }
-            return x;
+            return ds;
         }
 
 
@@ -901,7 +901,7 @@ namespace BibliotekaKlasa
         public DataSet SEOP_VratiPodatkeIzlazneOtpremnice_BO(int? fk_oj, object[,] filteri, TipDizanjaGreske tipDizanjaGreske, ref string error)
         {
             List<ParametriSPDto> lspd = new List<ParametriSPDto>();
-            DataSet x = new DataSet();
+            DataSet ds = new DataSet();
 
             if (string.IsNullOrEmpty(API.PutanjaAPI))
             {
@@ -948,7 +948,7 @@ namespace BibliotekaKlasa
                     }
                 }
                 else
-                    x = jsonToDataSet(response.Content);
+                    ds = jsonToDataSet(response.Content);
             }
             catch (Exception ex)
             {
@@ -962,7 +962,7 @@ namespace BibliotekaKlasa
                         throw new Exception(error);
                 }
             }
-            return x;
+            return ds;
         }
 
 
@@ -980,7 +980,7 @@ namespace BibliotekaKlasa
         public DataSet IR_VratiPodatke_Prikaz(IR_Entitet tip, object[,] filteri, TipDizanjaGreske tipDizanjaGreske, ref string error)
         {
             List<ParametriSPDto> lspd = new List<ParametriSPDto>();
-            DataSet x = new DataSet();
+            DataSet ds = new DataSet();
             string UrlRest = "";
 
             if (string.IsNullOrEmpty(API.PutanjaAPI))
@@ -1036,7 +1036,7 @@ namespace BibliotekaKlasa
                     }
                 }
                 else
-                    x = jsonToDataSet(response.Content);
+                    ds = jsonToDataSet(response.Content);
             }
             catch (Exception ex)
             {
@@ -1050,7 +1050,7 @@ namespace BibliotekaKlasa
                         throw new Exception(error);
                 }
             }
-            return x;
+            return ds;
         }
 
         /// <summary>
@@ -1063,7 +1063,7 @@ namespace BibliotekaKlasa
         public DataSet IR_VratiDetalje_Prikaz(IR_Entitet tip, object[,] parametri, TipDizanjaGreske tipDizanjaGreske, ref string error)
         {
             List<ParametriSPDto> lspd = new List<ParametriSPDto>();
-            DataSet x = new DataSet();
+            DataSet ds = new DataSet();
             string UrlRest = "";
 
             if (string.IsNullOrEmpty(API.PutanjaAPI))
@@ -1118,7 +1118,7 @@ namespace BibliotekaKlasa
                     }
                 }
                 else
-                    x = jsonToDataSet(response.Content);
+                    ds = jsonToDataSet(response.Content);
             }
             catch (Exception ex)
             {
@@ -1132,7 +1132,7 @@ namespace BibliotekaKlasa
                         throw new Exception(error);
                 }
             }
-            return x;
+            return ds;
         }
 
 
@@ -1145,7 +1145,7 @@ namespace BibliotekaKlasa
         public DataSet IR_VratiArtikalNijeNaPrijemu(object[,] parametri, TipDizanjaGreske tipDizanjaGreske, ref string error)
         {
             List<ParametriSPDto> lspd = new List<ParametriSPDto>();
-            DataSet x = new DataSet();
+            DataSet ds = new DataSet();
            
             if (string.IsNullOrEmpty(API.PutanjaAPI))
             {
@@ -1194,7 +1194,7 @@ namespace BibliotekaKlasa
                     }
                 }
                 else
-                    x = jsonToDataSet(response.Content);
+                    ds = jsonToDataSet(response.Content);
             }
 
             catch (Exception ex)
@@ -1209,7 +1209,7 @@ namespace BibliotekaKlasa
                         throw new Exception(error);
                 }
             }
-            return x;
+            return ds;
         }
 
 
@@ -1222,7 +1222,7 @@ namespace BibliotekaKlasa
         public DataSet IR_GetOperacijaPodaci(IR_Entitet tip, object[,] parametri, TipDizanjaGreske tipDizanjaGreske, ref string error)
         {
             List<ParametriSPDto> lspd = new List<ParametriSPDto>();
-            DataSet x = new DataSet();
+            DataSet ds = new DataSet();
             string UrlRest = "";
 
             if (string.IsNullOrEmpty(API.PutanjaAPI))
@@ -1279,7 +1279,7 @@ namespace BibliotekaKlasa
                     }
                 }
                 else
-                    x = jsonToDataSet(response.Content);
+                    ds = jsonToDataSet(response.Content);
             }
             catch (Exception ex)
             {
@@ -1293,7 +1293,7 @@ namespace BibliotekaKlasa
                         throw new Exception(error);
                 }
             }
-            return x;
+            return ds;
         }
 
         /// <summary>
@@ -1380,7 +1380,7 @@ namespace BibliotekaKlasa
         public DataSet IR_KreirajPosledicnaDokumenta(object[,] parametri, TipDizanjaGreske tipDizanjaGreske, ref string error)
         {
             List<ParametriSPDto> lspd = new List<ParametriSPDto>();
-            DataSet x = new DataSet();
+            DataSet ds = new DataSet();
 
             if (string.IsNullOrEmpty(API.PutanjaAPI))
             {
@@ -1429,7 +1429,7 @@ namespace BibliotekaKlasa
                     }
                 }
                 else
-                    x = jsonToDataSet(response.Content);
+                    ds = jsonToDataSet(response.Content);
             }
             catch (Exception ex)
             {
@@ -1444,7 +1444,7 @@ namespace BibliotekaKlasa
                         throw new Exception(error);
                 }
             }
-            return x;
+            return ds;
         }
 
 
@@ -1458,7 +1458,7 @@ namespace BibliotekaKlasa
         /// <returns></returns>
         public DataSet IR_VratiReklamacijaPosledicnaDokumenta(int fk_St_448, long fk_id, string guid_id, TipDizanjaGreske tipDizanjaGreske, ref string error)
         {
-            DataSet x = new DataSet();
+            DataSet ds = new DataSet();
 
             if (string.IsNullOrEmpty(API.PutanjaAPI))
             {
@@ -1496,7 +1496,7 @@ namespace BibliotekaKlasa
                     }
                 }
                 else
-                    x = jsonToDataSet(response.Content);
+                    ds = jsonToDataSet(response.Content);
             }
             catch (Exception ex)
             {
@@ -1511,7 +1511,7 @@ namespace BibliotekaKlasa
                         throw new Exception(error);
                 }
             }
-            return x;
+            return ds;
         }
 
         /// <summary>
@@ -1524,7 +1524,7 @@ namespace BibliotekaKlasa
         /// <returns></returns>
         public DataSet IR_VratiPovezanaDokumenta(int? fk_St_448, string guid_id, string guid_dokumenta, TipDizanjaGreske tipDizanjaGreske, ref string error)
         {
-            DataSet x = new DataSet();
+            DataSet ds = new DataSet();
 
             if (string.IsNullOrEmpty(API.PutanjaAPI))
             {
@@ -1562,7 +1562,7 @@ namespace BibliotekaKlasa
                     }
                 }
                 else
-                    x = jsonToDataSet(response.Content);
+                    ds = jsonToDataSet(response.Content);
             }
             catch (Exception ex)
             {
@@ -1578,7 +1578,7 @@ namespace BibliotekaKlasa
                 }
 
             }
-            return x;
+            return ds;
         }
 
 
