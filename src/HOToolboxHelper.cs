@@ -278,10 +278,10 @@ namespace BibliotekaKlasa
         {
             try
             {
-                object ds = JsonConvert.DeserializeObject(jsonString);
+                object jsonObject = JsonConvert.DeserializeObject(jsonString);
                 DataSet dataSet = new DataSet();
 
-                var data = JObject.Parse(ds.ToString());
+                var data = JObject.Parse(jsonObject.ToString());
                 foreach (var elem in data["Tables"])
                 {
                     var table = ConvertJsonTableToDataTable(elem);
