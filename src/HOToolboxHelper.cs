@@ -2259,14 +2259,14 @@ namespace BibliotekaKlasa
         public void GetAutentificationFromDB(ref string server, ref string greskaStr, ref bool greska)
         {
             int sifraKonekcije = 0;
-            var astat = EpH_StaticneStavkeKonfiguracija.EpH_GetKonfiguracijaStaticneStavke(9664);
-            if (astat.Count > 0)
+            var stavke = EpH_StaticneStavkeKonfiguracija.EpH_GetKonfiguracijaStaticneStavke(9664);
+            if (stavke.Count > 0)
             {
 
                 try
                 {
 
-                    if (int.TryParse(astat[0].Naziv, out sifraKonekcije))
+                    if (int.TryParse(stavke[0].Naziv, out sifraKonekcije))
                     {
                         // 3. Dohvati ID konekcije
                         int idKonekcije = GetIdKonekcijeFromSifra(sifraKonekcije);
