@@ -475,22 +475,22 @@ namespace BibliotekaKlasa.ECommerce
                     shippingCostCalculationResponse.StatusCode = restResponse.StatusCode;
                     try
                     {
-                        RecalculateDeliveryCostResponse suborderDeliveryStatus = JsonConvert.DeserializeObject<RecalculateDeliveryCostResponse>(sResponse,
+                        RecalculateDeliveryCostResponse parsedResponse = JsonConvert.DeserializeObject<RecalculateDeliveryCostResponse>(sResponse,
                                                 new JsonSerializerSettings
                                                 {
                                                     DefaultValueHandling = DefaultValueHandling.Ignore,
                                                     DateFormatHandling = DateFormatHandling.IsoDateFormat
                                                 });
-                        if (suborderDeliveryStatus != null)
+                        if (parsedResponse != null)
                         {
                             // From here on StatusCode comes from the body alone. The type has no
                             // constructor default, so a body without StatusCode yields 0, and IsOK
                             // is false.
-                            shippingCostCalculationResponse = suborderDeliveryStatus;
-                            shippingCostCalculationResponse.StatusCode = suborderDeliveryStatus.StatusCode;
-                            if (suborderDeliveryStatus.ErrorMessage != null)
+                            shippingCostCalculationResponse = parsedResponse;
+                            shippingCostCalculationResponse.StatusCode = parsedResponse.StatusCode;
+                            if (parsedResponse.ErrorMessage != null)
                             {
-                                shippingCostCalculationResponse.ErrorMessage = suborderDeliveryStatus.ErrorMessage;
+                                shippingCostCalculationResponse.ErrorMessage = parsedResponse.ErrorMessage;
                             }
                         }
                     }
@@ -509,18 +509,18 @@ namespace BibliotekaKlasa.ECommerce
                     shippingCostCalculationResponse.StatusCode = restResponse.StatusCode;
                     try
                     {
-                        RecalculateDeliveryCostResponse suborderDeliveryStatus = JsonConvert.DeserializeObject<RecalculateDeliveryCostResponse>(sResponse,
+                        RecalculateDeliveryCostResponse parsedResponse = JsonConvert.DeserializeObject<RecalculateDeliveryCostResponse>(sResponse,
                                               new JsonSerializerSettings
                                               {
                                                   DefaultValueHandling = DefaultValueHandling.Ignore,
                                                   DateFormatHandling = DateFormatHandling.IsoDateFormat
                                               });
 
-                        if (suborderDeliveryStatus != null)
+                        if (parsedResponse != null)
                         {
-                            if (suborderDeliveryStatus.ErrorMessage != null)
+                            if (parsedResponse.ErrorMessage != null)
                             {
-                                shippingCostCalculationResponse.ErrorMessage = suborderDeliveryStatus.ErrorMessage;
+                                shippingCostCalculationResponse.ErrorMessage = parsedResponse.ErrorMessage;
                             }
                         }
                     }
