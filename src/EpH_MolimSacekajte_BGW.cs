@@ -947,34 +947,34 @@ namespace BibliotekaKlasa
         private void worker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
             if (this.DesignMode) return;
-            long iC = 0;
-            long iLast = 0;
-            double pC = 0.0;
+            long ukupno = 0;
+            long trenutno = 0;
+            double procenat = 0.0;
             switch (XTip)
             {
                 case EpH_MessageBoxTip.ProgressSpinnerLocalCount:
                 case EpH_MessageBoxTip.OnlyProgressLocalCount:
                 case EpH_MessageBoxTip.SpinnerPercentLocalCount:
-                    iC = LocalCount.AspToInt64();
-                    iLast = LocalCurrent.AspToInt64();
+                    ukupno = LocalCount;
+                    trenutno = LocalCurrent;
                     // Equal counts give 100 only when work has started; 0 of 0 stays at 0.
-                    if (iC == iLast)
+                    if (ukupno == trenutno)
                     {
-                        if (iLast > 0) pC = 100.0;
+                        if (trenutno > 0) procenat = 100.0;
                     }
                     else
                     {
                         try
                         {
-                            double dP = ((double)iLast / (double)iC) * 100.0;
+                            double dP = ((double)trenutno / (double)ukupno) * 100.0;
                             // Math.Round rounds halves to even: 1 of 8 gives 12.5, shown as 12,
                             // and 3 of 8 gives 37.5, shown as 38.
-                            pC = Math.Round(dP, 0);
+                            procenat = Math.Round(dP, 0);
                             
                         }
                         catch { }
                     }
-                    EpH_ProgressChangedEventArgs pceBGWA = new EpH_ProgressChangedEventArgs(e.ProgressPercentage, e.UserState, (float)pC, XProgressText, XIdObrada, iLast, iC);
+                    EpH_ProgressChangedEventArgs pceBGWA = new EpH_ProgressChangedEventArgs(e.ProgressPercentage, e.UserState, (float)procenat, XProgressText, XIdObrada, trenutno, ukupno);
                     OnEpProgressChangedEvent(pceBGWA);
                     // angleCount is set once per run, because AnulirajProgress resets it to 0.
                     if (angleCount == 0.0f)
@@ -1025,24 +1025,24 @@ namespace BibliotekaKlasa
                             // example, "3~^12" gives 3 of 12, or 25. With fewer than two parts the
                             // index throws, the catch swallows it, and the percentage stays 0.
                             string[] delovi = poruka.Split(new[] { xDefaultProgressMessageDelimiter }, StringSplitOptions.None);
-                            iC = delovi[1].AspToInt64();
-                            iLast = delovi[0].AspToInt64();
-                            if (iC == iLast)
+                            ukupno = delovi[1].AspToInt64();
+                            trenutno = delovi[0].AspToInt64();
+                            if (ukupno == trenutno)
                             {
-                                if (iLast > 0) pC = 100.0;
+                                if (trenutno > 0) procenat = 100.0;
                             }
                             else
                             {
                                 try
                                 {
-                                    double dP = ((double)iLast / (double)iC) * 100.0;
-                                    pC = Math.Round(dP, 0);
+                                    double dP = ((double)trenutno / (double)ukupno) * 100.0;
+                                    procenat = Math.Round(dP, 0);
                                 }
                                 catch { }
                             }
                         }
                         catch { }
-                        EpH_ProgressChangedEventArgs pceKontrolaA = new EpH_ProgressChangedEventArgs(e.ProgressPercentage, e.UserState, (float)pC, XProgressText, XIdObrada, iLast, iC);
+                        EpH_ProgressChangedEventArgs pceKontrolaA = new EpH_ProgressChangedEventArgs(e.ProgressPercentage, e.UserState, (float)procenat, XProgressText, XIdObrada, trenutno, ukupno);
                         OnEpProgressChangedEvent(pceKontrolaA);
                         if (angleCount == 0.0f)
                         {
