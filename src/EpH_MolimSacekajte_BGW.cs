@@ -1296,9 +1296,8 @@ namespace BibliotekaKlasa
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string sss = ex.Message;
             }
             finally
             {
@@ -1374,9 +1373,8 @@ namespace BibliotekaKlasa
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string sss = ex.Message;
             }
             finally
             {
