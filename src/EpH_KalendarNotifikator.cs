@@ -304,7 +304,7 @@ namespace BibliotekaKlasa
 
             string nazivForme = "EpH_KalendarKonkretnihZadataka";
             string prostorImenaForme = string.Empty;
-            string fullNamespace = string.Empty;
+            string tipForme = string.Empty;
             object[] parametri = null;
 
             try
@@ -314,10 +314,10 @@ namespace BibliotekaKlasa
                 if (forma != null)
                 {
                     prostorImenaForme = forma.NamespaceForme;
-                    fullNamespace = prostorImenaForme.Trim() + "." + nazivForme.Trim();
+                    tipForme = prostorImenaForme.Trim() + "." + nazivForme.Trim();
 
                     object[] parameteriFreeForm = new object[] { true };
-                    var kreiranaForma = FormFactory.KreirajFormu(prostorImenaForme, fullNamespace, parameteriFreeForm) as Albeno.Forme.BaznaFormaApstract;
+                    var kreiranaForma = FormFactory.KreirajFormu(prostorImenaForme, tipForme, parameteriFreeForm) as Albeno.Forme.BaznaFormaApstract;
                     if (kreiranaForma != null && kreiranaForma.IspunjenPreduslovZaStartovanje)
                     {
                         kreiranaForma.ShowDialog(_mainForm);
@@ -498,14 +498,14 @@ namespace BibliotekaKlasa
 
             string prostorImenaForme = "epKontroleNew";
             string nazivKlase = "EpH_ToastNotifikacija";
-            string fullNamespace = prostorImenaForme.Trim() + "." + nazivKlase.Trim();
+            string tipForme = prostorImenaForme.Trim() + "." + nazivKlase.Trim();
 
             // prosledi indeks forme da se ne preklapa sa prethodnom
             object[] parameteriFreeForm = new object[] { notif, _openToastCount };
 
             try
             {
-                var forma = FormFactory.KreirajFormu(prostorImenaForme, fullNamespace, parameteriFreeForm) as System.Windows.Forms.Form;
+                var forma = FormFactory.KreirajFormu(prostorImenaForme, tipForme, parameteriFreeForm) as System.Windows.Forms.Form;
                 if (forma == null) return;
 
                 // broj otvorenih toast-ova
