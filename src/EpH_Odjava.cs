@@ -560,7 +560,7 @@ namespace BibliotekaKlasa
                 {
                     // Rows are collected first and grouped afterwards, so groups stay together
                     // even when the table is not sorted by FK_VG_Artikal.
-                    List<IEpH_CustomPodatak> lPot = new List<IEpH_CustomPodatak>();
+                    List<IEpH_CustomPodatak> stavke = new List<IEpH_CustomPodatak>();
                     try
                     {
                         // Every row needs the columns "id", "naziv", "sifra" and "FK_VG_Artikal",
@@ -570,7 +570,7 @@ namespace BibliotekaKlasa
                         {
                             // A DBNull "naziv" or "sifra" becomes an empty string through
                             // ToString.
-                            lPot.Add(new EpH_CustomPodatak()
+                            stavke.Add(new EpH_CustomPodatak()
                             {
                                 ID = dr["id"].AspToInt32(),
                                 Naziv = dr["naziv"].ToString(),
@@ -582,7 +582,7 @@ namespace BibliotekaKlasa
                         // within each group. For example, rows with FK_VG_Artikal 3, 5, 3 give [3:
                         // rows 1 and 3] and then [5: row 2]. Groups are never empty, so l[0] in
                         // the lookup always exists for lists built here.
-                        this.AddRange(lPot.GroupBy(x => x.FkSt_1)
+                        this.AddRange(stavke.GroupBy(x => x.FkSt_1)
                               .Select(g => g.ToList()).ToList());
                     }
                     catch
