@@ -237,14 +237,14 @@ namespace BibliotekaKlasa
         }
         public string SendEDI(ref long? fk_header, long fk_id, int fk_st_666, int fk_st_706, bool BO_upload)
         {
-            bool sampleType = false;
-            // Sample mode applies only outside a back-office upload, on a client that is not head
+            bool is_HO_Upload = false;
+            // The HO toolbox is used only outside a back-office upload, on a client that is not head
             // office, and when configuration 8966 is non-empty. The same test is repeated in each
             // SendEDI overload.
             if (!BO_upload && !EpAplUtilities.EpDaLiSamHeadOffice && EpH_StaticneStavkeKonfiguracija.EpH_GetStaticnaStavkaKonfiguracijaString(8966) != "")
-                sampleType = true;
+                is_HO_Upload = true;
 
-            PodaciDokumentaEDI podaci = new PodaciDokumentaEDI(fk_id, fk_st_666, 6120, fk_st_706,sampleType);
+            PodaciDokumentaEDI podaci = new PodaciDokumentaEDI(fk_id, fk_st_666, 6120, fk_st_706,is_HO_Upload);
             ParametriZaStampu param = new ParametriZaStampu();
             // An empty DodatniPodaci is passed on, so for provider 7592 the additional data
             // procedure runs with its default contract and order values.
@@ -333,11 +333,11 @@ namespace BibliotekaKlasa
         }
         public string SendEDI(ref long? fk_header, long fk_id, int fk_st_666, DodatniPodaci dodatno, int fk_st_706, bool BO_upload)
         {
-            bool sampleType = false;
+            bool is_HO_Upload = false;
             if (!BO_upload && !EpAplUtilities.EpDaLiSamHeadOffice && EpH_StaticneStavkeKonfiguracija.EpH_GetStaticnaStavkaKonfiguracijaString(8966) != "")
-                sampleType = true;
+                is_HO_Upload = true;
 
-            PodaciDokumentaEDI podaci = new PodaciDokumentaEDI(fk_id, fk_st_666, 6120, fk_st_706,sampleType);
+            PodaciDokumentaEDI podaci = new PodaciDokumentaEDI(fk_id, fk_st_666, 6120, fk_st_706,is_HO_Upload);
             ParametriZaStampu param = new ParametriZaStampu();
             if (fk_st_666 == 6119)
             {
@@ -422,11 +422,11 @@ namespace BibliotekaKlasa
         }
         public string SendEDI(ref long? fk_header, long fk_id, int fk_st_666, StampeDokumenata.ParametriZaStampu param, DodatniPodaci dodatno, int fk_st_706, bool BO_upload)
         {
-            bool sampleType = false;
+            bool is_HO_Upload = false;
             if (!BO_upload && !EpAplUtilities.EpDaLiSamHeadOffice && EpH_StaticneStavkeKonfiguracija.EpH_GetStaticnaStavkaKonfiguracijaString(8966) != "")
-                sampleType = true;
+                is_HO_Upload = true;
 
-            PodaciDokumentaEDI podaci = new PodaciDokumentaEDI(fk_id, fk_st_666, 6120, fk_st_706, sampleType);
+            PodaciDokumentaEDI podaci = new PodaciDokumentaEDI(fk_id, fk_st_666, 6120, fk_st_706, is_HO_Upload);
             // The caller's own print parameters are used unchanged, and no per-type defaults are
             // built here.
             if (fk_st_706 == 9233)
@@ -491,7 +491,7 @@ namespace BibliotekaKlasa
         public string UploadFakture(ref long? fk_header, long fk_id, int fk_st_666, StampeDokumenata.ParametriZaStampu param, int fk_st_706)
         {
             // Unlike SendEDI, these overloads skip the additional data sync and the provider
-            // check, and they do not pass a sample flag.
+            // check, and they always read the data from the local database.
             PodaciDokumentaEDI podaci = new PodaciDokumentaEDI(fk_id, fk_st_666, 6120, fk_st_706);
             return this.UploadFakture(ref fk_header, podaci, param);
         }
