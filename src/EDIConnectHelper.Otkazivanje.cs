@@ -486,9 +486,9 @@ namespace BibliotekaKlasa
                 jsonRequest.Add("cancelComments", podaci.komentar_storno);
                 jsonRequest.Add("vatRecording", podaci.zaEvidenciju);
 
-                var target = JsonConvert.SerializeObject(jsonRequest, Formatting.Indented);
+                var jsonBody = JsonConvert.SerializeObject(jsonRequest, Formatting.Indented);
                 request.AddHeader("Content-Type", "application/json");
-                request.AddParameter("application/json", target, ParameterType.RequestBody);
+                request.AddParameter("application/json", jsonBody, ParameterType.RequestBody);
 
                 IRestResponse response = client.Execute(request);
 
@@ -698,9 +698,9 @@ namespace BibliotekaKlasa
                 jsonRequest.Add("invoiceId", AspExt.AspToInt64(IDext));
                 jsonRequest.Add("cancelComments", podaci.komentar_storno);
 
-                var target = JsonConvert.SerializeObject(jsonRequest, Formatting.Indented);
+                var jsonBody = JsonConvert.SerializeObject(jsonRequest, Formatting.Indented);
                 request.AddHeader("Content-Type", "application/json");
-                request.AddParameter("application/json", target, ParameterType.RequestBody);
+                request.AddParameter("application/json", jsonBody, ParameterType.RequestBody);
 
                 IRestResponse response = client.Execute(request);
 

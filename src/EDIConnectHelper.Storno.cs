@@ -365,10 +365,10 @@ namespace BibliotekaKlasa
                     // A content of "{\"ActivityID\":42}" (outer quotes included) first yields the
                     // text {"ActivityID":42}, then a JObject, so activityID becomes 42.
                     string strJson = JsonConvert.DeserializeObject<string>(response.Content);
-                    JObject ActID = JsonConvert.DeserializeObject<JObject>(strJson);
+                    JObject jsonObj = JsonConvert.DeserializeObject<JObject>(strJson);
                     // A missing ActivityID key makes ToString throw. The catch below turns that
                     // into an error, and activityID stays 0.
-                    activityID = System.Convert.ToInt64(ActID["ActivityID"].ToString());
+                    activityID = System.Convert.ToInt64(jsonObj["ActivityID"].ToString());
                     AzurirajEDIStatus(fk_dokument, podaci.fk_st_666.Value, 6120, status_u_bazi, System.DateTime.Now, fk_header, "", fk_dokument_stornirajuci, podaci.fk_st_706 ?? 7592);
                 }
                 else
