@@ -518,15 +518,15 @@ namespace BibliotekaKlasa
                     // A body of "null" leaves lista null. The Where below then throws, and the
                     // method ends in the catch with null.
                     lista = JsonConvert.DeserializeObject<List<DayForSync>>(response.Content);
-                    DataTable DT1 = new DataTable();
-                    DT1.TableName = "PoslednjaSinhronizacija";
-                    DT1.Columns.Add("DatumPoslednjeSinh", typeof(DateTime));
-                    DT1.Columns.Add("PorukaNesinhronizovano", typeof(string));
-                    DataTable DT2 = new DataTable();
-                    DT2.TableName = "Nesinhronizovano";
-                    DT2.Columns.Add("oznaci", typeof(bool));
-                    DT2.Columns.Add("dan", typeof(DateTime));
-                    DT2.Columns.Add("saGreskom", typeof(bool));
+                    DataTable dtPoslednjaSinhronizacija = new DataTable();
+                    dtPoslednjaSinhronizacija.TableName = "PoslednjaSinhronizacija";
+                    dtPoslednjaSinhronizacija.Columns.Add("DatumPoslednjeSinh", typeof(DateTime));
+                    dtPoslednjaSinhronizacija.Columns.Add("PorukaNesinhronizovano", typeof(string));
+                    DataTable dtNesinhronizovano = new DataTable();
+                    dtNesinhronizovano.TableName = "Nesinhronizovano";
+                    dtNesinhronizovano.Columns.Add("oznaci", typeof(bool));
+                    dtNesinhronizovano.Columns.Add("dan", typeof(DateTime));
+                    dtNesinhronizovano.Columns.Add("saGreskom", typeof(bool));
                     // This is the newest day with synced_OUT above zero. If no day is synced,
                     // FirstOrDefault yields DateTime.MinValue, which no day precedes. No warning
                     // is then raised, and DatumPoslednjeSinh holds MinValue.
@@ -538,12 +538,12 @@ namespace BibliotekaKlasa
                     string poruka = "";
                     foreach (DayForSync dfs in nesinh)
                     {
-                        var row = DT2.NewRow();
+                        var row = dtNesinhronizovano.NewRow();
                         // Every listed day starts checked.
                         row["oznaci"] = true;
                         row["dan"] = dfs.day;
                         row["saGreskom"] = dfs.synced_OUT < 0 ? true : false;
-                        DT2.Rows.Add(row);
+                        dtNesinhronizovano.Rows.Add(row);
                         // This flags a gap behind the newest sync. If the 10th is the last synced
                         // day, an unsynced 8th sets the warning, while an unsynced 12th alone does
                         // not.
@@ -554,12 +554,12 @@ namespace BibliotekaKlasa
                     // PorukaNesinhronizovano means no earlier day is missing.
                     if (imaRazlike)
                         poruka = "Postoje nesinhronizovani dani pre poslednje sinhronizacije. Proverite tabelu ispod...";
-                    var row1 = DT1.NewRow();
-                    row1["DatumPoslednjeSinh"] = datPoslSinh;
-                    row1["PorukaNesinhronizovano"] = poruka;
-                    DT1.Rows.Add(row1);
-                    DS.Tables.Add(DT1);
-                    DS.Tables.Add(DT2);
+                    var rowPoslednjaSinh = dtPoslednjaSinhronizacija.NewRow();
+                    rowPoslednjaSinh["DatumPoslednjeSinh"] = datPoslSinh;
+                    rowPoslednjaSinh["PorukaNesinhronizovano"] = poruka;
+                    dtPoslednjaSinhronizacija.Rows.Add(rowPoslednjaSinh);
+                    DS.Tables.Add(dtPoslednjaSinhronizacija);
+                    DS.Tables.Add(dtNesinhronizovano);
                     return DS;
                 }
                 else

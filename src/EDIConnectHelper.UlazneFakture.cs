@@ -479,10 +479,10 @@ namespace BibliotekaKlasa
                     // below and ends in the catch, which returns null.
                     lstDays = Newtonsoft.Json.JsonConvert.DeserializeObject<List<DayForSync>>(response.Content);
                     
-                    var dt1 = new DataTable();
-                    dt1.TableName = "PoslednjaSinhronizacija";
-                    dt1.Columns.Add("DatumPoslednjeSinh", typeof(DateTime));
-                    dt1.Columns.Add("PorukaNesinhronizovano", typeof(string));
+                    var dtPoslednjaSinhronizacija = new DataTable();
+                    dtPoslednjaSinhronizacija.TableName = "PoslednjaSinhronizacija";
+                    dtPoslednjaSinhronizacija.Columns.Add("DatumPoslednjeSinh", typeof(DateTime));
+                    dtPoslednjaSinhronizacija.Columns.Add("PorukaNesinhronizovano", typeof(string));
 
                     var dt = new DataTable();
                     dt.TableName = "Nesinhronizovano";
@@ -516,12 +516,12 @@ namespace BibliotekaKlasa
                         poruka = "Postoje nesinhronizovani dani pre poslednje sinhronizacije. Proverite tabelu ispod...";
                     }
 
-                    var newRowLast = dt1.NewRow();
+                    var newRowLast = dtPoslednjaSinhronizacija.NewRow();
                     newRowLast["DatumPoslednjeSinh"] = lastSynced;
                     newRowLast["PorukaNesinhronizovano"] = poruka;
-                    dt1.Rows.Add(newRowLast);
+                    dtPoslednjaSinhronizacija.Rows.Add(newRowLast);
 
-                    ds.Tables.Add(dt1);
+                    ds.Tables.Add(dtPoslednjaSinhronizacija);
                     ds.Tables.Add(dt);
                 }
                 else
