@@ -424,8 +424,7 @@ namespace BibliotekaKlasa
         {
             try
             {
-                string api = "GetDailySalesMKD";
-                var client = new RestClient(PutanjaAPI + "/api/Import/"+ api
+                var client = new RestClient(PutanjaAPI + "/api/Import/GetDailySalesMKD"
                                             + "?user_id=" + Europos.Init.AktivanKorisnik.ID
                                             + "&day=" + dan.ToString("yyyy-MM-dd")
                                             + "&connection_id=" + fk_Konekcija);
