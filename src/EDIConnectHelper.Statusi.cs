@@ -335,27 +335,27 @@ namespace BibliotekaKlasa
                     return;
                 }
                 
-                string tip_dokumenta = "";
+                string putanja = "";
 
                 // Document type 6121 selects the Import purchase route. Every other type goes to
                 // Export, where zaEvidenciju "1" picks the VAT-record route, "2" the group
                 // VAT-record route and anything else the sales-invoice route.
                 if (podaci.fk_st_667 == 6121)
-                    tip_dokumenta = "Import/RefreshStatusPurchaseEF?invoiceID=";
+                    putanja = "Import/RefreshStatusPurchaseEF?invoiceID=";
                 else
                 {
                     if (podaci.zaEvidenciju == "1")
-                        tip_dokumenta = "Export/RefreshStatusVatRecordEF?recordID=";
+                        putanja = "Export/RefreshStatusVatRecordEF?recordID=";
                     else if (podaci.zaEvidenciju == "2")
-                        tip_dokumenta = "Export/RefreshStatusGroupVatRecordEF?recordID=";
+                        putanja = "Export/RefreshStatusGroupVatRecordEF?recordID=";
                     else
-                        tip_dokumenta = "Export/RefreshStatusSalesEF?invoiceID=";
+                        putanja = "Export/RefreshStatusSalesEF?invoiceID=";
                 }
 
                 // header_id is appended only for a positive header and version only for a
                 // non-empty verzija. The hub therefore never receives header_id=0 or an empty
                 // version.
-                RestClient klijent = new RestClient(PutanjaAPI + "/api/" + tip_dokumenta + podaci.IDext + "&user_id=" + AktivanKorisnik.ID +
+                RestClient klijent = new RestClient(PutanjaAPI + "/api/" + putanja + podaci.IDext + "&user_id=" + AktivanKorisnik.ID +
                     (podaci.fk_header.HasValue && podaci.fk_header.Value > 0 ? "&header_id=" + podaci.fk_header.Value : "") +
                     "&connection_id=" + podaci.fk_Konekcija.ToString() + (verzija != null && verzija != "" ? "&version=" + verzija : ""));
                 // RestSharp reads this value in milliseconds. int.MaxValue is about 24.8 days, so
@@ -471,21 +471,21 @@ namespace BibliotekaKlasa
         {
             try
             {
-                string tip_dokumenta = "";
+                string putanja = "";
 
                 if (podaci.fk_st_667 == 6121)
-                    tip_dokumenta = "Import/RequestStatusPurchaseEF?invoiceID=";
+                    putanja = "Import/RequestStatusPurchaseEF?invoiceID=";
                 else
                 {
                     if (podaci.zaEvidenciju == "1")
-                        tip_dokumenta = "Export/RequestStatusVatRecordEF?recordID=";
+                        putanja = "Export/RequestStatusVatRecordEF?recordID=";
                     else if (podaci.zaEvidenciju == "2")
-                        tip_dokumenta = "Export/RequestStatusGroupVatRecordEF?recordID=";
+                        putanja = "Export/RequestStatusGroupVatRecordEF?recordID=";
                     else
-                        tip_dokumenta = "Export/RequestStatusSalesEF?invoiceID=";
+                        putanja = "Export/RequestStatusSalesEF?invoiceID=";
                 }
 
-                RestClient klijent = new RestClient(PutanjaAPI + "/api/" + tip_dokumenta + podaci.IDext + "&user_id=" + AktivanKorisnik.ID +
+                RestClient klijent = new RestClient(PutanjaAPI + "/api/" + putanja + podaci.IDext + "&user_id=" + AktivanKorisnik.ID +
                     (podaci.fk_header.HasValue && podaci.fk_header.Value > 0 ? "&header_id=" + podaci.fk_header.Value : "") +
                     "&connection_id=" + podaci.fk_Konekcija.ToString());
                 klijent.Timeout = int.MaxValue;
