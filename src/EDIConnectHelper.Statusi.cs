@@ -45,11 +45,11 @@ namespace BibliotekaKlasa
 
                 // The call runs silently, and an empty returned string is the only success signal.
                 // Any other text is shown to the user as the failure reason.
-                string error1 = BibliotekaKlasa.HOToolboxHelper.API.G_ExecProcedure("sp_AzuriranjeDokumentaEDI", Parametri, TipDizanjaGreske.Silent);
+                string greskaAzuriranja = BibliotekaKlasa.HOToolboxHelper.API.G_ExecProcedure("sp_AzuriranjeDokumentaEDI", Parametri, TipDizanjaGreske.Silent);
 
-                if (error1 != "")
+                if (greskaAzuriranja != "")
                 {
-                    Albeno.Windows.Controls.HubieDialogs.PorukaDlg.PrikaziGresku("Promena statusa EDI dokumenta nije uspela:\n" + error1);
+                    Albeno.Windows.Controls.HubieDialogs.PorukaDlg.PrikaziGresku("Promena statusa EDI dokumenta nije uspela:\n" + greskaAzuriranja);
                     return false;
                 }
                 else
@@ -61,7 +61,7 @@ namespace BibliotekaKlasa
             {
                 SqlConnection con = new SqlConnection();
 
-                string error1 = "";
+                string greskaAzuriranja = "";
 
                 try
                 {
@@ -106,7 +106,7 @@ namespace BibliotekaKlasa
                 }
                 catch (Exception e)
                 {
-                    error1 = e.Message;
+                    greskaAzuriranja = e.Message;
                 }
                 finally
                 {
@@ -117,9 +117,9 @@ namespace BibliotekaKlasa
                     con.Dispose();
                 }
 
-                if (error1 != "")
+                if (greskaAzuriranja != "")
                 {
-                    Albeno.Windows.Controls.HubieDialogs.PorukaDlg.PrikaziGresku("Promena statusa EDI dokumenta nije uspela:\n" + error1);
+                    Albeno.Windows.Controls.HubieDialogs.PorukaDlg.PrikaziGresku("Promena statusa EDI dokumenta nije uspela:\n" + greskaAzuriranja);
                     return false;
                 }
                 else
@@ -133,7 +133,7 @@ namespace BibliotekaKlasa
         {
             SqlConnection con = new SqlConnection();
 
-            string error1 = "";
+            string greskaAzuriranja = "";
 
             try
             {
@@ -166,7 +166,7 @@ namespace BibliotekaKlasa
             }
             catch (Exception e)
             {
-                error1 = e.Message;
+                greskaAzuriranja = e.Message;
             }
             finally
             {
@@ -174,9 +174,9 @@ namespace BibliotekaKlasa
                 con.Dispose();
             }
 
-            if (error1 != "")
+            if (greskaAzuriranja != "")
             {
-                Albeno.Windows.Controls.HubieDialogs.PorukaDlg.PrikaziGresku("Promena statusa EDI dokumenta nije uspela:\n" + error1);
+                Albeno.Windows.Controls.HubieDialogs.PorukaDlg.PrikaziGresku("Promena statusa EDI dokumenta nije uspela:\n" + greskaAzuriranja);
                 return false;
             }
             else
@@ -189,7 +189,7 @@ namespace BibliotekaKlasa
         {
             SqlConnection con = new SqlConnection();
 
-            string error1 = "";
+            string greskaAzuriranja = "";
 
             try
             {
@@ -221,7 +221,7 @@ namespace BibliotekaKlasa
             }
             catch (Exception e)
             {
-                error1 = e.Message;
+                greskaAzuriranja = e.Message;
             }
             finally
             {
@@ -229,9 +229,9 @@ namespace BibliotekaKlasa
                 con.Dispose();
             }
 
-            if (error1 != "")
+            if (greskaAzuriranja != "")
             {
-                Albeno.Windows.Controls.HubieDialogs.PorukaDlg.PrikaziGresku("Promena statusa EDI dokumenta nije uspela:\n" + error1);
+                Albeno.Windows.Controls.HubieDialogs.PorukaDlg.PrikaziGresku("Promena statusa EDI dokumenta nije uspela:\n" + greskaAzuriranja);
                 return false;
             }
             else
