@@ -471,10 +471,10 @@ namespace BibliotekaKlasa
                     // twice: "\"{\\\"ActivityID\\\":42}\"" becomes "{\"ActivityID\":42}", which
                     // gives 42. A missing ActivityID throws, is caught and yields 0.
                     string responseContent = JsonConvert.DeserializeObject<string>(response.Content);
-                    var re = JsonConvert.DeserializeObject<JObject>(responseContent);
+                    var jsonObj = JsonConvert.DeserializeObject<JObject>(responseContent);
                     // ToString on the token followed by ToInt64 also accepts an ActivityID that
                     // the service sends as a JSON string.
-                    return System.Convert.ToInt64(re["ActivityID"].ToString());
+                    return System.Convert.ToInt64(jsonObj["ActivityID"].ToString());
                 }
                 else
                 {
