@@ -45,11 +45,11 @@ namespace BibliotekaKlasa
 
                 // The call runs silently, and an empty returned string is the only success signal.
                 // Any other text is shown to the user as the failure reason.
-                string error1 = BibliotekaKlasa.HOToolboxHelper.API.G_ExecProcedure("sp_AzuriranjeDokumentaEDI", Parametri, TipDizanjaGreske.Silent);
+                string greskaAzuriranja = BibliotekaKlasa.HOToolboxHelper.API.G_ExecProcedure("sp_AzuriranjeDokumentaEDI", Parametri, TipDizanjaGreske.Silent);
 
-                if (error1 != "")
+                if (greskaAzuriranja != "")
                 {
-                    Albeno.Windows.Controls.HubieDialogs.PorukaDlg.PrikaziGresku("Promena statusa EDI dokumenta nije uspela:\n" + error1);
+                    Albeno.Windows.Controls.HubieDialogs.PorukaDlg.PrikaziGresku("Promena statusa EDI dokumenta nije uspela:\n" + greskaAzuriranja);
                     return false;
                 }
                 else
@@ -61,7 +61,7 @@ namespace BibliotekaKlasa
             {
                 SqlConnection con = new SqlConnection();
 
-                string error1 = "";
+                string greskaAzuriranja = "";
 
                 try
                 {
@@ -106,7 +106,7 @@ namespace BibliotekaKlasa
                 }
                 catch (Exception e)
                 {
-                    error1 = e.Message;
+                    greskaAzuriranja = e.Message;
                 }
                 finally
                 {
@@ -117,9 +117,9 @@ namespace BibliotekaKlasa
                     con.Dispose();
                 }
 
-                if (error1 != "")
+                if (greskaAzuriranja != "")
                 {
-                    Albeno.Windows.Controls.HubieDialogs.PorukaDlg.PrikaziGresku("Promena statusa EDI dokumenta nije uspela:\n" + error1);
+                    Albeno.Windows.Controls.HubieDialogs.PorukaDlg.PrikaziGresku("Promena statusa EDI dokumenta nije uspela:\n" + greskaAzuriranja);
                     return false;
                 }
                 else
@@ -133,7 +133,7 @@ namespace BibliotekaKlasa
         {
             SqlConnection con = new SqlConnection();
 
-            string error1 = "";
+            string greskaAzuriranja = "";
 
             try
             {
@@ -166,7 +166,7 @@ namespace BibliotekaKlasa
             }
             catch (Exception e)
             {
-                error1 = e.Message;
+                greskaAzuriranja = e.Message;
             }
             finally
             {
@@ -174,9 +174,9 @@ namespace BibliotekaKlasa
                 con.Dispose();
             }
 
-            if (error1 != "")
+            if (greskaAzuriranja != "")
             {
-                Albeno.Windows.Controls.HubieDialogs.PorukaDlg.PrikaziGresku("Promena statusa EDI dokumenta nije uspela:\n" + error1);
+                Albeno.Windows.Controls.HubieDialogs.PorukaDlg.PrikaziGresku("Promena statusa EDI dokumenta nije uspela:\n" + greskaAzuriranja);
                 return false;
             }
             else
@@ -189,7 +189,7 @@ namespace BibliotekaKlasa
         {
             SqlConnection con = new SqlConnection();
 
-            string error1 = "";
+            string greskaAzuriranja = "";
 
             try
             {
@@ -221,7 +221,7 @@ namespace BibliotekaKlasa
             }
             catch (Exception e)
             {
-                error1 = e.Message;
+                greskaAzuriranja = e.Message;
             }
             finally
             {
@@ -229,9 +229,9 @@ namespace BibliotekaKlasa
                 con.Dispose();
             }
 
-            if (error1 != "")
+            if (greskaAzuriranja != "")
             {
-                Albeno.Windows.Controls.HubieDialogs.PorukaDlg.PrikaziGresku("Promena statusa EDI dokumenta nije uspela:\n" + error1);
+                Albeno.Windows.Controls.HubieDialogs.PorukaDlg.PrikaziGresku("Promena statusa EDI dokumenta nije uspela:\n" + greskaAzuriranja);
                 return false;
             }
             else
@@ -335,27 +335,27 @@ namespace BibliotekaKlasa
                     return;
                 }
                 
-                string tip_dokumenta = "";
+                string putanja = "";
 
                 // Document type 6121 selects the Import purchase route. Every other type goes to
                 // Export, where zaEvidenciju "1" picks the VAT-record route, "2" the group
                 // VAT-record route and anything else the sales-invoice route.
                 if (podaci.fk_st_667 == 6121)
-                    tip_dokumenta = "Import/RefreshStatusPurchaseEF?invoiceID=";
+                    putanja = "Import/RefreshStatusPurchaseEF?invoiceID=";
                 else
                 {
                     if (podaci.zaEvidenciju == "1")
-                        tip_dokumenta = "Export/RefreshStatusVatRecordEF?recordID=";
+                        putanja = "Export/RefreshStatusVatRecordEF?recordID=";
                     else if (podaci.zaEvidenciju == "2")
-                        tip_dokumenta = "Export/RefreshStatusGroupVatRecordEF?recordID=";
+                        putanja = "Export/RefreshStatusGroupVatRecordEF?recordID=";
                     else
-                        tip_dokumenta = "Export/RefreshStatusSalesEF?invoiceID=";
+                        putanja = "Export/RefreshStatusSalesEF?invoiceID=";
                 }
 
                 // header_id is appended only for a positive header and version only for a
                 // non-empty verzija. The hub therefore never receives header_id=0 or an empty
                 // version.
-                RestClient klijent = new RestClient(PutanjaAPI + "/api/" + tip_dokumenta + podaci.IDext + "&user_id=" + AktivanKorisnik.ID +
+                RestClient klijent = new RestClient(PutanjaAPI + "/api/" + putanja + podaci.IDext + "&user_id=" + AktivanKorisnik.ID +
                     (podaci.fk_header.HasValue && podaci.fk_header.Value > 0 ? "&header_id=" + podaci.fk_header.Value : "") +
                     "&connection_id=" + podaci.fk_Konekcija.ToString() + (verzija != null && verzija != "" ? "&version=" + verzija : ""));
                 // RestSharp reads this value in milliseconds. int.MaxValue is about 24.8 days, so
@@ -471,21 +471,21 @@ namespace BibliotekaKlasa
         {
             try
             {
-                string tip_dokumenta = "";
+                string putanja = "";
 
                 if (podaci.fk_st_667 == 6121)
-                    tip_dokumenta = "Import/RequestStatusPurchaseEF?invoiceID=";
+                    putanja = "Import/RequestStatusPurchaseEF?invoiceID=";
                 else
                 {
                     if (podaci.zaEvidenciju == "1")
-                        tip_dokumenta = "Export/RequestStatusVatRecordEF?recordID=";
+                        putanja = "Export/RequestStatusVatRecordEF?recordID=";
                     else if (podaci.zaEvidenciju == "2")
-                        tip_dokumenta = "Export/RequestStatusGroupVatRecordEF?recordID=";
+                        putanja = "Export/RequestStatusGroupVatRecordEF?recordID=";
                     else
-                        tip_dokumenta = "Export/RequestStatusSalesEF?invoiceID=";
+                        putanja = "Export/RequestStatusSalesEF?invoiceID=";
                 }
 
-                RestClient klijent = new RestClient(PutanjaAPI + "/api/" + tip_dokumenta + podaci.IDext + "&user_id=" + AktivanKorisnik.ID +
+                RestClient klijent = new RestClient(PutanjaAPI + "/api/" + putanja + podaci.IDext + "&user_id=" + AktivanKorisnik.ID +
                     (podaci.fk_header.HasValue && podaci.fk_header.Value > 0 ? "&header_id=" + podaci.fk_header.Value : "") +
                     "&connection_id=" + podaci.fk_Konekcija.ToString());
                 klijent.Timeout = int.MaxValue;
